@@ -1,0 +1,117 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+using System;
+
+public class OnGUIDisplaySolvetro : OnGUIDisplayObject {
+	public 	TextAsset		raceStats;
+	public	string			raceStatsString;
+	public	List<string>	boatRecords;
+			string[]		boatNames;
+			string[]		boatScores;
+
+	public 	string 			scoresFile = "SolvetroScores.txt";
+
+	public	GUIStyle		titles;
+	public	GUIStyle		titlesBG;
+	public	GUIStyle		scores;
+	public	GUIStyle		scoresBG;
+
+	public	float			lineLength = 120;
+	public	float			lineHeight = 30;
+	public	float			lineMargin = 16;
+	public	float			backingBorder = 30;
+
+	public	Vector2			listOffset;
+	public	Texture2D		backingTexture;
+	public	Texture2D		rowTexture;
+
+	void Start() {
+		if(scoresFile!=null) {
+			StartCoroutine(GetRaceStats());
+		}
+	}
+
+	/// <summary>
+	/// Downloads the score file. Lines without ';' are dropped; others are "name;score…" sorted by
+	/// ascending score.
+	/// </summary>
+	IEnumerator GetRaceStats()  
+	{
+		WWW www = new WWW(FileLoadManager.Instance.FormDownLoadFileString(scoresFile,true));
+		Debug.Log(www.url);
+		yield return www;
+		if(www.error != null) {
+			Debug.Log(www.error);
+			yield break;
+		} else {
+			Debug.Log("Loaded Race Scores File");
+		}
+		raceStatsString = www.text;
+
+		string[] lines = raceStatsString.Split (new char[]{'\n'});
+		// If boatRecords is null, the Add below would fail. The list is filled from an empty state
+		// each load.
+		if(boatRecords != null) {
+			boatRecords.Clear();
+		}
+		for(int i=0; i<lines.Length; i++) {
+			if(lines[i].Contains(";")) {
+				boatRecords.Add (lines[i]);
+			}
+		}
+		boatRecords.Sort(SortByScore);
+
+		boatNames = new string[boatRecords.Count];
+		boatScores = new string[boatRecords.Count];
+		for(int i=0; i<boatRecords.Count; i++) {
+			string[] entry = boatRecords[i].Split (new char[]{';'});
+			boatNames[i] = entry[0];
+			boatScores[i] = entry[1];
+		}
+	}
+
+	/// <summary>
+	/// A score that fails to parse counts as 0.
+	/// </summary>
+	static int SortByScore(string item1, string item2) {
+		string[] item1b = item1.Split (new char[]{';'});
+		string[] item2b = item2.Split (new char[]{';'});
+
+		float item1s = 0f;
+		float item2s = 0f;
+		float.TryParse(item1b[1], out item1s);
+		float.TryParse(item2b[1], out item2s);
+
+		return item1s.CompareTo(item2s);
+	}
+
+	/// <summary>
+	/// Shows a "Loading..." panel until boatNames exists, then lays rows out in two columns of
+	/// Count/2 each.
+	/// </summary>
+	public override void DrawGUIElements() {
+		if(boatNames == null) {
+			GUI.DrawTexture(new Rect		(listOffset[0]		-backingBorder	-(lineMargin/2f), Screen.height-listOffset[1]	-((lineHeight/2)		)	-backingBorder, 
+			                               						backingBorder*2+(lineLength*2),		  (backingBorder*2)+(lineHeight/2)),		backingTexture);
+			GUI.DrawTexture(new Rect		(listOffset[0]		,									Screen.height-listOffset[1]	-lineHeight						, 
+			                               						lineLength-lineMargin,				  lineHeight)				,		rowTexture);
+			GUI.Label(new Rect				(listOffset[0]		,									Screen.height-listOffset[1]	-lineHeight						,
+			                               						lineLength-lineMargin,				  lineHeight)				,		"Loading...",titles);
+		} else {
+			GUI.DrawTexture(new Rect		(listOffset[0]		-backingBorder	-(lineMargin/2f), Screen.height-listOffset[1]	-(((boatNames.Length)*lineHeight)/2)			-backingBorder, 
+		                 	              		 				backingBorder*2+(lineLength*2),		  (backingBorder*2)+((boatNames.Length*lineHeight)/2))	,		backingTexture);
+			for(int i=0; i<boatRecords.Count; i++) {
+				// Count/2 is integer division. With a single record it is 0, so the modulo and
+				// division fail. With an odd count the extra row starts a third column.
+				float adjustedIDX = (boatRecords.Count/2) - (i%(boatRecords.Count/2));
+				GUI.DrawTexture(new Rect		(listOffset[0] + (Mathf.FloorToInt(i/(boatRecords.Count/2))*lineLength),Screen.height-listOffset[1] -(  adjustedIDX*lineHeight), 
+				                               						lineLength-lineMargin,			    lineHeight)				,		rowTexture);
+				GUI.Label(new Rect				(listOffset[0] + (Mathf.FloorToInt(i/(boatRecords.Count/2))*lineLength),Screen.height-listOffset[1] -(  adjustedIDX*lineHeight), 
+				                               						lineLength-lineMargin,				lineHeight)				,		(""+(i+1))+": "+boatNames[i],titles);
+				GUI.Label(new Rect				(listOffset[0] + (Mathf.FloorToInt(i/(boatRecords.Count/2))*lineLength),Screen.height-listOffset[1] -(  adjustedIDX*lineHeight), 
+				                               						lineLength-lineMargin,				lineHeight)				,		boatScores[i]+"  ",scores);
+			}
+		}
+	}
+}
