@@ -36,3 +36,8 @@ class AdvLineStates : System.Collections.ArrayList{
 	}
 	
 }
+
+// Nothing reads it yet; AdvantageBillboard only holds one.
+public class AdvantageLine : MonoBehaviour
+{
+}

@@ -26,7 +26,7 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
         Message = 0xB8;
         CourseBoundary = 0xB9;
         AdvantageLine = 0xBB;
-        Audio = 0xBA;
+        dg = 0xBA;
         WindPacket = 0xBE;
     }
 
@@ -46,7 +46,7 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
 
         // Audio packets carry a channel count at byte 2 instead of a race ID, so they skip the
         // race check.
-        if (!CheckRaceID(race, packet, bIsLiveData) && PID != Audio)
+        if (!CheckRaceID(race, packet, bIsLiveData) && PID != dg)
             return false;
 
         if (race.bIsLiveRace != bIsLiveData)
@@ -92,7 +92,7 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
         {
             ProcessCourseBoundaryPacket(race, packet, processForward);
         }
-        else if (PID == Audio)
+        else if (PID == dg)
         {
             ProcessAudioPacket(race, packet, processForward);
         } 

@@ -40,7 +40,7 @@ public class NGUI_TimeSlider : NGUI_Base {
 	
 	private void Update()
 	{
-		if(StateController.Instance && StateController.Instance.getStatus()==StateController.eStatus.CONSTRUCTED && !StateController.Instance.IsSpeedTrial() && StateController.Instance.HasActiveYachtRace()) {
+		if(StateController.Instance && StateController.Instance.getStatus()==StateController.rpStateControllerState.RUNNING && !StateController.Instance.IsSpeedTrial() && StateController.Instance.HasActiveYachtRace()) {
 				timeMarkerSystem.SetActive(true);
 				// Markers are rebuilt only when the leg count changes, and never when it is 0,
 				// which avoids dividing by zero in the Lerp below.

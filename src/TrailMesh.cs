@@ -66,7 +66,7 @@ public class TrailMesh : MonoBehaviour
 
 	void Start()
 	{
-		if(StateController.Instance.deviceType == StateController.enDeviceType.Touch)
+		if(StateController.Instance.deviceType != StateController.enDeviceType.WEB)
 		{
 			// Has to run before MakeStart, which builds the ring geometry from this radius.
 			trailPointRadius *= 1.5f;

@@ -80,7 +80,7 @@ public class TrailMeshLine : MonoBehaviour {
     void Start()
     {
 
-        if (StateController.Instance.deviceType == StateController.deviceTypes.Mobile)
+        if (StateController.Instance.deviceType != StateController.enDeviceType.WEB)
             trailPointRadius *= 1.5f;
         MakeStart(ourYachtController.colour);
     }

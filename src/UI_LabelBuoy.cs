@@ -32,9 +32,9 @@ public class UI_LabelBuoy : UI_Label
         {
 			// Rebuilds when the buoy key or the race's leg count changes, because the labels
 			// depend on both.
-			if (buoyKey != ourBuoy.key || StateController.Instance.getActiveYachtRace().legs != legCount)
+			if (buoyKey != ourBuoy.key || StateController.Instance.getActiveYachtRace().numLegs() != legCount)
             {
-				legCount = StateController.Instance.getActiveYachtRace().legs;
+				legCount = StateController.Instance.getActiveYachtRace().numLegs();
 				bDataChanged = true;
 				setController(ourBuoy);
 			}

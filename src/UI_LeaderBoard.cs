@@ -279,7 +279,7 @@ public class UI_LeaderBoard : MonoBehaviour {
 
 
 		// Statuses 2 and 3 skip ranking; entries then show the list order with no gap text.
-		if ((race.RaceStatus != 3) && (race.RaceStatus != 2)){
+		if ((race.raceStatus != 3) && (race.raceStatus != 2)){
 			
 			
 			
@@ -486,8 +486,8 @@ public class UI_LeaderBoard : MonoBehaviour {
 		}
 		else {
 			// Every boat must already have an entry here; a null entry throws.
-			for (int i = 0; i < race.yachts.Count; i++){
-				race.yachts[i].contr.ourUILegendEntry.setvalues(i+1, race.yachts[i].contr.teamName,  race.yachts[i].contr.legendHover, string.Empty, race.yachts[i].contr.colour, 1.0f, race.yachts[i]);
+			for (int i = 0; i < race.Yachts.Count; i++){
+				race.Yachts[i].contr.ourUILegendEntry.setvalues(i+1, race.Yachts[i].contr.teamName,  race.Yachts[i].contr.legendHover, string.Empty, race.Yachts[i].contr.colour, 1.0f, race.Yachts[i]);
 			}
 		}
 
@@ -502,7 +502,7 @@ public class UI_LeaderBoard : MonoBehaviour {
 	private void handleLegendLogic(){
 		
 		
-		if ((race.RaceStatus != 3) && (race.RaceStatus != 2)){
+		if ((race.raceStatus != 3) && (race.raceStatus != 2)){
 			
 			
 			
@@ -694,8 +694,8 @@ public class UI_LeaderBoard : MonoBehaviour {
 			
 		}
 		else {
-			for (int i = 0; i < race.yachts.Count; i++){
-				race.yachts[i].contr.ourUILegendEntry.setvalues(i+1, race.yachts[i].contr.teamName,  race.yachts[i].contr.legendHover, string.Empty, race.yachts[i].contr.colour, 1.0f, race.yachts[i]);
+			for (int i = 0; i < race.Yachts.Count; i++){
+				race.Yachts[i].contr.ourUILegendEntry.setvalues(i+1, race.Yachts[i].contr.teamName,  race.Yachts[i].contr.legendHover, string.Empty, race.Yachts[i].contr.colour, 1.0f, race.Yachts[i]);
 			}
 		}
 		

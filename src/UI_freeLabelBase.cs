@@ -11,7 +11,7 @@ public class UI_freeLabelBase : MonoBehaviour {
 	/// Phones register with the phone prefab; every other device type uses labelPrefab.
 	/// </summary>
 	public virtual void setupLabel() {
-		if(StateController.Instance.deviceType != StateController.enDeviceType.phone )  {
+		if(StateController.Instance.deviceType != StateController.enDeviceType.PHONE )  {
 			StateController.Instance.getActiveYachtRace().registerFreeLabel(gameObject , labelPrefab , this);	
 		} else {
 			StateController.Instance.getActiveYachtRace().registerFreeLabel(gameObject , phoneLabelPrefab , this);	

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Flip-book texture animation; Value is its progress from 0 to 1, playDirection 1 forwards and -1 backwards.
+/// </summary>
+public class AnimatedTexture2D : MonoBehaviour
+{
+	public int playDirection = 1;
+	public float Value;
+}

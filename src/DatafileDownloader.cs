@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Downloads race data files.
+/// </summary>
+public class DatafileDownloader : MonoBehaviour
+{
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Kinds of file FileLoadManager fetches.
+/// </summary>
+public enum FileType
+{
+	Data
+}

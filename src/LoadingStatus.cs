@@ -1,0 +1,6 @@
+public enum LoadingStatus
+{
+	NOTLOADED,
+	LOADING,
+	LOADED
+}

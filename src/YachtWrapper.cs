@@ -1,0 +1,4 @@
+public class YachtWrapper
+{
+	public YachtController contr;
+}

@@ -1,0 +1,138 @@
+// Stand-in for the Unity engine (UnityEngine): MonoBehaviour messages, coroutines and Invoke.
+// Not Unity's code; only what the viewer's scripts call.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public class YieldInstruction { }
+	public sealed class WaitForSeconds : YieldInstruction
+	{
+		internal float seconds;
+		public WaitForSeconds(float seconds) { this.seconds = seconds; }
+	}
+	public sealed class WaitForEndOfFrame : YieldInstruction { }
+
+	public sealed class Coroutine : YieldInstruction
+	{
+		internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
+		internal MonoBehaviour owner;
+		internal bool done, endOfFrame;
+		internal Func<bool> ready;
+
+		// Runs the routine to its next yield and records what it waits for.
+		internal void Advance()
+		{
+			while (!done)
+			{
+				ready = null;
+				endOfFrame = false;
+				IEnumerator top = stack.Peek();
+				if (!top.MoveNext())
+				{
+					stack.Pop();
+					if (stack.Count == 0) done = true;
+					continue;
+				}
+				object y = top.Current;
+				if (y is Coroutine c) { ready = () => c.done; return; }
+				if (y is IEnumerator e) { stack.Push(e); continue; }
+				if (y is WaitForSeconds w) { float until = Time.time + w.seconds; ready = () => Time.time >= until; return; }
+				if (y is WaitForEndOfFrame) { endOfFrame = true; return; }
+				PropertyInfo isDone = y?.GetType().GetProperty("isDone");
+				if (isDone != null) ready = () => (bool)isDone.GetValue(y);
+				return;
+			}
+		}
+	}
+
+	public class MonoBehaviour : Behaviour
+	{
+		[NonSerialized] internal bool awoken, started;
+		[NonSerialized] internal List<(string name, float at, float rate)> invokes = new List<(string, float, float)>();
+
+		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+
+		internal static MethodInfo Find(Type type, string name)
+		{
+			if (methods.TryGetValue((type, name), out MethodInfo m)) return m;
+			for (Type t = type; m == null && t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+				m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+					.FirstOrDefault(x => x.Name == name && x.GetParameters().Length <= 1);
+			return methods[(type, name)] = m;
+		}
+
+		internal bool Call(string name, object arg = null)
+		{
+			MethodInfo m = Find(GetType(), name);
+			if (m == null) return false;
+			ParameterInfo[] ps = m.GetParameters();
+			object[] args = ps.Length == 0 ? null : new[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) };
+			try
+			{
+				object r = m.Invoke(this, args);
+				if (r is IEnumerator e) StartCoroutine(e);
+			}
+			catch (TargetInvocationException ex)
+			{
+				Debug.LogException(ex.InnerException);
+			}
+			return true;
+		}
+
+		internal void Activate()
+		{
+			if (!awoken)
+			{
+				awoken = true;
+				Host.behaviours.Add(this);
+				Call("Awake");
+			}
+			if (enabled && !destroyed && go.activeInHierarchy) Call("OnEnable");
+		}
+		internal void Disable(bool onDisable, bool destroying)
+		{
+			if (onDisable) Call("OnDisable");
+			StopAllCoroutines();
+			invokes.Clear();
+			if (destroying && awoken) Call("OnDestroy");
+		}
+
+		public Coroutine StartCoroutine(IEnumerator routine)
+		{
+			Coroutine c = new Coroutine { owner = this };
+			c.stack.Push(routine);
+			Host.routines.Add(c);
+			c.Advance();
+			return c;
+		}
+		public void StopCoroutine(Coroutine c) { if (c != null) c.done = true; }
+		public void StopCoroutine(IEnumerator routine)
+		{
+			foreach (Coroutine c in Host.routines) if (c.owner == this && c.stack.Contains(routine)) c.done = true;
+		}
+		public void StopAllCoroutines()
+		{
+			foreach (Coroutine c in Host.routines) if (ReferenceEquals(c.owner, this)) c.done = true;
+		}
+
+		public void Invoke(string name, float time) { invokes.Add((name, Time.time + time, -1f)); }
+		public void InvokeRepeating(string name, float time, float rate) { invokes.Add((name, Time.time + time, rate)); }
+		public void CancelInvoke() { invokes.Clear(); }
+		public void CancelInvoke(string name) { invokes.RemoveAll(i => i.name == name); }
+		internal void RunInvokes()
+		{
+			foreach (var i in invokes.Where(i => i.at <= Time.time).ToList())
+			{
+				invokes.Remove(i);
+				if (i.rate >= 0) invokes.Add((i.name, i.at + Math.Max(i.rate, 1e-4f), i.rate));
+				Call(i.name);
+			}
+		}
+
+		public static void print(object message) { Debug.Log(message); }
+	}
+}
