@@ -377,6 +377,7 @@ namespace UnityEngine
 				foreach (object e in l) n.Add(CopyValue(e, map, engine));
 				return n;
 			}
+			if (v is AnimationCurve curve) return new AnimationCurve(curve.keys);
 			Type t = v?.GetType();
 			if (!engine && t.IsClass && t.IsSerializable && t != typeof(string) && !(v is Delegate) && t.GetConstructor(Type.EmptyTypes) != null)
 			{
