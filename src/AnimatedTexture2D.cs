@@ -5,6 +5,16 @@ using UnityEngine;
 /// </summary>
 public class AnimatedTexture2D : MonoBehaviour
 {
+	public Texture2D[] frames = new Texture2D[0];
+	public Texture2D texture;
+	public float duration = 1f;
 	public int playDirection = 1;
 	public float Value;
+
+	void Update()
+	{
+		Value = Mathf.Clamp01(Value + playDirection * Time.deltaTime / duration);
+		if (frames.Length > 0)
+			texture = frames[Mathf.RoundToInt(Value * (frames.Length - 1))];
+	}
 }

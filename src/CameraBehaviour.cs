@@ -20,26 +20,33 @@ public abstract class CameraBehaviour
 	public CameraBehaviour(Camera cam, Vector3 startPosition, Quaternion startRotation) : this(cam)
 	{
 		this.startRotation = startRotation;
+		camTrans.position = startPosition;
+		camTrans.rotation = startRotation;
 	}
 
-	public CameraBehaviour(Camera cam, Vector3 startPosition, Vector3 startFocus) : this(cam)
+	public CameraBehaviour(Camera cam, Vector3 startPosition, Vector3 startFocus) : this(cam, startPosition, Quaternion.LookRotation(startFocus - startPosition))
 	{
-		startRotation = Quaternion.LookRotation(startFocus - startPosition);
 	}
 
+	// Wraps by at most one turn, then clamps, as MouseOrbitZoom does.
 	protected float ClampAngle(float angle, float min, float max)
 	{
-		return angle;
+		if (angle < -360)
+			angle += 360;
+		if (angle > 360)
+			angle -= 360;
+		return Mathf.Clamp(angle, min, max);
 	}
 
+	// The mouse axes in degrees, scaled as Unity's stock orbit script scales them: a speed of 250 turns 5 degrees per axis unit.
 	protected float InputX(float speed)
 	{
-		return 0;
+		return Input.GetAxis("Mouse X") * speed * 0.02f;
 	}
 
 	protected float InputY(float speed)
 	{
-		return 0;
+		return Input.GetAxis("Mouse Y") * speed * 0.02f;
 	}
 
 	public abstract Vector3 camTarget();

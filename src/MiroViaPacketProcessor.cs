@@ -558,8 +558,8 @@ internal class MiroViaPacketProcessor : PacketProcessor {
                 // unsigned 32-bit int  ms since start up
                 uint chron = (uint) (reading.chron * 100);
                 // unsigned 32-bit int  in km * 1000 + offset (2147483648)
-                uint posx = (uint) (reading.positionX * 1000 + 2147483648);
-                uint posy = (uint) (reading.positionY * 1000 + 2147483648);
+                uint posx = (uint) (Math.Round(reading.positionX * 1000.0) + 2147483648);
+                uint posy = (uint) (Math.Round(reading.positionY * 1000.0) + 2147483648);
                 // unsigned 16-bit int   meters per second (0 - 65.536) offset by 15 (add 15)
                 ushort speed = (ushort)(two15);
                 // unsigned 16-bit int  degrees (0 - 360)  
@@ -638,8 +638,8 @@ internal class MiroViaPacketProcessor : PacketProcessor {
 
                 int state = reading.state;
                 uint chron = (uint) (reading.chron * 100);
-                uint posx = (uint) (reading.positionX * 1000 + 2147483648);
-                uint posy = (uint) (reading.positionY * 1000 + 2147483648);
+                uint posx = (uint) (Math.Round(reading.positionX * 1000.0) + 2147483648);
+                uint posy = (uint) (Math.Round(reading.positionY * 1000.0) + 2147483648);
                 // This writer uses the V1 mark layout with no version byte. The heading is written
                 // as 0 when it is negative.
                 ushort theta = reading.theta < 0 ? (ushort)0 : (ushort) (reading.theta * 100);
@@ -688,8 +688,8 @@ internal class MiroViaPacketProcessor : PacketProcessor {
 
                 ushort state = (ushort) reading.state;
                 uint chron = (uint) (reading.chron * 100);
-                uint posx = (uint) (reading.positionX * 1000 + 2147483648);
-                uint posy = (uint) (reading.positionY * 1000 + 2147483648);
+                uint posx = (uint) (Math.Round(reading.positionX * 1000.0) + 2147483648);
+                uint posy = (uint) (Math.Round(reading.positionY * 1000.0) + 2147483648);
                 // Negative headings, including the -1 "no heading" value, are written as 0.
                 ushort theta = reading.theta < 0 ? (ushort)0 : (ushort) (reading.theta * 100);
 
@@ -773,8 +773,8 @@ internal class MiroViaPacketProcessor : PacketProcessor {
 
             foreach(Vector3 pt in bound.Points) {
                 // Boundary z is written in the y slot, matching the reader's mapping back to z.
-                uint x = (uint) (pt.x * 1000 + 2147483648);
-                uint z = (uint) (pt.z * 1000 + 2147483648);
+                uint x = (uint) (Math.Round(pt.x * 1000.0) + 2147483648);
+                uint z = (uint) (Math.Round(pt.z * 1000.0) + 2147483648);
 
                 bg.AddBytes(boundary_packet, x);
                 bg.AddBytes(boundary_packet, z);

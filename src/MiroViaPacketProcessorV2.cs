@@ -582,8 +582,8 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
 							
                     List<byte> Bytes = new List<byte>();
                     UInt32 chron = (UInt32)(posRotTime.chron * 100);
-                    UInt32 xpos = (UInt32)(posRotTime.positionX * 1000f + two31);
-                    UInt32 ypos = (UInt32)(posRotTime.positionY * 1000f + two31);
+                    UInt32 xpos = (UInt32)(Math.Round(posRotTime.positionX * 1000.0) + two31);
+                    UInt32 ypos = (UInt32)(Math.Round(posRotTime.positionY * 1000.0) + two31);
                     UInt16 zpos = (UInt16)(posRotTime.positionZ * 1000f + two15);
                     UInt16 theta = (UInt16)(posRotTime.theta * 100);
                     UInt16 heelAng = (UInt16)((posRotTime.heelAng + 180) * 100);
@@ -676,8 +676,8 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
                 List<byte> Bytes = new List<byte>();
                 UInt16 state = (UInt16)posRotTime.state;
                 UInt32 chron = (UInt32)(posRotTime.chron * 100);
-                UInt32 xpos = (UInt32)(posRotTime.positionX * 1000 + two31);
-                UInt32 ypos = (UInt32)(posRotTime.positionY * 1000 + two31);
+                UInt32 xpos = (UInt32)(Math.Round(posRotTime.positionX * 1000.0) + two31);
+                UInt32 ypos = (UInt32)(Math.Round(posRotTime.positionY * 1000.0) + two31);
                 // Negative headings are written as 0 since the field is unsigned.
                 UInt16 theta = (posRotTime.theta >= 0) ? (UInt16)(posRotTime.theta * 100) : (UInt16) 0u;
 
@@ -718,8 +718,8 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
                 UInt32 timePenalty = (UInt32)(penalty.timePen * 10);
                 byte penaltyNo = (byte)penalty.number;
                 byte penaltyType = (byte)penalty.type;
-                UInt32 dist = (UInt32)(penalty.distance * 10f);
-                UInt32 angle = (UInt16)(penalty.angle * 100);
+                UInt32 dist = (UInt32)(penalty.distance * 1000f);
+                UInt16 angle = (UInt16)(penalty.angle * 100);
 
                 byte[] timePenaltyBytes = BitConverter.GetBytes(timePenalty);
                 Array.Reverse(timePenaltyBytes);
@@ -769,9 +769,9 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
             bg.AddByte(Bytes, nPoints);
             foreach (Vector3 point in change.Points)
             {
-                UInt32 xpos = (UInt32)(point.x * 1000 + two31);
+                UInt32 xpos = (UInt32)(Math.Round(point.x * 1000.0) + two31);
                 // World z is written as the wire y, matching the reader.
-                UInt32 ypos = (UInt32)(point.z * 1000 + two31);
+                UInt32 ypos = (UInt32)(Math.Round(point.z * 1000.0) + two31);
                 bg.AddBytes(Bytes, xpos);
                 bg.AddBytes(Bytes, ypos);
             }

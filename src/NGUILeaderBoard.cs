@@ -34,7 +34,7 @@ public class NGUILeaderBoard : MonoBehaviour {
 	public UILabel raceTimeLabel;
 
 	public UITexture legendTitle;
-	private bool displayTimes=true;
+	private bool displayTimes=true, lastAutoDisplayTimes=true;
 
 	public UICheckbox timesCheckbox;
 
@@ -141,6 +141,8 @@ public class NGUILeaderBoard : MonoBehaviour {
 				bRequestPopulate=true;
 			}
 
+			bool userDisplayTimes = bDisplayTimes;
+
 			// When every boat is on the same leg, distance gaps are forced on and the checkbox is
 			// hidden.
 			if(race.allBoatsSameLeg())
@@ -164,6 +166,9 @@ public class NGUILeaderBoard : MonoBehaviour {
 			{
 				bDisplayTimes=false;
 			}
+
+			// The toggle's choice holds until the automatic choice changes.
+			if(bDisplayTimes == lastAutoDisplayTimes && !race.allBoatsSameLeg()) bDisplayTimes = userDisplayTimes; else lastAutoDisplayTimes = bDisplayTimes;
 
 			if(ourGrid.gameObject.transform.childCount<race.Yachts.Count || bRequestPopulate)
 			{
@@ -200,41 +205,41 @@ public class NGUILeaderBoard : MonoBehaviour {
 				race.SpeedTrialClockVisible=false;
 				bool zeroOrderFlag=false;
 
-				float firstDist= race.Yachts[0].contr.currentLegDistToMark;
+				float firstDist= sortedList[0].contr.currentLegDistToMark;
 
-				for(int j=0;j<race.Yachts.Count;j++)
+				for(int j=0;j<sortedList.Length;j++)
 				{
 
 					// If Has a timer
-					if(race.Yachts[j].contr.HasSpeedTrialTime)
+					if(sortedList[j].contr.HasSpeedTrialTime)
 					{
-						// The gap is measured against Yachts[0]. A boat 450 m from the mark behind
-						// one at 300 m shows +150m.
-						string displayBox = "+"+(Mathf.Round(race.Yachts[j].contr.currentLegDistToMark - firstDist))+"m";
+						// The gap is measured against the first boat in that order. A boat 450 m from the
+						// mark behind one at 300 m shows +150m.
+						string displayBox = "+"+(Mathf.Round(sortedList[j].contr.currentLegDistToMark - firstDist))+"m";
 
-						if(race.Yachts[j].contr.ourLegendEntry == null)
+						if(sortedList[j].contr.ourLegendEntry == null)
 						{
 							bRequestPopulate =true;
 						}
 						else
 						{
 							// If changed then Only then should we reposition
-							if(j+1 != race.Yachts[j].contr.ourLegendEntry.placing)
+							if(j+1 != sortedList[j].contr.ourLegendEntry.placing)
 							{
 								ourGrid.repositionNow = true;
 							}
 							
 
-							race.Yachts[j].contr.ourLegendEntry.setvalues(j+1,
-                            	                race.Yachts[j].contr.teamName,
-                                    	        race.Yachts[j].contr.legendHover,
+							sortedList[j].contr.ourLegendEntry.setvalues(j+1,
+                            	                sortedList[j].contr.teamName,
+                                    	        sortedList[j].contr.legendHover,
                                         	    displayBox,
-												race.Yachts[j].contr.colour,1f, 
-                                            	race.Yachts[j]);
+												sortedList[j].contr.colour,1f, 
+                                            	sortedList[j]);
 						
 						}
                             	                
-						zeroOrderFlag = (race.Yachts[j].contr.getCurrentLeg() == race.currentLeg);
+						zeroOrderFlag = (sortedList[j].contr.getCurrentLeg() == race.currentLeg);
 					}	
 				}
 			}
@@ -325,14 +330,14 @@ public class NGUILeaderBoard : MonoBehaviour {
 									        displayBox=string.Empty;
 				                        }
 
-					if(race.Yachts[j].contr.ourLegendEntry == null)
+					if(sortedList[j].contr.ourLegendEntry == null)
 					{
 						bRequestPopulate =true;
 					}
 					else
 					{
 						// If changed then Only then should we reposition
-						if(j+1 != race.Yachts[j].contr.ourLegendEntry.placing)
+						if(j+1 != sortedList[j].contr.ourLegendEntry.placing)
 						{
 							ourGrid.repositionNow = true;
 						}

@@ -27,9 +27,8 @@ public class NGUI_BoatLabelSystem : NGUI_Base
 	{
 		if ( stateLink && stateLink.getActiveYachtRace() )
 		{
-			// Any race ID other than the last seen one triggers populateBoatLabels, which rebuilds
-			// only when the yacht count differs.
-			if ( currentRaceID != stateLink.getActiveYachtRace().ID )
+			// A new race, or a yacht count other than the labels', rebuilds the labels.
+			if ( currentRaceID != stateLink.getActiveYachtRace().ID || boatLabels.Length != stateLink.getActiveYachtRace().Yachts.Count )
 			{
 				populateBoatLabels();
 
@@ -109,11 +108,10 @@ public class NGUI_BoatLabelSystem : NGUI_Base
 	{
 		YachtRace yachtRace = stateLink.getActiveYachtRace();
 
-		// Labels are rebuilt only when the count changes; a new race with the same number of
-		// yachts keeps the old labels.
-		if ( boatLabels == null || boatLabels.Length != stateLink.getActiveYachtRace().Yachts.Count )
+		if ( boatLabels == null || boatLabels.Length != stateLink.getActiveYachtRace().Yachts.Count || currentRaceID != yachtRace.ID )
 		{
 			// must be a new race
+			currentRaceID = yachtRace.ID;
 			
 			foreach ( Transform child in this.gameObject.transform)
 			{

@@ -225,18 +225,6 @@ public class NGUI_MainMenuHandler : MonoBehaviour
 				setLoadingComments("NO CONNECTION");
 				loadingButton.color = Color.red;
 			}
-			else if ( ServerData.Instance.connected && ServerData.Instance.heartBeat )
-			{
-				setLoadingComments("CONNECTED - OPEN CHANNEL");
-				loadingButton.color = Color.magenta;
-				
-			} 
-			else if ( ServerData.Instance.connected && !ServerData.Instance.heartBeat )
-			{
-				setLoadingComments("CONNECTED - WAITING FOR DATA");
-				loadingButton.color = Color.yellow;
-				
-			} 
 			else if ( ServerData.Instance.connected && ServerData.Instance.heartBeat && !ServerData.Instance.firstBoat )
 			{
 				setLoadingComments("CONNECTED - WAITING FOR RACE DATA");
@@ -247,6 +235,18 @@ public class NGUI_MainMenuHandler : MonoBehaviour
 			{
 				setLoadingComments("CONNECTED - RECEIVING RACE DATA");
 				loadingButton.color = Color.green;
+				
+			} 
+			else if ( ServerData.Instance.connected && ServerData.Instance.heartBeat )
+			{
+				setLoadingComments("CONNECTED - OPEN CHANNEL");
+				loadingButton.color = Color.magenta;
+				
+			} 
+			else if ( ServerData.Instance.connected && !ServerData.Instance.heartBeat )
+			{
+				setLoadingComments("CONNECTED - WAITING FOR DATA");
+				loadingButton.color = Color.yellow;
 				
 			} // end server checking
 

@@ -128,7 +128,7 @@ public class NGUI_TimeControl : NGUI_Base {
 
 	/// <summary>
 	/// Steps up one table entry, capped at the last index. From -3 the next step is -2, giving
-	/// scale -4, so it walks back through the rewind speeds toward zero.
+	/// rewind scale 4, so it walks back through the rewind speeds toward zero.
 	/// </summary>
 	protected void setFastForward() {
 		currentTimeStep ++;
@@ -139,7 +139,7 @@ public class NGUI_TimeControl : NGUI_Base {
 		if(currentTimeStep > 0) {
 			StateController.Instance.getActiveYachtRace().RaceTimeLink.raceTimeScale = timeSteps[currentTimeStep];
 		} else {
-			StateController.Instance.getActiveYachtRace().RaceTimeLink.raceTimeScale = -timeSteps[Mathf.Abs(currentTimeStep)];
+			StateController.Instance.getActiveYachtRace().RaceTimeLink.raceTimeScale = timeSteps[Mathf.Abs(currentTimeStep)];
 		}
 		// Step 1 counts as PLAY, and every step below 1, including 0, counts as FBWD.
 		if(currentTimeStep == 1) {

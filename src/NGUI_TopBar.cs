@@ -25,9 +25,9 @@ public class NGUI_TopBar : NGUI_Base {
 		
 	}
 	private void menuReturn() {
-		if(UI_MainMenuHandler.Instance != null) {
-			UI_MainMenuHandler.Instance.mainMenuState = true;
-			UI_MainMenuHandler.Instance.setMenuButtons = true;
+		if(NGUI_MainMenuHandler.Instance != null) {
+			NGUI_MainMenuHandler.Instance.mainMenuState = true;
+			NGUI_MainMenuHandler.Instance.setMenuButtons = true;
 		}
 	}
 	void toggleTerrain(){

@@ -156,6 +156,7 @@ public class NativeToUnityCalls : MonoBehaviour {
 
         if(stateLink)
         {
+            OBJCPlugin.SendNotificationFromViewer("OK;AddAudioStream " + id);
         }
         else
         {

@@ -101,15 +101,15 @@ public class OnGUIDisplaySolvetro : OnGUIDisplayObject {
 		} else {
 			GUI.DrawTexture(new Rect		(listOffset[0]		-backingBorder	-(lineMargin/2f), Screen.height-listOffset[1]	-(((boatNames.Length)*lineHeight)/2)			-backingBorder, 
 		                 	              		 				backingBorder*2+(lineLength*2),		  (backingBorder*2)+((boatNames.Length*lineHeight)/2))	,		backingTexture);
+			// rows per column, rounded up so that one record or an odd count stays in two columns
+			int half = (boatRecords.Count+1)/2;
 			for(int i=0; i<boatRecords.Count; i++) {
-				// Count/2 is integer division. With a single record it is 0, so the modulo and
-				// division fail. With an odd count the extra row starts a third column.
-				float adjustedIDX = (boatRecords.Count/2) - (i%(boatRecords.Count/2));
-				GUI.DrawTexture(new Rect		(listOffset[0] + (Mathf.FloorToInt(i/(boatRecords.Count/2))*lineLength),Screen.height-listOffset[1] -(  adjustedIDX*lineHeight), 
+				float adjustedIDX = half - (i%half);
+				GUI.DrawTexture(new Rect		(listOffset[0] + (Mathf.FloorToInt(i/half)*lineLength),Screen.height-listOffset[1] -(  adjustedIDX*lineHeight), 
 				                               						lineLength-lineMargin,			    lineHeight)				,		rowTexture);
-				GUI.Label(new Rect				(listOffset[0] + (Mathf.FloorToInt(i/(boatRecords.Count/2))*lineLength),Screen.height-listOffset[1] -(  adjustedIDX*lineHeight), 
+				GUI.Label(new Rect				(listOffset[0] + (Mathf.FloorToInt(i/half)*lineLength),Screen.height-listOffset[1] -(  adjustedIDX*lineHeight), 
 				                               						lineLength-lineMargin,				lineHeight)				,		(""+(i+1))+": "+boatNames[i],titles);
-				GUI.Label(new Rect				(listOffset[0] + (Mathf.FloorToInt(i/(boatRecords.Count/2))*lineLength),Screen.height-listOffset[1] -(  adjustedIDX*lineHeight), 
+				GUI.Label(new Rect				(listOffset[0] + (Mathf.FloorToInt(i/half)*lineLength),Screen.height-listOffset[1] -(  adjustedIDX*lineHeight), 
 				                               						lineLength-lineMargin,				lineHeight)				,		boatScores[i]+"  ",scores);
 			}
 		}

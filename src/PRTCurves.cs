@@ -181,7 +181,7 @@ public class PRTCurves {
         int indexVal = Mathf.FloorToInt(indexCurve.Evaluate(time));
         float refA = timeIndex.Evaluate(indexVal);
         float refB = timeIndex.Evaluate(indexVal + 1);
-        float t = (time - refA) / (refB - refA);
+        float t = refB > refA ? (time - refA) / (refB - refA) : 1f;
 
         return Mathf.LerpAngle(rotation.Evaluate(refA), rotation.Evaluate(refB), t);
     }

@@ -49,7 +49,7 @@ public class SailBlend_U5Jib : SailBlend_Base {
         else
         {
             if (bIsLeft) morphRenderer.SetBlendShapeWeight(0,upFactor*morphRange[0]*100);
-                else morphRenderer.SetBlendShapeWeight(0,morphRange[1] + (1-upFactor*(1-morphRange[1]))*100);
+                else morphRenderer.SetBlendShapeWeight(0,(morphRange[1] + (1-upFactor)*(1-morphRange[1]))*100);
         }
 
     }

@@ -33,9 +33,8 @@ public class ScreenRecord : MonoBehaviour {
 		private void OnPostRender () {
 
 				// Fixes game time at 20 steps per second, so recorded frames advance evenly
-				// however slow the capture is. This is set on every render, whether or not record
-				// is on.
-				Time.captureFramerate = 20;
+				// however slow the capture is. Without record, game time follows real time again.
+				Time.captureFramerate = record ? 20 : 0;
 
 				if (record) {
 						if (Application.platform == RuntimePlatform.WindowsPlayer || 

@@ -229,7 +229,7 @@ public class TextureController : MonoBehaviour {
         if (terrainLoader != null) { 
             if (!terrainLoader.bIsDone) {
                 Debug.Log("Waiting on terrain loader to finish");
-                yield return null;
+                while (!terrainLoader.bIsDone) yield return null;
             }
 
             if (terrainLoader != null) {
@@ -589,7 +589,7 @@ public class TextureController : MonoBehaviour {
             Destroy(StateController.Instance.terrainLink);
         }
    
-        while (StateController.Instance == null && StartupConfig.Instance == null) {
+        while (StateController.Instance == null || StartupConfig.Instance == null) {
             yield return null;
         }
 
@@ -599,9 +599,7 @@ public class TextureController : MonoBehaviour {
 
         // ok make sure coords loaded first
         if (!bHasCoords) {
-            // Coords are started but not awaited, so terrainPos and terrainRot may still hold
-            // earlier values when the terrain is placed.
-            StartCoroutine(getCoordsFile());
+            yield return StartCoroutine(getCoordsFile());
         }
 
         returning = true;
@@ -658,8 +656,7 @@ public class TextureController : MonoBehaviour {
             
 
             venueTerrain = StateController.Instance.terrainLink;
-            if (StateController.Instance.terrainLink && StateController.Instance.terrainLink.GetComponent<ActivateDeactivate>() == null) {
-                StateController.Instance.terrainLink.AddComponent<ActivateDeactivate>();
+            if (StateController.Instance.terrainLink) {
 
                 if (!StateController.Instance.setTerrainActive) {
                     StateController.Instance.terrainActive.setOff ();
@@ -675,8 +672,7 @@ public class TextureController : MonoBehaviour {
             
 
             venueTerrain = StateController.Instance.terrainLink;
-            if (StateController.Instance.terrainLink && StateController.Instance.terrainLink.GetComponent<ActivateDeactivate>() == null) {
-                StateController.Instance.terrainLink.AddComponent<ActivateDeactivate>();
+            if (StateController.Instance.terrainLink) {
 
                 if (!StateController.Instance.setTerrainActive) {
                     StateController.Instance.terrainActive.setOff();
@@ -695,8 +691,7 @@ public class TextureController : MonoBehaviour {
             yield return null;
 
 
-            if (StateController.Instance.terrainLink && StateController.Instance.terrainLink.GetComponent<ActivateDeactivate>() == null) {
-                StateController.Instance.terrainLink.AddComponent<ActivateDeactivate>();
+            if (StateController.Instance.terrainLink) {
 
                 if (!StateController.Instance.setTerrainActive) {
                     StateController.Instance.terrainActive.setOff();

@@ -137,16 +137,16 @@ public class TimeController:MonoBehaviour
 	public void setMark(int i, float tm)
 	{
 		// Only an earlier time replaces a stored mark, as the name says.
-		markTimes.setMarkIfLT(StateController.Instance.getActiveYachtRace().numLegs(), i, tm);
+		markTimes.setMarkIfLT(GetComponent<YachtRace>().numLegs(), i, tm);
 	}
 	
 	
 	public float getFinishTime()
 	{
 		// The finish is the mark at index numLegs. float.MaxValue means it has not been reached.
-		if(markTimes.marks.Length > StateController.Instance.getActiveYachtRace().numLegs())
+		if(markTimes.marks.Length > GetComponent<YachtRace>().numLegs())
 		{
-			return markTimes.getMark(StateController.Instance.getActiveYachtRace().numLegs());
+			return markTimes.getMark(GetComponent<YachtRace>().numLegs());
 		}
 		return float.MaxValue;
 	}
@@ -184,7 +184,7 @@ public class TimeController:MonoBehaviour
     public void toTime(float tm)
     {
         // self clamp. Don't need to check other bounds as raceStartTime is guaranteed to be lower than the rest.
-        if (tm < maxTime)
+        if (tm + raceStartTime < maxTime)
         {
             // tm is an offset from raceStartTime. keepUp is cleared even when the jump is skipped.
             setRaceTime(tm + raceStartTime);

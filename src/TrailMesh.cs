@@ -231,8 +231,8 @@ public class TrailMesh : MonoBehaviour
 		// The direction only moves one step per call, capped at ±1. After running forward (+1),
 		// one backward point gives 0, which rewrites the current slot instead of advancing.
 		trailDirection = (int)Mathf.Clamp(trailDirection + direction, -1, 1); // -1 > 1
-		// Wraps over trailNumPoints - 1, so the index stays in 0..trailNumPoints-2.
-		trailPoint0Idx = (int)Mathf.RoundToInt(Mathf.Repeat(trailPoint0Idx + trailDirection, trailNumPoints - 1));
+		// Wraps over trailNumPoints, so the index stays in 0..trailNumPoints-1.
+		trailPoint0Idx = (int)Mathf.RoundToInt(Mathf.Repeat(trailPoint0Idx + trailDirection, trailNumPoints));
 		
 		UpdateTrailPointVerts(position, trailPoint0Idx, visible, bUpdate);
 		// Adds a quarter slot. For example, with 150 points, slot 30 going forward gives 30/150 +

@@ -287,12 +287,12 @@ public class TrailMeshLine : MonoBehaviour {
                 nextPoint2 = Mathf.RoundToInt(Mathf.Repeat(trailPoint + 2, trailNumPoints)) * 3;
             }
         }
-        // On the first sample every vertex in the front half of the buffer is collapsed onto pos.
+        // On the first sample every vertex of the buffer is collapsed onto pos.
         // Without this, the unused slots would stretch triangles back to the origin.
         if (bFirstPoint)
         {
 
-            for (int i = 0; i < trailNumPoints * 3; i++)
+            for (int i = 0; i < trailPointVertCount; i++)
             {
                 verts[i] = pos;
             }

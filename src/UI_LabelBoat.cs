@@ -146,7 +146,8 @@ public class UI_LabelBoat : UI_Label
 	{
 		if (ourYacht.flagIcon != null)
 		{
-			flagImage.overrideSprite = Sprite.Create(ourYacht.flagIcon, new Rect(0, 0, ourYacht.flagIcon.width, ourYacht.flagIcon.height), Vector2.one * 0.5f);
+			if (flagRend)
+				flagRend.material.SetTexture("_MainTex", ourYacht.flagIcon);
 			yield break;
 		}
 		

@@ -125,9 +125,9 @@ public class UI_LabelHandler : MonoBehaviour
 
             ourLabel.setTarget(y.contr.mastTip);
 
-            ourLabel.setupLabel(y.contr.teamLabel, string.Empty, y.contr.colour, y.contr.Flag, y.contr.flagIcon);
-
             ((UI_LabelBoat)ourLabel).setController(y.contr);
+
+            ourLabel.setupLabel(y.contr.teamLabel, string.Empty, y.contr.colour, y.contr.Flag, y.contr.flagIcon);
         }
     }
 }

@@ -36,7 +36,7 @@ public class UI_LeaderBoard : MonoBehaviour {
 	protected bool							bRequestPopulate = false;
 	protected bool 							repositionNow = false;
 
-	private bool 							displayTimes = true;
+	private bool 							displayTimes = true, lastAutoDisplayTimes = true;
 	public int 								nameTrimLength = 14;
 	
 	private int 							raceID = -1;
@@ -189,6 +189,8 @@ public class UI_LeaderBoard : MonoBehaviour {
 				
 			}
 
+			bool userDisplayTimes = bDisplayTimes;
+
 			// When every boat is on the same leg, distance gaps are always used and the toggle is
 			// hidden.
 			if (race.allBoatsSameLeg()){
@@ -225,6 +227,8 @@ public class UI_LeaderBoard : MonoBehaviour {
 				
 			}
 
+			// The toggle's choice holds until the automatic choice changes.
+			if (bDisplayTimes == lastAutoDisplayTimes && !race.allBoatsSameLeg()) bDisplayTimes = userDisplayTimes; else lastAutoDisplayTimes = bDisplayTimes;
 			
 			// Entries are created only for boats without one, so a repopulate never duplicates an
 			// entry for a boat that still has one.

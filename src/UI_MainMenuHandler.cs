@@ -149,8 +149,7 @@ public class UI_MainMenuHandler : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// If another instance exists this component is destroyed, yet the static still ends up
-	/// pointing at it, because the assignment below still runs.
+	/// If another instance exists this component is destroyed and the first stays the instance.
 	/// </summary>
 	public void SetMenu()
 	{
@@ -158,6 +157,7 @@ public class UI_MainMenuHandler : MonoBehaviour
         {
             Debug.LogError("Duplicate attempt to create NGUI_MainMenuHandler");
             Destroy(this);
+            return;
         }
 
         instance = this;
@@ -216,8 +216,6 @@ public class UI_MainMenuHandler : MonoBehaviour
 		
 		else if(ServerData.Instance != null)
 		{
-			// Checks run in order and the first match wins, so the two later branches never run:
-			// any connected state already matches the heartbeat or no-heartbeat test above.
 			if(!ServerData.Instance.connected)
 			{
 				setLoadingComments("NO CONNECTION");
@@ -226,6 +224,21 @@ public class UI_MainMenuHandler : MonoBehaviour
 				}
 			}		
 			
+			else if(ServerData.Instance.connected && ServerData.Instance.heartBeat 
+				&& !ServerData.Instance.firstBoat)
+			{
+				setLoadingComments("CONNECTED - WAITING FOR RACE DATA");
+				if(loadingButton){					
+					loadingButton.set_Yellow();
+				}
+			}
+			else if(ServerData.Instance.connected && ServerData.Instance.firstBoat)
+			{			
+				setLoadingComments("CONNECTED - RECEIVING RACE DATA");
+				if(loadingButton){					
+					loadingButton.set_Green();
+				}
+			}
 			else if(ServerData.Instance.connected && ServerData.Instance.heartBeat)
 			{
 				
@@ -240,21 +253,6 @@ public class UI_MainMenuHandler : MonoBehaviour
 				setLoadingComments("CONNECTED - WAITING FOR DATA");
 				if(loadingButton){
 					loadingButton.set_Yellow();
-				}
-			}	
-			else if(ServerData.Instance.connected && ServerData.Instance.heartBeat 
-				&& !ServerData.Instance.firstBoat)
-			{
-				setLoadingComments("CONNECTED - WAITING FOR RACE DATA");
-				if(loadingButton){					
-					loadingButton.set_Yellow();
-				}
-			}
-			else if(ServerData.Instance.connected && ServerData.Instance.firstBoat)
-			{			
-				setLoadingComments("CONNECTED - RECEIVING RACE DATA");
-				if(loadingButton){					
-					loadingButton.set_Green();
 				}
 			}
 			

@@ -61,9 +61,10 @@ public class UI_SettingsMenu : MonoBehaviour
 		}
 
 		{
-			// Fog is read but never applied at start; setFogState is not called here.
 			int fogState = PlayerPrefs.GetInt("fog");
 			bFogOn = fogState == 0 ? true : false;
+			RenderSettings.fog = bFogOn;
+			setFogState(fogState);
 		}
 		
 		{
@@ -158,6 +159,7 @@ public class UI_SettingsMenu : MonoBehaviour
 	public void setWaterDetail(float thisLevel)
 	{
 		cubeWaterDriver.Instance.setShaderLevel((int)thisLevel);
+		PlayerPrefs.SetInt("water", (int)thisLevel);
 	}
 	
 	/// <summary>

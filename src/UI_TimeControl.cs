@@ -146,7 +146,7 @@ public class UI_TimeControl : MonoBehaviour {
 		if(currentTimeStep > (timeSteps.Length -1)) currentTimeStep = (timeSteps.Length -1);
 
 		if(currentTimeStep>0) StateController.Instance.getActiveYachtRace().RaceTimeLink.raceTimeScale = timeSteps[currentTimeStep];
-		else StateController.Instance.getActiveYachtRace().RaceTimeLink.raceTimeScale = -timeSteps[Mathf.Abs(currentTimeStep)];
+		else StateController.Instance.getActiveYachtRace().RaceTimeLink.raceTimeScale = timeSteps[Mathf.Abs(currentTimeStep)];
 
 		// Step 1 counts as normal play, steps above 1 as fast forward, and 0 or below as rewind.
 		if(currentTimeStep == 1 ) currentPlayBackMode = ePlayBackMode.PLAY;

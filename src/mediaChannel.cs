@@ -5,5 +5,8 @@ using UnityEngine;
 /// </summary>
 public class mediaChannel
 {
+	public int channel;
+	public int boat;
+	public bool bCommentary;
 	public GameObject attachedButton;
 }

@@ -70,6 +70,18 @@ public class UIButton : MonoBehaviour
 	public bool isEnabled { get { return mEnabled; } set { mEnabled = value; } }
 }
 
+// The scene's wiring of a button: a click calls functionName on target (this object if none is set).
+public class UIButtonMessage : MonoBehaviour
+{
+	public GameObject target;
+	public string functionName;
+
+	void OnClick()
+	{
+		if (enabled) (target != null ? target : gameObject).SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
+	}
+}
+
 // Clicking toggles it; any change of isChecked calls functionName(bool) on eventReceiver.
 public class UICheckbox : MonoBehaviour
 {

@@ -36,12 +36,12 @@ namespace UnityEngine.UI
 	// listeners added by script.
 	public class Button : Selectable
 	{
-		[NonSerialized] public UnityEvent onClick = new UnityEvent();
+		public UnityEvent onClick = new UnityEvent();
 	}
 
 	public class Toggle : Selectable
 	{
-		[NonSerialized] public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
+		public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
 		bool on;
 		ToggleGroup grp;
 
@@ -92,7 +92,7 @@ namespace UnityEngine.UI
 	{
 		public float minValue, maxValue = 1f;
 		public bool wholeNumbers;
-		[NonSerialized] public UnityEvent<float> onValueChanged = new UnityEvent<float>();
+		public UnityEvent<float> onValueChanged = new UnityEvent<float>();
 		float val;
 
 		public float value

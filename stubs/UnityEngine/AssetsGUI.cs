@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): immediate-mode GUI, GL and other drawing-only types. Not Unity's
-// code; only the members the viewer's scripts call. Nothing is drawn; GUI.Button never reports a click.
+// code; only the members the viewer's scripts call. Nothing is drawn; GUI.Button reports the host's click
+// (Host.ClickGUI) to the next button drawn with that text.
 namespace UnityEngine
 {
 	public class GUIStyle { }
@@ -11,7 +12,14 @@ namespace UnityEngine
 	{
 		public static Color color = Color.white;
 
-		public static bool Button(Rect position, string text) { return false; }
+		internal static string clicked;
+
+		public static bool Button(Rect position, string text)
+		{
+			if (text != clicked) return false;
+			clicked = null;
+			return true;
+		}
 		public static void Label(Rect position, string text, GUIStyle style) { }
 		public static void DrawTexture(Rect position, Texture image) { }
 	}

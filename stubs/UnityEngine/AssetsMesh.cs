@@ -144,6 +144,7 @@ namespace UnityEngine
 
 	public class Shader : Object
 	{
+		public int maximumLOD = -1;
 		internal static readonly HashSet<string> missing = new HashSet<string>();
 		static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
 
@@ -175,6 +176,9 @@ namespace UnityEngine
 		public void SetFloat(string prop, float v) { floats[prop] = v; }
 		public float GetFloat(string prop) { return floats.TryGetValue(prop, out float v) ? v : 0f; }
 		public void SetColor(string prop, Color v) { colorValues[prop] = v; }
+		// As in Unity, vectors and colours share one property store.
+		public void SetVector(string prop, Vector4 v) { colorValues[prop] = new Color(v.x, v.y, v.z, v.w); }
+		public Vector4 GetVector(string prop) { Color c = GetColor(prop); return new Vector4(c.r, c.g, c.b, c.a); }
 		public Color GetColor(string prop) { return colorValues.TryGetValue(prop, out Color v) ? v : default(Color); }
 		public void SetTexture(string prop, Texture v) { textures[prop] = v; }
 		public Texture GetTexture(string prop) { return textures.TryGetValue(prop, out Texture v) ? v : null; }

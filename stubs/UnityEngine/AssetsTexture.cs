@@ -49,6 +49,22 @@ namespace UnityEngine
 			return new Color(rgba[i] / 255f, rgba[i + 1] / 255f, rgba[i + 2] / 255f, rgba[i + 3] / 255f);
 		}
 
+		// Rows from the bottom, as GetPixel reads them.
+		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+		{
+			byte[] p = (byte[])rgba.Clone();
+			for (int i = 0; i < blockWidth * blockHeight; i++)
+			{
+				Color c = colors[i];
+				int o = ((y + i / blockWidth) * w + x + i % blockWidth) * 4;
+				p[o] = (byte)Math.Round(Math.Clamp(c.r, 0f, 1f) * 255);
+				p[o + 1] = (byte)Math.Round(Math.Clamp(c.g, 0f, 1f) * 255);
+				p[o + 2] = (byte)Math.Round(Math.Clamp(c.b, 0f, 1f) * 255);
+				p[o + 3] = (byte)Math.Round(Math.Clamp(c.a, 0f, 1f) * 255);
+			}
+			rgba = p;
+		}
+
 		// On data that is not PNG or JPEG, Unity leaves an 8x8 placeholder and returns false.
 		public bool LoadImage(byte[] data)
 		{

@@ -23,7 +23,8 @@ namespace UnityEngine
 		internal bool done, endOfFrame;
 		internal Func<bool> ready;
 
-		// Runs the routine to its next yield and records what it waits for.
+		// Runs the routine to its next yield and records what it waits for. As in Unity, an exception
+		// is logged and ends only this coroutine.
 		internal void Advance()
 		{
 			while (!done)
@@ -31,7 +32,15 @@ namespace UnityEngine
 				ready = null;
 				endOfFrame = false;
 				IEnumerator top = stack.Peek();
-				if (!top.MoveNext())
+				bool more;
+				try { more = top.MoveNext(); }
+				catch (Exception ex)
+				{
+					Debug.LogException(ex);
+					done = true;
+					return;
+				}
+				if (!more)
 				{
 					stack.Pop();
 					if (stack.Count == 0) done = true;

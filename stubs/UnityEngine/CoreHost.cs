@@ -92,7 +92,7 @@ namespace UnityEngine
 
 		public static GameObject[] RootObjects() { return objects.Where(g => g.transform.parent == null).ToArray(); }
 
-		// One frame of the player loop: Start, Update, coroutines, Invoke, LateUpdate, OnGUI, end of frame, Destroy.
+		// One frame of the player loop: Start, Update, coroutines, Invoke, LateUpdate, OnPostRender (cameras), OnGUI, end of frame, Destroy.
 		public static void Step(int frames = 1)
 		{
 			for (int f = 0; f < frames; f++)
@@ -100,11 +100,12 @@ namespace UnityEngine
 				BeginFrame();
 				foreach (MonoBehaviour mb in Live())
 					if (!mb.started) { mb.started = true; mb.Call("Start"); }
-				foreach (MonoBehaviour mb in Live()) if (mb.started) mb.Call("Update");
+				foreach (MonoBehaviour mb in Live()) if (mb.started && IsLive(mb)) mb.Call("Update");
 				foreach (Coroutine c in routines.ToList())
 					if (!c.done && !c.endOfFrame && (c.ready == null || c.ready())) c.Advance();
 				foreach (MonoBehaviour mb in Live()) mb.RunInvokes();
-				foreach (MonoBehaviour mb in Live()) if (mb.started) mb.Call("LateUpdate");
+				foreach (MonoBehaviour mb in Live()) if (mb.started && IsLive(mb)) mb.Call("LateUpdate");
+				foreach (MonoBehaviour mb in Live()) if (mb.started && mb.GetComponent<Camera>() is Camera cam && cam.enabled) mb.Call("OnPostRender");
 				foreach (MonoBehaviour mb in Live()) if (mb.started) mb.Call("OnGUI");
 				foreach (Coroutine c in routines.ToList()) if (!c.done && c.endOfFrame) c.Advance();
 				routines.RemoveAll(c => c.done || !c.owner);
@@ -116,7 +117,8 @@ namespace UnityEngine
 				behaviours.RemoveAll(b => !b);
 			}
 		}
-		static List<MonoBehaviour> Live() { return behaviours.Where(b => b && b.enabled && b.gameObject.activeInHierarchy).ToList(); }
+		static bool IsLive(MonoBehaviour b) { return b && b.enabled && b.gameObject.activeInHierarchy; }
+		static List<MonoBehaviour> Live() { return behaviours.Where(IsLive).ToList(); }
 
 		static void BeginFrame()
 		{
@@ -150,7 +152,19 @@ namespace UnityEngine
 		public static void MoveMouse(float dx, float dy) { pendingMove += new Vector2(dx, dy); }
 		public static void SetMousePosition(Vector3 p) { Input.mousePos = p; }
 		public static void Scroll(float value) { pendingScroll += value; }
-		public static void SetTouches(params Touch[] touches) { Input.touchList = touches; }
+		public static void ClickGUI(string buttonText) { GUI.clicked = buttonText; }
+		// As Unity's Input.simulateMouseWithTouches: touch i holds mouse button i, and the first touch moves the mouse.
+		public static void SetTouches(params Touch[] touches)
+		{
+			for (int b = 0; b < 3; b++)
+				if ((touches.Length > b) != (Input.touchList.Length > b)) { if (touches.Length > b) HoldMouse(b); else ReleaseMouse(b); }
+			if (touches.Length > 0)
+			{
+				MoveMouse(touches[0].deltaPosition.x, touches[0].deltaPosition.y);
+				Input.mousePos = touches[0].position - touches[0].deltaPosition;
+			}
+			Input.touchList = touches;
+		}
 		public static void SetLoadedLevel(int level) { Application.loadedLevel = level; }
 		public static void SetScreen(int width, int height) { Screen.width = width; Screen.height = height; }
 		public static void SetPlatform(RuntimePlatform p) { Application.platform = p; }
@@ -164,6 +178,7 @@ namespace UnityEngine
 		{
 			foreach (GameObject g in RootObjects()) Object.DestroyImmediate(g);
 			objects.Clear();
+			Application.quitRequested = false;
 			behaviours.Clear();
 			routines.Clear();
 			pendingDestroy.Clear();

@@ -378,8 +378,9 @@ namespace UnityEngine
 				return n;
 			}
 			if (v is AnimationCurve curve) return new AnimationCurve(curve.keys);
+			if (v is Events.UnityEventBase ev) return ev.Copy(o => o != null && map.TryGetValue(o, out Object m) ? m : o);
 			Type t = v?.GetType();
-			if (!engine && t.IsClass && t.IsSerializable && t != typeof(string) && !(v is Delegate) && t.GetConstructor(Type.EmptyTypes) != null)
+			if (!engine && t != null && t.IsClass && t.IsSerializable && t != typeof(string) && !(v is Delegate) && t.GetConstructor(Type.EmptyTypes) != null)
 			{
 				object n = Activator.CreateInstance(t);
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))

@@ -1,0 +1,251 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// How the boats look: sails, wakes and trails on the start's yacht prefab, fed by a race; combined
+// meshes; frame capture.
+public class LookTests
+{
+	static Material Mat() { return new Material(Shader.Find("Unlit/Texture")); }
+
+	// The engine, a camera 450 m up, the texture bank with the start's yacht prefab, and
+	// the race object as the program makes it (its clock set by the tests).
+	static YachtRace Race()
+	{
+		Host.Reset();
+		new GameObject("Engine") { tag = "Engine" }.AddComponent<StateController>().bTrailsOn = true;
+		new GameObject("Camera", typeof(Camera)) { tag = "MainCamera" }.transform.position = new Vector3(0f, 450f, 0f);
+		TextureController tc = new GameObject(StateController.textureBankTag).AddComponent<TextureController>();
+		tc.packetProcessorType = PacketProcessor.GetPacketProcessorType("MIROVIA2");
+		tc.yachtEntries = new[] { new yachtEntry { teamName = "Red", boatTexture = new Texture2D(2, 2) } };
+		tc.prefab = new GameObject("Yacht");
+		tc.prefab.SetActive(false);
+		tc.prefab.AddComponent<YachtController>();
+		Program.YachtLook(tc.prefab);
+		GameObject go = new GameObject("Race", typeof(YachtRace), typeof(TimeController), typeof(Active));
+		go.GetComponent<TimeController>().enabled = false;
+		go.GetComponent<YachtRace>().texContr = tc;
+		return go.GetComponent<YachtRace>();
+	}
+
+	// One boat of team 1 sailing north at 5 m/s from (1000, 0, 1000), a sample a second; the sail
+	// byte of each second comes from sails(t).
+	static YachtController Boat(YachtRace race, float heading, System.Func<int, byte> sails)
+	{
+		for (int t = 0; t <= 300; t++)
+			race.AddBoatData(0, 64, t, 1000f, 1000f + 5f * t, 0f, heading, 0f, 0f, sails(t), 0, true, false, 5f, 0f, 0f);
+		return race.Yachts[0].contr;
+	}
+
+	static void At(YachtRace race, float t, int frames = 1)
+	{
+		race.RaceTimeLink.raceTime = t;
+		Host.Step(frames);
+	}
+
+	static T Part<T>(YachtController yc, string name) where T : Component
+	{
+		return yc.transform.GetComponentsInChildren<T>(true).First(c => c.name == name);
+	}
+
+	[Fact]
+	public void SailStateByteHoistsAndDropsTheRightSails()
+	{
+		YachtRace race = Race();
+		YachtController yc = Boat(race, 0f, t => (byte)(t < 10 ? 1 : 2));
+		SailBlend_Jib jib = Part<SailBlend_Jib>(yc, "Jib");
+		SailBlend_U5Gennaker genny = Part<SailBlend_U5Gennaker>(yc, "Gennaker");
+		At(race, 5f, 30);
+		Assert.Equal(0f, jib.upFactor);
+		Assert.False(jib.morphRenderer.enabled);
+		Assert.Equal(1f, genny.upFactor);
+		At(race, 15f, 30);
+		Assert.Equal(1f, jib.upFactor);
+		Assert.True(jib.morphRenderer.enabled);
+		Assert.Equal(0f, genny.upFactor);
+		// lowered on the right (angle 180): its down shape in full
+		Assert.Equal(100f, genny.morphRenderer.GetBlendShapeWeight(4), 3);
+		Assert.Same(race.texContr.yachtEntries[0].boatTexture, jib.GetComponent<Renderer>().material.mainTexture);
+	}
+
+	[Fact]
+	public void WindAngleGivesTheBlendWeight()
+	{
+		YachtRace race = Race();
+		race.AddWindData(10f, 0f, 0, 0f, 0f);
+		YachtController yc = Boat(race, 22.5f, t => 2);
+		At(race, 5f, 150);
+		SailBlend_Mainsail main = Part<SailBlend_Mainsail>(yc, "Mainsail");
+		Assert.Equal(202.5f, main.locAngle, 3);
+		// (202.5 - 180) / 90 + 0.5
+		Assert.Equal(75f, main.morphRenderer.GetBlendShapeWeight(0), 2);
+	}
+
+	[Fact]
+	public void WakeVerticesFollowTheCentrePoints()
+	{
+		YachtRace race = Race();
+		YachtController yc = Boat(race, 0f, t => 2);
+		At(race, 30f, 2);
+		Wake wake = Part<Wake>(yc, "Wake");
+		Vector3[] v = wake.GetComponent<MeshFilter>().sharedMesh.vertices;
+		// the track 1 s back, and beside the point between 0.75 s and 1 s back by 0.05 of the length
+		Assert.Equal(new Vector3(1000f, 0f, 1145f), wake.transform.TransformPoint(v[4]));
+		Assert.Equal(new Vector3(1004.25f, 0f, 1145.625f), wake.transform.TransformPoint(v[4 + wake.wakeLength]));
+		WakePhysical wp = Part<WakePhysical>(yc, "WakePhysical");
+		Mesh m = wp.GetComponent<MeshFilter>().sharedMesh;
+		// the middle key of row 4 sits on the track, 0.63 ahead
+		Vector3 mid = wp.transform.TransformPoint(m.vertices[4 * 5 + 2]);
+		Assert.Equal(1145.63f, mid.z, 3);
+		Assert.Equal(1000f, mid.x, 3);
+		// 5 m/s of the speed scale 10, and the camera half way from fadeMin to fadeMax
+		Assert.Equal(0.5f, m.colors[0].a, 3);
+		Assert.Equal(0.5f, wp.ourMat.GetColor("_TintColor").a, 3);
+		Assert.True(wp.rend.enabled);
+		Camera.main.transform.position = new Vector3(0f, 700f, 0f);
+		Host.Step();
+		Assert.False(wp.rend.enabled);
+	}
+
+	[Fact]
+	public void APlayedRaceDrivesTheLookAndWakesRestartAtTheChosenLevel()
+	{
+		Host.Reset();
+		string dir = System.AppContext.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(dir, "example", "data"))) dir = Path.GetDirectoryName(dir);
+		Program.Build(Path.Combine(dir, "example", "data"), false);
+		Host.Step(2);
+		Program.Command("click HUD/Menu/MenuBase/Historical");
+		Program.Command("click HUD/Menu/MenuBase/Races/Plain Regatta");
+		Program.Command("wait 5");
+		YachtController yc = StateController.Instance.getActiveYachtRace().Yachts[0].contr;
+		Assert.Equal(1f, yc.GetComponentInChildren<SailBlend_U5Gennaker>().upFactor);
+		Assert.True(yc.GetComponentInChildren<TrailMesh>().trailPoint0Idx > 0);
+		WakePhysical wp = yc.GetComponentInChildren<WakePhysical>();
+		Assert.Equal(17 * 5, wp.GetComponent<MeshFilter>().sharedMesh.vertexCount);
+		Program.Command("click HUD/SettingsButton");
+		Program.Command("click HUD/Settings/SettingsPanel/Wake/Low");
+		Assert.Equal(9 * 5, wp.GetComponent<MeshFilter>().sharedMesh.vertexCount);
+		Program.Command("click HUD/Settings/SettingsPanel/Wake/Off");
+		Assert.False(wp.gameObject.activeInHierarchy);
+	}
+
+	[Fact]
+	public void TrailHoldsTheLastSecondsAndRefillsAfterAJumpBack()
+	{
+		YachtRace race = Race();
+		YachtController yc = Boat(race, 0f, t => 2);
+		TrailMeshLine line = Part<TrailMeshLine>(yc, "TrailLine");
+		At(race, 100f);
+		Vector3[] v = line.GetComponent<MeshFilter>().sharedMesh.vertices;
+		// a slot every 2 s from the start of the data up to 98 s
+		Assert.Equal(49, line.trailPoint0Idx);
+		Assert.Equal(new Vector3(1000f, 0f, 1490f), v[49 * 6 + 4]);
+		Assert.Equal(new Vector3(1000f, 0f, 1010f), v[1 * 6 + 4]);
+		At(race, 40f);
+		v = line.GetComponent<MeshFilter>().sharedMesh.vertices;
+		// the slots past 42 s are taken back for points before the data
+		Assert.Equal(1210f, v.Max(p => p.z), 3);
+		TrailMesh trail = Part<TrailMesh>(yc, "Trail");
+		Assert.Equal(22, trail.trailPoint0Idx);
+		Assert.True(trail.GetComponent<Renderer>().enabled);
+	}
+
+	[Fact]
+	public void CombinedMeshesKeepEveryVertex()
+	{
+		Host.Reset();
+		GameObject root = new GameObject("rig");
+		root.SetActive(false);
+		Material a = Mat(), b = Mat();
+		for (int i = 0; i < 3; i++)
+		{
+			GameObject part = new GameObject("part" + i, typeof(MeshFilter), typeof(MeshRenderer));
+			part.transform.parent = root.transform;
+			part.transform.localPosition = new Vector3(10 * i, 0, 0);
+			Mesh m = new Mesh();
+			m.vertices = new[] { Vector3.zero, Vector3.right, Vector3.forward };
+			m.triangles = new[] { 0, 1, 2 };
+			part.GetComponent<MeshFilter>().sharedMesh = m;
+			part.GetComponent<Renderer>().sharedMaterial = i < 2 ? a : b;
+		}
+		root.AddComponent<CombineChildren>();
+		root.SetActive(true);
+		Host.Step(1);
+		MeshFilter[] combined = { root.transform.GetChild(3).GetComponent<MeshFilter>(), root.transform.GetChild(4).GetComponent<MeshFilter>() };
+		if (combined[0].GetComponent<Renderer>().sharedMaterial != a) System.Array.Reverse(combined);
+		Assert.Same(a, combined[0].GetComponent<Renderer>().sharedMaterial);
+		Assert.Equal(new Vector3(11, 0, 0), combined[0].sharedMesh.vertices[4]);
+		Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, combined[0].sharedMesh.triangles);
+		Assert.Equal(3, combined[1].sharedMesh.vertexCount);
+		Assert.False(root.transform.GetChild(0).GetComponent<Renderer>().enabled);
+	}
+
+	[Fact]
+	public void RecordedFrameIsAPng()
+	{
+		Host.Reset();
+		Host.SetPlatform(RuntimePlatform.WindowsPlayer);
+		string dir = Path.Combine(Path.GetTempPath(), "look12rec");
+		ScreenRecord rec = new GameObject("cam", typeof(Camera)).AddComponent<ScreenRecord>();
+		rec.directory = dir;
+		rec.record = true;
+		int w = Screen.width, h = Screen.height;
+		Host.SetScreen(16, 8);
+		try { Host.Step(2); }
+		finally { Host.SetScreen(w, h); }
+		byte[] png = File.ReadAllBytes(dir + "\\screen0001.png");
+		Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png[0..4]);
+		Assert.Equal(0.05f, Time.deltaTime);
+	}
+
+	[Fact]
+	public void FrameTimeFollowsTheHostOnceRecordingStops()
+	{
+		Host.Reset();
+		Host.SetPlatform(RuntimePlatform.Android);
+		ScreenRecord rec = new GameObject("cam", typeof(Camera)).AddComponent<ScreenRecord>();
+		rec.record = true;
+		Host.Step(2);
+		rec.record = false;
+		Host.Step(2);
+		Assert.Equal(Host.frameTime, Time.deltaTime);
+	}
+
+	[Fact]
+	public void U5JibRightHoistStaysWithinRange()
+	{
+		YachtRace race = Race();
+		SkinnedMeshRenderer r = new GameObject("U5Jib", typeof(SkinnedMeshRenderer)).GetComponent<SkinnedMeshRenderer>();
+		r.transform.parent = race.texContr.prefab.transform;
+		r.gameObject.AddComponent<SailBlend_U5Jib>().morphRenderer = r;
+		YachtController yc = Boat(race, 10f, t => (byte)(t < 10 ? 2 : 0));
+		SailBlend_U5Jib jib = Part<SailBlend_U5Jib>(yc, "U5Jib");
+		At(race, 5f, 30);
+		At(race, 15f, 30);
+		Assert.Equal(0f, jib.upFactor);
+		// fully lowered on the right (angle 190): the top of the range, not 100.67
+		Assert.Equal(100f, jib.morphRenderer.GetBlendShapeWeight(0), 3);
+	}
+
+	[Fact]
+	public void TrailRingUsesEverySlot()
+	{
+		YachtRace race = Race();
+		race.texContr.prefab.GetComponentsInChildren<TrailMesh>(true)[0].trailNumPoints = 4;
+		YachtController yc = Boat(race, 0f, t => 2);
+		// points at 2, 4, 6, 8 and 10 s
+		for (float t = 1f; t < 12f; t += 0.5f) At(race, t);
+		Assert.DoesNotContain(Vector3.zero, Part<TrailMesh>(yc, "Trail").GetComponent<MeshFilter>().sharedMesh.vertices);
+	}
+
+	[Fact]
+	public void RibbonFirstPointCollapsesTheWholeBuffer()
+	{
+		YachtRace race = Race();
+		YachtController yc = Boat(race, 0f, t => 2);
+		At(race, 20f);
+		Assert.DoesNotContain(Vector3.zero, Part<TrailMeshLine>(yc, "TrailLine").GetComponent<MeshFilter>().sharedMesh.vertices);
+	}
+}

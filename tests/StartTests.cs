@@ -1,0 +1,137 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+// The start (example/Program.cs) and the load of a past race: menus, StateController's pipeline,
+// the framing of the race file, and the mended slips.
+public class StartTests
+{
+	static string Data
+	{
+		get
+		{
+			string dir = System.AppContext.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(dir, "example", "data"))) dir = Path.GetDirectoryName(dir);
+			return Path.Combine(dir, "example", "data");
+		}
+	}
+
+	static StateController Start(bool ngui = false)
+	{
+		Host.Reset();
+		Program.Build(Data, ngui);
+		Host.Step(2);
+		return StateController.Instance;
+	}
+
+	[Theory, InlineData(false), InlineData(true)]
+	public void AMenuPickLoadsTheReplay(bool ngui)
+	{
+		StateController engine = Start(ngui);
+		if (ngui)
+			Program.Command("select NGUI/Menu/MenuBase/Buttons/Races Plain Regatta");
+		else
+		{
+			Program.Command("click HUD/Menu/MenuBase/Historical");
+			Program.Command("click HUD/Menu/MenuBase/Races/Plain Regatta");
+		}
+		Program.Command("wait 2");
+		YachtRace race = engine.getActiveYachtRace();
+		Assert.Equal(3, race.Yachts.Count);
+		Assert.Equal(2, engine.numLegs());
+		Assert.Equal("Race 1", engine.postRaces.getList()[0]);
+		Assert.Equal(StateController.POSTRACE, engine.getRunMode());
+		Assert.Null(Program.Find(ngui ? "NGUI/Menu/MenuBase" : "HUD/Menu/MenuBase"));
+		Assert.Equal("Loading Data...", ngui ? NGUI_MainMenuHandler.Instance.dataBar.loadingText.text : UI_MainMenuHandler.Instance.dataBar.loadingText.text);
+	}
+
+	[Fact]
+	public void LoadingPassesItsStatesAndAMissingRaceFileBreaks()
+	{
+		StateController engine = Start();
+		List<string> states = new List<string>();
+		engine.StartCoroutine(engine.runModeShared(StartupConfig.Instance.menuItems[0], false));
+		for (int i = 0; i < 200; i++, Host.Step())
+			if (states.Count == 0 || states[states.Count - 1] != engine.postRaceState) states.Add(engine.postRaceState);
+		Assert.Equal(new[] { "LOADING", "BINARYLOADING", "NULL" }, states);
+
+		PostRacesMenuItem missing = new PostRacesMenuItem { eventVenue = "Missing", eventFolder = "", eventFilename = "event.xml", raceFilename = "missing.bin" };
+		engine.StartCoroutine(engine.runModeShared(missing, false));
+		Host.Step(200);
+		Assert.Equal("BREAK", engine.postRaceState);
+		Assert.False(engine.HasActiveYachtRace());
+	}
+
+	[Fact]
+	public void FramingCutsPacketsWhereTheDataHolds0x10()
+	{
+		VEBinaryDataGenerator gen = new VEBinaryDataGenerator();
+		List<byte> file = new List<byte>();
+		byte[] first = { 0x10, 0xB3, 0x10, 0x03, 0x05 }, second = { 0xB1, 0x10 };
+		foreach (byte[] payload in new[] { first, second })
+		{
+			gen.StartPacket(file);
+			gen.AddBytes(file, payload);
+			gen.EndPacket(file);
+		}
+		List<byte[]> packets = DatafileDownloader.getPackets(file.ToArray());
+		Assert.Equal(2, packets.Count);
+		Assert.Equal(first, packets[0]);
+		Assert.Equal(second, packets[1]);
+	}
+
+	[Fact]
+	public void ADuplicateMenuLeavesTheFirstOneTheInstance()
+	{
+		Start();
+		UI_MainMenuHandler first = UI_MainMenuHandler.Instance;
+		UI_MainMenuHandler second = new GameObject("Menu2").AddComponent<UI_MainMenuHandler>();
+		second.MainMenu_Base = new GameObject("Base2");
+		second.SetMenu();
+		Assert.Same(first, UI_MainMenuHandler.Instance);
+	}
+
+	[Fact]
+	public void TerrainWaitsForTheStartupConfig()
+	{
+		StateController engine = Start();
+		new GameObject("UTR", typeof(UTRterrainLoader));
+		Object.DestroyImmediate(GameObject.Find("StartupConfig"));
+		StartupConfig.Instance = null;
+		engine.setTerrainActive = true;
+		TextureController bank = GameObject.Find(StateController.textureBankTag).GetComponent<TextureController>();
+		bank.StartCoroutine(bank.ReturnTerrain());
+		Host.Step(2);
+		new GameObject("StartupConfig2").AddComponent<StartupConfig>().loadDevTerrain = true;
+		Host.Step(2);
+		Assert.Equal("devterrain", bank.dataFolder);
+	}
+
+	[Fact]
+	public void TerrainIsPlacedOnlyOnceItsCoordsHaveLoaded()
+	{
+		StateController engine = Start();
+		new GameObject("UTR", typeof(UTRterrainLoader));
+		string cached = Path.Combine(Application.persistentDataPath, "1mapbox.png");
+		File.WriteAllBytes(cached, new byte[1]);
+		// a server that never answers: the coords stay on their way
+		TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+		silent.Start();
+		engine.dataPath = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/";
+		engine.setTerrainActive = true;
+		TextureController bank = GameObject.Find(StateController.textureBankTag).GetComponent<TextureController>();
+		bank.terrainFiles.coordsFilename = "coords.txt";
+		bank.terrainFiles.universalTerrain = "mapbox.png";
+		bool placed = false;
+		Application.RegisterLogCallback((message, stack, type) => placed |= message.StartsWith("Loading MapBox"));
+		bank.StartCoroutine(bank.ReturnTerrain());
+		Host.Step(10);
+		Application.RegisterLogCallback(null);
+		silent.Stop();
+		File.Delete(cached);
+		Assert.False(placed);
+	}
+}
