@@ -433,6 +433,7 @@ public static class Program
 		entry.colorTab = Child(entry.gameObject, "Colour", typeof(Image)).GetComponent<Image>();
 		entry.flag = Child(entry.gameObject, "Flag", typeof(Image)).GetComponent<Image>();
 		entry.penaltyTab = Label(entry.gameObject, "Penalty", "P").gameObject;
+		entry.gameObject.AddComponent<Button>().onClick.AddPersistentListener(entry, "doSelect");
 		rows.leaderboardEntry = entry.gameObject;
 		Switch(legend, "Times", null, rows.toggleDisplayTimes);
 		UI_Math math = hud.AddComponent<UI_Math>();

@@ -163,6 +163,7 @@ public class StateController : MonoBehaviour
 			}
 		}
 		coroutineProgress = 1f;
+		setWakeResolution(wakeState);
 		postRaceState = "NULL";
 		yield return showRace(show);
 	}
@@ -300,6 +301,7 @@ public class StateController : MonoBehaviour
 			postRaces.races[i].GetComponent<Active>().setActiveCurrently(i == index);
 		activeRace = postRaces.races[index];
 		activeRaceID = activeRace.ID;
+		setWakeResolution(wakeState);
 	}
 
 	public void hardPurge()

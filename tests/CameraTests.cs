@@ -1,6 +1,8 @@
+using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 public class CameraTests
@@ -164,6 +166,16 @@ public class CameraTests
 		Assert.Same(boat.viewTarget.transform, CameraManager.Instance.currentTarget());
 		// Framed from twice the collider's half-diagonal.
 		Assert.True(Gap(cam.position + cam.forward * new Vector3(4, 10, 12).magnitude, new Vector3(400, 5, 0)) < 0.01f);
+	}
+
+	[Fact]
+	public void ClickOnAUguiLeaderboardRowPutsTheCameraOnItsBoat()
+	{
+		PlaybackTests.Load(false);
+		UI_LegendValues row = Object.FindObjectsOfType(typeof(UI_LegendValues)).Cast<UI_LegendValues>().First(r => r.ourYacht.contr.teamName == "Red Team");
+		row.GetComponent<Button>().onClick.Invoke();
+		Host.Step();
+		Assert.Same(row.ourYacht.contr.viewTarget.transform, CameraManager.Instance.currentTarget());
 	}
 
 	class Receiver : MouseInputReceiver

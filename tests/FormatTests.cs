@@ -5,6 +5,13 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+static class TestRun
+{
+	// Each run keeps its settings (PlayerPrefs) in a folder of its own.
+	[System.Runtime.CompilerServices.ModuleInitializer]
+	internal static void Init() { UnityEngine.Host.SetDataFolder(Path.Combine(Path.GetTempPath(), "viewer-tests-" + Guid.NewGuid().ToString("N"))); }
+}
+
 public class FormatTests
 {
 	[Fact]

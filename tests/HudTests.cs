@@ -128,6 +128,19 @@ public class HudTests : System.IDisposable
 		Assert.All(wakes, w => Assert.True(w.gameObject.activeSelf && w.centralVerts.Length == 9));
 	}
 
+	[Fact]
+	public void AWakeLevelChosenBeforeALoadHoldsForTheLoadedRace()
+	{
+		StateController engine = Start(false);
+		Program.Command("click HUD/SettingsButton");
+		Program.Command("click HUD/Settings/SettingsPanel/Wake/Off");
+		Program.Command("click HUD/Menu/MenuBase/Historical");
+		Program.Command("click HUD/Menu/MenuBase/Races/Plain Regatta");
+		Program.Command("wait 2");
+		Assert.NotEmpty(engine.getActiveYachtRace().Yachts);
+		Assert.Null(engine.getActiveYachtRace().GetComponentInChildren<WakePhysical>());
+	}
+
 	[Theory, InlineData(false), InlineData(true)]
 	public void ARaceSwitchChangesTheActiveRaceAndTheLeaderboard(bool ngui)
 	{

@@ -109,7 +109,7 @@ public class LookTests
 	}
 
 	[Fact]
-	public void APlayedRaceDrivesTheLookAndWakesRestartAtTheChosenLevel()
+	public void APlayedRaceDrivesTheLook()
 	{
 		Host.Reset();
 		string dir = System.AppContext.BaseDirectory;
@@ -124,11 +124,6 @@ public class LookTests
 		Assert.True(yc.GetComponentInChildren<TrailMesh>().trailPoint0Idx > 0);
 		WakePhysical wp = yc.GetComponentInChildren<WakePhysical>();
 		Assert.Equal(17 * 5, wp.GetComponent<MeshFilter>().sharedMesh.vertexCount);
-		Program.Command("click HUD/SettingsButton");
-		Program.Command("click HUD/Settings/SettingsPanel/Wake/Low");
-		Assert.Equal(9 * 5, wp.GetComponent<MeshFilter>().sharedMesh.vertexCount);
-		Program.Command("click HUD/Settings/SettingsPanel/Wake/Off");
-		Assert.False(wp.gameObject.activeInHierarchy);
 	}
 
 	[Fact]

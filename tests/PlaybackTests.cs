@@ -19,7 +19,7 @@ public class PlaybackTests
 		}
 	}
 
-	static TimeController Load(bool ngui)
+	internal static TimeController Load(bool ngui)
 	{
 		Host.Reset();
 		Program.Build(Data, ngui);
