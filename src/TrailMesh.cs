@@ -380,11 +380,11 @@ public class TrailMesh : MonoBehaviour
 					{
 						// Going backward, the point at the far end of the window, (trailNumPoints
 						// - 1) intervals back, is re-added.
-						AddTrailPoint(ourYachtController.posCurves.getPosition(floatingPointTime - (trailNumPoints - 1) * setFrequency), -1, true, false, (((Mathf.Abs(currentTime - floatingPointTime)) < setFrequency) || ((jumps + 2) == trailJumpFill)));
+						AddTrailPoint(ourYachtController.posCurves.getPosition(floatingPointTime - (trailNumPoints - 1) * setFrequency), -1, true, false, (((Mathf.Abs(currentTime - (floatingPointTime - setFrequency))) < setFrequency) || ((jumps + 2) == trailJumpFill)));
 					}
 					else
 					{
-						AddTrailPoint(ourYachtController.posCurves.getPosition(floatingPointTime - (trailNumPoints - 1) * setFrequency), -1, false, false, (((Mathf.Abs(currentTime - floatingPointTime)) < setFrequency) || ((jumps + 2) == trailJumpFill)));
+						AddTrailPoint(ourYachtController.posCurves.getPosition(floatingPointTime - (trailNumPoints - 1) * setFrequency), -1, false, false, (((Mathf.Abs(currentTime - (floatingPointTime - setFrequency))) < setFrequency) || ((jumps + 2) == trailJumpFill)));
 					}
 					floatingPointTime -= setFrequency;
 					jumps++;

@@ -144,6 +144,9 @@ public class LookTests
 		Assert.Equal(1210f, v.Max(p => p.z), 3);
 		TrailMesh trail = Part<TrailMesh>(yc, "Trail");
 		Assert.Equal(22, trail.trailPoint0Idx);
+		// a refilled trail is uploaded while the clock stands still
+		At(race, 31f);
+		Assert.True(trail.GetComponent<MeshFilter>().sharedMesh.vertices.Max(p => p.z) < 1220f);
 		Assert.True(trail.GetComponent<Renderer>().enabled);
 	}
 
