@@ -334,6 +334,7 @@ public static class Program
 		Label(audio.ourToggleButton.gameObject, "Text", "Audio");
 		GameObject button = Template("AudioChannel", typeof(Image), typeof(Toggle));
 		UI_audioControlButton channel = button.AddComponent<UI_audioControlButton>();
+		button.GetComponent<Toggle>().onValueChanged.AddPersistentListener(channel, "setToggleState");
 		channel.labelText = Label(button, "Text", "");
 		channel.colorTab = Child(button, "Colour", typeof(Image)).GetComponent<Image>();
 		channel.toggleTab = Child(button, "Tab", typeof(Image)).GetComponent<Image>();

@@ -37,7 +37,5 @@ class AdvLineStates : System.Collections.ArrayList{
 	
 }
 
-// Nothing reads it yet; AdvantageBillboard only holds one.
-public class AdvantageLine : MonoBehaviour
-{
+public class AdvantageLine {
 }

@@ -5,8 +5,6 @@ using UnityEngine;
 /// </summary>
 public class AnimatedTexture2D : MonoBehaviour
 {
-	public Texture2D[] frames = new Texture2D[0];
-	public Texture2D texture;
 	public float duration = 1f;
 	public int playDirection = 1;
 	public float Value;
@@ -14,7 +12,5 @@ public class AnimatedTexture2D : MonoBehaviour
 	void Update()
 	{
 		Value = Mathf.Clamp01(Value + playDirection * Time.deltaTime / duration);
-		if (frames.Length > 0)
-			texture = frames[Mathf.RoundToInt(Value * (frames.Length - 1))];
 	}
 }

@@ -26,7 +26,7 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
         Message = 0xB8;
         CourseBoundary = 0xB9;
         AdvantageLine = 0xBB;
-        dg = 0xBA;
+        Audio = 0xBA;
         WindPacket = 0xBE;
     }
 
@@ -46,7 +46,7 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
 
         // Audio packets carry a channel count at byte 2 instead of a race ID, so they skip the
         // race check.
-        if (!CheckRaceID(race, packet, bIsLiveData) && PID != dg)
+        if (!CheckRaceID(race, packet, bIsLiveData) && PID != Audio)
             return false;
 
         if (race.bIsLiveRace != bIsLiveData)
@@ -92,7 +92,7 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
         {
             ProcessCourseBoundaryPacket(race, packet, processForward);
         }
-        else if (PID == dg)
+        else if (PID == Audio)
         {
             ProcessAudioPacket(race, packet, processForward);
         } 

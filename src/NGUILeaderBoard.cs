@@ -161,7 +161,7 @@ public class NGUILeaderBoard : MonoBehaviour {
 				bDisplayTimes=false;
 			}
 
-			// After the finish time, time gaps always show.
+			// After the finish time, time gaps show.
 			if(race.RaceTimeLink.raceTime > race.RaceTimeLink.getFinishTime())
 			{
 				bDisplayTimes=false;

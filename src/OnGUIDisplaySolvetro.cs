@@ -101,8 +101,8 @@ public class OnGUIDisplaySolvetro : OnGUIDisplayObject {
 		} else {
 			GUI.DrawTexture(new Rect		(listOffset[0]		-backingBorder	-(lineMargin/2f), Screen.height-listOffset[1]	-(((boatNames.Length)*lineHeight)/2)			-backingBorder, 
 		                 	              		 				backingBorder*2+(lineLength*2),		  (backingBorder*2)+((boatNames.Length*lineHeight)/2))	,		backingTexture);
-			// rows per column, rounded up so that one record or an odd count stays in two columns
-			int half = (boatRecords.Count+1)/2;
+			// Rows per column, at least one. With an odd count the extra row starts a third column.
+			int half = Mathf.Max(1, boatRecords.Count/2);
 			for(int i=0; i<boatRecords.Count; i++) {
 				float adjustedIDX = half - (i%half);
 				GUI.DrawTexture(new Rect		(listOffset[0] + (Mathf.FloorToInt(i/half)*lineLength),Screen.height-listOffset[1] -(  adjustedIDX*lineHeight), 

@@ -30,7 +30,7 @@ public abstract class PacketProcessor
     protected int StateNotification = 8;
     protected int Message = 9;
     protected int CourseBoundary = 16;
-    protected int dg = 10;
+    protected int Audio = 10;
     protected int WindPacket = 190;
     protected int RankingPacket = 224;
     public bool Reduce { get; set; }

@@ -25,7 +25,7 @@ public class TorronixPacketProcessor : MiroViaPacketProcessorV2
         Message = 184;
         CourseBoundary = 185;
         AdvantageLine = 187;
-        dg = 186;
+        Audio = 186;
     }
 
     protected override bool PromptedProcessPacket(YachtRace race, byte[] packet, bool processForward)

@@ -23,7 +23,6 @@ public class UI_audioControlMaster : MonoBehaviour {
 		newButton.transform.localScale = Vector3.one;
 		UI_audioControlButton ourControl = newButton.GetComponent<UI_audioControlButton>();
 		ourControl.GetComponent<Toggle>().group = ourToggleGroup;
-		ourControl.GetComponent<Toggle>().onValueChanged.AddListener(ourControl.setToggleState);
 		ourControl.createButton(channel , buttonName , buttonColor , bCommentary , typeString);
 		if(!attachedButtons.Contains(newButton)) attachedButtons.Add(newButton);
 		// Slides the button bar only for live races.
