@@ -27,6 +27,8 @@ public static class Program
 	{
 		prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
+		Host.AddLayer("GUI", 8);
+		Host.AddLayer("NGUI_Leaderboard", 9);
 		Scene0();
 		Scene1(dataFolder, ngui);
 		Host.SetLoadedLevel(1);

@@ -26,7 +26,7 @@ namespace UnityEngine
 			{
 				if (subMeshes.SelectMany(t => t).Any(i => i >= value.Length))
 				{
-					Debug.LogError("Mesh.vertices is too small. The supplied vertex array has less vertices than are referenced by the triangles array.");
+					Debug.LogError("Mesh: the triangles refer to more vertices than the new vertex array has");
 					return;
 				}
 				if (value.Length != verts.Length)
@@ -50,7 +50,7 @@ namespace UnityEngine
 			{
 				if (value.Length % 3 != 0 || value.Any(i => i < 0 || i >= verts.Length))
 				{
-					Debug.LogError("Failed setting triangles. Some indices are referencing out of bounds vertices.");
+					Debug.LogError("Mesh: a triangle index is past the last vertex");
 					return;
 				}
 				subMeshes = new[] { (int[])value.Clone() };
@@ -69,7 +69,7 @@ namespace UnityEngine
 		{
 			if (value == null || value.Length == 0) return new T[0];
 			if (value.Length == verts.Length) return (T[])value.Clone();
-			Debug.LogError("Mesh." + what + " is out of bounds. The supplied array needs to be the same size as the Mesh.vertices array.");
+			Debug.LogError("Mesh: " + what + " must have one entry per vertex");
 			return null;
 		}
 
@@ -145,12 +145,11 @@ namespace UnityEngine
 	public class Shader : Object
 	{
 		public int maximumLOD = -1;
-		internal static readonly HashSet<string> missing = new HashSet<string>();
 		static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
 
 		public static Shader Find(string name)
 		{
-			if (string.IsNullOrEmpty(name) || missing.Contains(name)) return null;
+			if (string.IsNullOrEmpty(name)) return null;
 			if (!shaders.TryGetValue(name, out Shader s)) shaders[name] = s = new Shader { name = name };
 			return s;
 		}
@@ -174,7 +173,6 @@ namespace UnityEngine
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
 		public void SetFloat(string prop, float v) { floats[prop] = v; }
-		public float GetFloat(string prop) { return floats.TryGetValue(prop, out float v) ? v : 0f; }
 		public void SetColor(string prop, Color v) { colorValues[prop] = v; }
 		// As in Unity, vectors and colours share one property store.
 		public void SetVector(string prop, Vector4 v) { colorValues[prop] = new Color(v.x, v.y, v.z, v.w); }
@@ -253,7 +251,6 @@ namespace UnityEngine
 		Vector3[] points = { Vector3.zero, new Vector3(0, 0, 1) };
 		internal float startWidth = 1f, endWidth = 1f;
 
-		public int positionCount { get { return points.Length; } }
 		public void SetVertexCount(int count)
 		{
 			Vector3[] p = (Vector3[])points.Clone();
@@ -264,14 +261,13 @@ namespace UnityEngine
 		{
 			if (index < 0 || index >= points.Length)
 			{
-				Debug.LogError("LineRenderer.SetPosition index out of bounds!");
+				Debug.LogError("LineRenderer: no position " + index);
 				return;
 			}
 			Vector3[] p = (Vector3[])points.Clone();
 			p[index] = position;
 			points = p;
 		}
-		public Vector3 GetPosition(int index) { return points[index]; }
 		public void SetWidth(float start, float end)
 		{
 			startWidth = start;

@@ -130,7 +130,6 @@ namespace UnityEngine
 	{
 		readonly byte[] data;
 
-		internal TextAsset(string text) { data = Encoding.UTF8.GetBytes(text); }
 		internal TextAsset(byte[] bytes) { data = bytes; }
 
 		public string text { get { return WWW.DecodeText(data); } }

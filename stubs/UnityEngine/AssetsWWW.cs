@@ -73,7 +73,7 @@ namespace UnityEngine
 			{
 				if (!isDone)
 				{
-					Debug.LogError("You are trying to load data from a www stream which has not completed the download yet.");
+					Debug.LogError("WWW: the download of " + url + " has not finished");
 					return new byte[0];
 				}
 				return data ?? new byte[0];
@@ -97,7 +97,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				Debug.LogError("The AssetBundle '" + url + "' can't be loaded.");
+				Debug.LogError("WWW: the stand-in cannot load the asset bundle " + url);
 				return null;
 			}
 		}

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): MonoBehaviour messages, coroutines and Invoke.
+// Stand-in for the Unity engine (UnityEngine): MonoBehaviour messages and coroutines.
 // Not Unity's code; only what the viewer's scripts call.
 using System;
 using System.Collections;
@@ -9,11 +9,6 @@ using System.Reflection;
 namespace UnityEngine
 {
 	public class YieldInstruction { }
-	public sealed class WaitForSeconds : YieldInstruction
-	{
-		internal float seconds;
-		public WaitForSeconds(float seconds) { this.seconds = seconds; }
-	}
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 
 	public sealed class Coroutine : YieldInstruction
@@ -49,7 +44,6 @@ namespace UnityEngine
 				object y = top.Current;
 				if (y is Coroutine c) { ready = () => c.done; return; }
 				if (y is IEnumerator e) { stack.Push(e); continue; }
-				if (y is WaitForSeconds w) { float until = Time.time + w.seconds; ready = () => Time.time >= until; return; }
 				if (y is WaitForEndOfFrame) { endOfFrame = true; return; }
 				PropertyInfo isDone = y?.GetType().GetProperty("isDone");
 				if (isDone != null) ready = () => (bool)isDone.GetValue(y);
@@ -61,7 +55,6 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		[NonSerialized] internal bool awoken, started;
-		[NonSerialized] internal List<(string name, float at, float rate)> invokes = new List<(string, float, float)>();
 
 		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
@@ -106,7 +99,6 @@ namespace UnityEngine
 		{
 			if (onDisable) Call("OnDisable");
 			StopAllCoroutines();
-			invokes.Clear();
 			if (destroying && awoken) Call("OnDestroy");
 		}
 
@@ -118,28 +110,9 @@ namespace UnityEngine
 			c.Advance();
 			return c;
 		}
-		public void StopCoroutine(Coroutine c) { if (c != null) c.done = true; }
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (Coroutine c in Host.routines) if (c.owner == this && c.stack.Contains(routine)) c.done = true;
-		}
 		public void StopAllCoroutines()
 		{
 			foreach (Coroutine c in Host.routines) if (ReferenceEquals(c.owner, this)) c.done = true;
-		}
-
-		public void Invoke(string name, float time) { invokes.Add((name, Time.time + time, -1f)); }
-		public void InvokeRepeating(string name, float time, float rate) { invokes.Add((name, Time.time + time, rate)); }
-		public void CancelInvoke() { invokes.Clear(); }
-		public void CancelInvoke(string name) { invokes.RemoveAll(i => i.name == name); }
-		internal void RunInvokes()
-		{
-			foreach (var i in invokes.Where(i => i.at <= Time.time).ToList())
-			{
-				invokes.Remove(i);
-				if (i.rate >= 0) invokes.Add((i.name, i.at + Math.Max(i.rate, 1e-4f), i.rate));
-				Call(i.name);
-			}
 		}
 
 		public static void print(object message) { Debug.Log(message); }

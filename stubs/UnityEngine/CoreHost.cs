@@ -23,7 +23,6 @@ namespace UnityEngine
 		public Vector2 position;
 		public Vector2 deltaPosition;
 		public TouchPhase phase;
-		public int tapCount;
 	}
 
 	public static class Time
@@ -37,7 +36,7 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		internal static HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+		internal static HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
 		internal static bool[] mouse = new bool[3], mouseDown = new bool[3], mouseUp = new bool[3];
 		internal static Vector3 mousePos;
 		internal static Vector2 mouseDelta;
@@ -52,10 +51,7 @@ namespace UnityEngine
 		}
 		public static bool GetKey(KeyCode k) { return held.Contains(k); }
 		public static bool GetKeyDown(KeyCode k) { return down.Contains(k); }
-		public static bool GetKeyUp(KeyCode k) { return up.Contains(k); }
-		public static bool GetKey(string k) { return GetKey(Code(k)); }
 		public static bool GetKeyDown(string k) { return GetKeyDown(Code(k)); }
-		public static bool GetKeyUp(string k) { return GetKeyUp(Code(k)); }
 		public static bool GetMouseButton(int b) { return mouse[b]; }
 		public static bool GetMouseButtonDown(int b) { return mouseDown[b]; }
 		public static bool GetMouseButtonUp(int b) { return mouseUp[b]; }
@@ -92,7 +88,7 @@ namespace UnityEngine
 
 		public static GameObject[] RootObjects() { return objects.Where(g => g.transform.parent == null).ToArray(); }
 
-		// One frame of the player loop: Start, Update, coroutines, Invoke, LateUpdate, OnPostRender (cameras), OnGUI, end of frame, Destroy.
+		// One frame of the player loop: Start, Update, coroutines, LateUpdate, OnPostRender (cameras), OnGUI, end of frame, Destroy.
 		public static void Step(int frames = 1)
 		{
 			for (int f = 0; f < frames; f++)
@@ -103,7 +99,6 @@ namespace UnityEngine
 				foreach (MonoBehaviour mb in Live()) if (mb.started && IsLive(mb)) mb.Call("Update");
 				foreach (Coroutine c in routines.ToList())
 					if (!c.done && !c.endOfFrame && (c.ready == null || c.ready())) c.Advance();
-				foreach (MonoBehaviour mb in Live()) mb.RunInvokes();
 				foreach (MonoBehaviour mb in Live()) if (mb.started && IsLive(mb)) mb.Call("LateUpdate");
 				foreach (MonoBehaviour mb in Live()) if (mb.started && mb.GetComponent<Camera>() is Camera cam && cam.enabled) mb.Call("OnPostRender");
 				foreach (MonoBehaviour mb in Live()) if (mb.started) mb.Call("OnGUI");
@@ -126,7 +121,6 @@ namespace UnityEngine
 			Time.time += Time.deltaTime;
 			Time.frameCount++;
 			Input.down = new HashSet<KeyCode>(pressed);
-			Input.up = new HashSet<KeyCode>(released);
 			Input.held.UnionWith(pressed);
 			Input.held.ExceptWith(released);
 			pressed.Clear();

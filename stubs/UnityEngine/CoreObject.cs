@@ -9,8 +9,6 @@ using System.Reflection;
 namespace UnityEngine
 {
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-	public enum HideFlags { None = 0, HideAndDontSave = 61 }
-	public enum Space { World, Self }
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public class RequireComponent : Attribute
@@ -27,7 +25,6 @@ namespace UnityEngine
 	{
 		[NonSerialized] internal bool destroyed;
 		[NonSerialized] string objName = "";
-		public HideFlags hideFlags;
 
 		public virtual string name { get { return objName; } set { objName = value; } }
 
@@ -42,7 +39,6 @@ namespace UnityEngine
 		public static bool operator !=(Object a, Object b) { return !(a == b); }
 		public override bool Equals(object o) { return o is Object ob ? this == ob : (o == null && !Alive(this)); }
 		public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
-		public int GetInstanceID() { return GetHashCode(); }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
 		protected internal virtual Object CloneAsset() { return (Object)MemberwiseClone(); }
@@ -96,21 +92,15 @@ namespace UnityEngine
 		public GameObject gameObject { get { return go; } }
 		public Transform transform { get { return go.transform; } }
 		public override string name { get { return go.name; } set { go.name = value; } }
-		public string tag { get { return go.tag; } set { go.tag = value; } }
-		public bool CompareTag(string t) { return go.tag == t; }
 
 		public Component GetComponent(Type t) { return go.GetComponent(t); }
 		public Component GetComponent(string t) { return go.GetComponent(t); }
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
-		public Component GetComponentInChildren(Type t) { return go.GetComponentInChildren(t); }
 		public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-		public void SendMessage(string m, object v = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) { go.SendMessage(m, v, o); }
-		public void SendMessage(string m, SendMessageOptions o) { go.SendMessage(m, null, o); }
 		public void BroadcastMessage(string m, object v = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) { go.BroadcastMessage(m, v, o); }
-		public void BroadcastMessage(string m, SendMessageOptions o) { go.BroadcastMessage(m, null, o); }
 
 		internal override void DestroyNow()
 		{
@@ -147,7 +137,6 @@ namespace UnityEngine
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name, params Type[] types)
 		{
 			this.name = name;
@@ -161,7 +150,6 @@ namespace UnityEngine
 		public bool activeSelf { get { return isActive; } }
 		public bool activeInHierarchy { get { return isActive && !destroyed && (tr.parent == null || tr.parent.gameObject.activeInHierarchy); } }
 		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-		public bool CompareTag(string t) { return tag == t; }
 
 		public void SetActive(bool value)
 		{
@@ -244,16 +232,15 @@ namespace UnityEngine
 		public void SendMessage(string m, object v = null, SendMessageOptions o = SendMessageOptions.RequireReceiver)
 		{
 			bool found = activeInHierarchy && Send(m, v);
-			if (!found && o == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + m + " has no receiver!");
+			if (!found && o == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage: nothing on " + name + " receives " + m);
 		}
 		public void SendMessage(string m, SendMessageOptions o) { SendMessage(m, null, o); }
 		public void BroadcastMessage(string m, object v = null, SendMessageOptions o = SendMessageOptions.RequireReceiver)
 		{
 			bool found = false;
 			foreach (GameObject g in Hierarchy(false)) found |= g.Send(m, v);
-			if (!found && o == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + m + " has no receiver!");
+			if (!found && o == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage: nothing under " + name + " receives " + m);
 		}
-		public void BroadcastMessage(string m, SendMessageOptions o) { BroadcastMessage(m, null, o); }
 		bool Send(string m, object v)
 		{
 			bool found = false;

@@ -45,7 +45,6 @@ namespace UnityEngine
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 lossyScale { get { return parentT == null ? localScl : Vector3.Scale(parentT.lossyScale, localScl); } }
 		public Vector3 right { get { return rotation * Vector3.right; } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
 		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
 
 		public Vector3 TransformPoint(Vector3 p)
@@ -59,8 +58,6 @@ namespace UnityEngine
 			l = Quaternion.Inverse(localRot) * l;
 			return new Vector3(l.x / localScl.x, l.y / localScl.y, l.z / localScl.z);
 		}
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
 		static Matrix4x4 Affine(Func<Vector3, Vector3> f)
 		{
@@ -117,14 +114,11 @@ namespace UnityEngine
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
 		public void Rotate(Vector3 axis, float angle) { localRot = localRot * Quaternion.AngleAxis(angle, axis); }
-		public void Rotate(Vector3 eulers) { localRot = localRot * Quaternion.Euler(eulers); }
-		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
 		public void LookAt(Vector3 target) { LookAt(target, Vector3.up); }
 		public void LookAt(Vector3 target, Vector3 up)
 		{
 			Vector3 d = target - position;
 			if (d.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(d, up);
 		}
-		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
 	}
 }

@@ -29,8 +29,13 @@ namespace UnityEngine
 		public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
 		public static float Clamp01(float v) => v < 0f ? 0f : v > 1f ? 1f : v;
 		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-		public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
-		public static bool Approximately(float a, float b) => Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
+		public static float Repeat(float t, float length)
+		{
+			float r = t % length;
+			return r < 0f ? r + length : r;
+		}
+		// Equal to within a millionth of the larger magnitude (or of 1 near zero).
+		public static bool Approximately(float a, float b) => Math.Abs(a - b) <= 1e-6f * Math.Max(1f, Math.Max(Math.Abs(a), Math.Abs(b)));
 
 		public static float MoveTowards(float current, float target, float maxDelta)
 		{
@@ -39,11 +44,10 @@ namespace UnityEngine
 			return current + (target >= current ? maxDelta : -maxDelta);
 		}
 
+		// Turns the short way round: the difference is brought into -180..180 first.
 		public static float LerpAngle(float a, float b, float t)
 		{
-			float d = Repeat(b - a, 360f);
-			if (d > 180f)
-				d -= 360f;
+			float d = (float)Math.IEEERemainder(b - a, 360.0);
 			return a + d * Clamp01(t);
 		}
 	}
@@ -58,7 +62,7 @@ namespace UnityEngine
 			get => Unsafe.Add(ref m00, Index(row, col));
 			set => Unsafe.Add(ref m00, Index(row, col)) = value;
 		}
-		static int Index(int row, int col) => (uint)row < 4 && (uint)col < 4 ? row + col * 4 : throw new IndexOutOfRangeException("Invalid matrix index!");
+		static int Index(int row, int col) => (uint)row < 4 && (uint)col < 4 ? row + col * 4 : throw new IndexOutOfRangeException("matrix index out of range");
 
 		public static Matrix4x4 zero => new Matrix4x4();
 		public static Matrix4x4 identity { get { Matrix4x4 m = new Matrix4x4(); m.m00 = m.m11 = m.m22 = m.m33 = 1f; return m; } }
@@ -175,7 +179,7 @@ namespace UnityEngine
 
 		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
-		public float this[int i] => i switch { 0 => r, 1 => g, 2 => b, 3 => a, _ => throw new IndexOutOfRangeException("Invalid Color index!") };
+		public float this[int i] => i switch { 0 => r, 1 => g, 2 => b, 3 => a, _ => throw new IndexOutOfRangeException("colour component out of range") };
 
 		public static Color white => new Color(1f, 1f, 1f, 1f);
 		public static Color black => new Color(0f, 0f, 0f, 1f);

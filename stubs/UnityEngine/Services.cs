@@ -45,12 +45,11 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		internal static bool quiet;
 
 		static void Write(object message, string stackTrace, LogType type)
 		{
 			string text = message == null ? "Null" : message.ToString();
-			if (!quiet) Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
+			Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
 			Application.RaiseLog(text, stackTrace, type);
 		}
 		public static void Log(object message) { Write(message, "", LogType.Log); }
