@@ -588,7 +588,14 @@ public static class Program
 		{
 			case "quit": return false;
 			case "show": Show(); return true;
-			case "wait": Host.Step(Mathf.RoundToInt(Number(w[1]) / Host.frameTime)); return true;
+			case "wait":
+				// A live feed comes in real time, so while live the frames keep pace with the clock.
+				for (int f = Mathf.RoundToInt(Number(w[1]) / Host.frameTime); f > 0; f--)
+				{
+					Host.Step();
+					if (StateController.Instance && StateController.Instance.isLive()) System.Threading.Thread.Sleep((int)(Host.frameTime * 1000));
+				}
+				return true;
 			case "click": case "select": case "slide":
 				string path = w[0] == "click" ? rest : w[0] == "select" ? w[1] : rest.Substring(0, rest.LastIndexOf(' '));
 				string value = rest.Substring(path.Length).Trim();

@@ -17,9 +17,10 @@ public class FleetClock : MonoBehaviour
 		if (!stateLink)
 			stateLink = StateController.Instance;
 		YachtRace race = stateLink ? stateLink.getActiveYachtRace() : null;
-		// Hidden with no boats to time; visible once the leader is past the first mark and the fleet is split.
+		// Hidden with no boats to time; visible once the leader is past the first mark and the fleet is split
+		// (not in the frame after a jump back, before the boats have their new legs).
 		hidden = !race || !race.hasBoats();
-		vis = !hidden && race.currentLeg > 1 && !race.allBoatsSameLeg();
+		vis = !hidden && race.currentLeg > 1 && !race.allBoatsSameLeg() && race.RaceTimeLink.getTimeSinceMark(race.currentLeg - 1) >= 0f;
 		if (vis)
 			clockText = UtilitiesCS.minSecsToStr(race.RaceTimeLink.getTimeSinceMark(race.currentLeg - 1));
 		Fade();

@@ -194,6 +194,7 @@ public class LookTests
 		try { Host.Step(2); }
 		finally { Host.SetScreen(w, h); }
 		byte[] png = File.ReadAllBytes(dir + "\\screen0001.png");
+		foreach (string f in Directory.GetFiles(Path.GetTempPath()).Where(f => f.StartsWith(dir + "\\"))) File.Delete(f);
 		Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png[0..4]);
 		Assert.Equal(0.05f, Time.deltaTime);
 	}

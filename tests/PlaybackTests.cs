@@ -132,6 +132,10 @@ public class PlaybackTests
 		Assert.InRange(fleet.fade, 0.4f, 0.6f);
 		Assert.Equal(fleet.fade, ngui ? fleet.GetComponent<UIPanel>().alpha : fleet.GetComponent<CanvasGroup>().alpha);
 		Assert.Equal("MARK 1", StateController.Instance.getMarkLabel());
+		// jumping back before the rounding shows no negative time
+		StateController.Instance.toTime(20f);
+		Program.Command("wait 0.1");
+		Assert.Equal("0:05", Text(time));
 		StateController.Instance.toTime(130f);
 		Program.Command("wait 2");
 		Assert.False(fleet.vis);
