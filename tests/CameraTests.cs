@@ -171,7 +171,7 @@ public class CameraTests
 	[Fact]
 	public void ClickOnAUguiLeaderboardRowPutsTheCameraOnItsBoat()
 	{
-		PlaybackTests.Load(false);
+		TestScene.Loaded(false);
 		UI_LegendValues row = Object.FindObjectsOfType(typeof(UI_LegendValues)).Cast<UI_LegendValues>().First(r => r.ourYacht.contr.teamName == "Red Team");
 		row.GetComponent<Button>().onClick.Invoke();
 		Host.Step();

@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TestScene;
 
 // The HUD's overlay toggles, settings, race switcher, top bar, console and small parts, as the start
 // (example/Program.cs) joins them, and the mended slips.
@@ -19,44 +20,11 @@ public class HudTests : System.IDisposable
 		Directory.Delete(prefs, true);
 	}
 
-	static string Data
-	{
-		get
-		{
-			string dir = System.AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(dir, "example", "data"))) dir = Path.GetDirectoryName(dir);
-			return Path.Combine(dir, "example", "data");
-		}
-	}
-
 	static string Folder()
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "hud-" + System.Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		return dir;
-	}
-
-	static StateController Start(bool ngui, string data = null)
-	{
-		Host.Reset();
-		Program.Build(data ?? Data, ngui);
-		Host.Step(2);
-		return StateController.Instance;
-	}
-
-	// The start with the replay loaded: the viewer is up.
-	static StateController Loaded(bool ngui)
-	{
-		StateController engine = Start(ngui);
-		if (ngui)
-			Program.Command("select NGUI/Menu/MenuBase/Buttons/Races Plain Regatta");
-		else
-		{
-			Program.Command("click HUD/Menu/MenuBase/Historical");
-			Program.Command("click HUD/Menu/MenuBase/Races/Plain Regatta");
-		}
-		Program.Command("wait 2");
-		return engine;
 	}
 
 	static float[] LabelAlphas(bool ngui)

@@ -9,21 +9,12 @@ using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TestScene;
 
 // The live feed from the stand-in server, the native app's commands and the audio channel buttons,
 // through the start's scene and commands.
 public class LiveTests
 {
-	static string Data
-	{
-		get
-		{
-			string d = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(d, "example", "data"))) d = Path.GetDirectoryName(d);
-			return Path.Combine(d, "example", "data");
-		}
-	}
-
 	// Steps the player loop in real time until the condition holds or the seconds pass.
 	static void Run(double seconds, Func<bool> until, Action frame = null)
 	{

@@ -111,14 +111,8 @@ public class LookTests
 	[Fact]
 	public void APlayedRaceDrivesTheLook()
 	{
-		Host.Reset();
-		string dir = System.AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(dir, "example", "data"))) dir = Path.GetDirectoryName(dir);
-		Program.Build(Path.Combine(dir, "example", "data"), false);
-		Host.Step(2);
-		Program.Command("click HUD/Menu/MenuBase/Historical");
-		Program.Command("click HUD/Menu/MenuBase/Races/Plain Regatta");
-		Program.Command("wait 5");
+		TestScene.Loaded(false);
+		Program.Command("wait 3");
 		YachtController yc = StateController.Instance.getActiveYachtRace().Yachts[0].contr;
 		Assert.Equal(1f, yc.GetComponentInChildren<SailBlend_U5Gennaker>().upFactor);
 		Assert.True(yc.GetComponentInChildren<TrailMesh>().trailPoint0Idx > 0);

@@ -3,36 +3,16 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TestScene;
 
 // The playback buttons, the time slider and its leg markers, the fleet clocks and the title and leg
 // readout, in the start's scene with the example replay loaded (start 36000, marks at +100 and +180,
 // the leader first round each, data to +210).
 public class PlaybackTests
 {
-	static string Data
+	static TimeController Load(bool ngui)
 	{
-		get
-		{
-			string dir = System.AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(dir, "example", "data"))) dir = Path.GetDirectoryName(dir);
-			return Path.Combine(dir, "example", "data");
-		}
-	}
-
-	internal static TimeController Load(bool ngui)
-	{
-		Host.Reset();
-		Program.Build(Data, ngui);
-		Host.Step(2);
-		if (ngui)
-			Program.Command("select NGUI/Menu/MenuBase/Buttons/Races Plain Regatta");
-		else
-		{
-			Program.Command("click HUD/Menu/MenuBase/Historical");
-			Program.Command("click HUD/Menu/MenuBase/Races/Plain Regatta");
-		}
-		Program.Command("wait 2");
-		return StateController.Instance.getActiveYachtRace().RaceTimeLink;
+		return Loaded(ngui).getActiveYachtRace().RaceTimeLink;
 	}
 
 	// NGUI shows a mode's button lit in place of its idle one; the user clicks whichever is shown.

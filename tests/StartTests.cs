@@ -4,41 +4,16 @@ using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
+using static TestScene;
 
 // The start (example/Program.cs) and the load of a past race: menus, StateController's pipeline,
 // the framing of the race file, and the mended slips.
 public class StartTests
 {
-	static string Data
-	{
-		get
-		{
-			string dir = System.AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(dir, "example", "data"))) dir = Path.GetDirectoryName(dir);
-			return Path.Combine(dir, "example", "data");
-		}
-	}
-
-	static StateController Start(bool ngui = false)
-	{
-		Host.Reset();
-		Program.Build(Data, ngui);
-		Host.Step(2);
-		return StateController.Instance;
-	}
-
 	[Theory, InlineData(false), InlineData(true)]
 	public void AMenuPickLoadsTheReplay(bool ngui)
 	{
-		StateController engine = Start(ngui);
-		if (ngui)
-			Program.Command("select NGUI/Menu/MenuBase/Buttons/Races Plain Regatta");
-		else
-		{
-			Program.Command("click HUD/Menu/MenuBase/Historical");
-			Program.Command("click HUD/Menu/MenuBase/Races/Plain Regatta");
-		}
-		Program.Command("wait 2");
+		StateController engine = Loaded(ngui);
 		YachtRace race = engine.getActiveYachtRace();
 		Assert.Equal(3, race.Yachts.Count);
 		Assert.Equal(2, engine.numLegs());
@@ -51,7 +26,7 @@ public class StartTests
 	[Fact]
 	public void LoadingPassesItsStatesAndAMissingRaceFileBreaks()
 	{
-		StateController engine = Start();
+		StateController engine = Start(false);
 		List<string> states = new List<string>();
 		engine.StartCoroutine(engine.runModeShared(StartupConfig.Instance.menuItems[0], false));
 		for (int i = 0; i < 200; i++, Host.Step())
@@ -86,7 +61,7 @@ public class StartTests
 	[Fact]
 	public void ADuplicateMenuLeavesTheFirstOneTheInstance()
 	{
-		Start();
+		Start(false);
 		UI_MainMenuHandler first = UI_MainMenuHandler.Instance;
 		UI_MainMenuHandler second = new GameObject("Menu2").AddComponent<UI_MainMenuHandler>();
 		second.MainMenu_Base = new GameObject("Base2");
@@ -97,7 +72,7 @@ public class StartTests
 	[Fact]
 	public void TerrainWaitsForTheStartupConfig()
 	{
-		StateController engine = Start();
+		StateController engine = Start(false);
 		new GameObject("UTR", typeof(UTRterrainLoader));
 		Object.DestroyImmediate(GameObject.Find("StartupConfig"));
 		StartupConfig.Instance = null;
@@ -113,7 +88,7 @@ public class StartTests
 	[Fact]
 	public void TerrainIsPlacedOnlyOnceItsCoordsHaveLoaded()
 	{
-		StateController engine = Start();
+		StateController engine = Start(false);
 		new GameObject("UTR", typeof(UTRterrainLoader));
 		string cached = Path.Combine(Application.persistentDataPath, "1mapbox.png");
 		File.WriteAllBytes(cached, new byte[1]);

@@ -4,21 +4,12 @@ using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
+using static TestScene;
 
 // The venue terrains as the start joins them: the streamed quadtree (example/data/quadtree), the UTR
 // archive the example's event names (venue.utx), the map patch (mapbox/), the ocean, and the mended slip.
 public class TerrainTests
 {
-	static string Data
-	{
-		get
-		{
-			string dir = System.AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(dir, "example", "data"))) dir = Path.GetDirectoryName(dir);
-			return Path.Combine(dir, "example", "data");
-		}
-	}
-
 	// The start, no race loaded: the follow camera stays where a test puts it.
 	static CTerrainObject Start()
 	{

@@ -1,0 +1,39 @@
+using System.IO;
+using UnityEngine;
+
+// The start's scene as the tests build it, from example/data.
+static class TestScene
+{
+	public static string Data
+	{
+		get
+		{
+			string dir = System.AppContext.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(dir, "example", "data"))) dir = Path.GetDirectoryName(dir);
+			return Path.Combine(dir, "example", "data");
+		}
+	}
+
+	public static StateController Start(bool ngui, string data = null)
+	{
+		Host.Reset();
+		Program.Build(data ?? Data, ngui);
+		Host.Step(2);
+		return StateController.Instance;
+	}
+
+	// The start with the replay picked from the menu: the viewer is up.
+	public static StateController Loaded(bool ngui)
+	{
+		StateController engine = Start(ngui);
+		if (ngui)
+			Program.Command("select NGUI/Menu/MenuBase/Buttons/Races Plain Regatta");
+		else
+		{
+			Program.Command("click HUD/Menu/MenuBase/Historical");
+			Program.Command("click HUD/Menu/MenuBase/Races/Plain Regatta");
+		}
+		Program.Command("wait 2");
+		return engine;
+	}
+}
