@@ -844,7 +844,10 @@ public class TextureController : MonoBehaviour {
 
     IEnumerator pingMainMenu() {
         while (StateController.Instance.methodLoading) {
-            UI_MainMenuHandler.Instance.setHardLoadingDetails("Downloading Updates...", menuPingFactor, false);
+            if (UI_MainMenuHandler.Instance != null)
+                UI_MainMenuHandler.Instance.setHardLoadingDetails("Downloading Updates...", menuPingFactor, false);
+            else
+                NGUI_MainMenuHandler.Instance.setHardLoadingDetails("Downloading Updates...", menuPingFactor, false);
             yield return null;
         }
         yield return null;

@@ -10,6 +10,17 @@ using static TestScene;
 // the framing of the race file, and the mended slips.
 public class StartTests
 {
+	[Fact]
+	public void AnNguiLoadPingsItsOwnMenu()
+	{
+		Start(true);
+		List<string> exceptions = new List<string>();
+		Application.RegisterLogCallback((m, s, t) => { if (t == LogType.Exception) exceptions.Add(m); });
+		Program.Command("select NGUI/Menu/MenuBase/Buttons/Races Plain Regatta");
+		Program.Command("wait 2");
+		Assert.Empty(exceptions);
+	}
+
 	[Theory, InlineData(false), InlineData(true)]
 	public void AMenuPickLoadsTheReplay(bool ngui)
 	{
