@@ -122,18 +122,8 @@ public class TerrainTests
 	[Theory, InlineData(false), InlineData(true)]
 	public void TheEventsArchiveBuildsItsModelsTheOceanAndTheToggleHidesThem(bool ngui)
 	{
-		Host.Reset();
-		Program.Build(Data, ngui);
-		Host.Step(2);
-		StateController.Instance.setTerrainActive = true; // whatever the saved settings say
-		if (ngui)
-			Program.Command("select NGUI/Menu/MenuBase/Buttons/Races Plain Regatta");
-		else
-		{
-			Program.Command("click HUD/Menu/MenuBase/Historical");
-			Program.Command("click HUD/Menu/MenuBase/Races/Plain Regatta");
-		}
-		Program.Command("wait 2");
+		TestScene.Start(ngui).setTerrainActive = true; // whatever the saved settings say
+		Pick(ngui);
 		GameObject venue = StateController.Instance.terrainLink;
 		Assert.Equal("venue.utx", venue.name);
 		Transform[] models = venue.transform.Cast<Transform>().ToArray();

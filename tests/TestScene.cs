@@ -26,6 +26,12 @@ static class TestScene
 	public static StateController Loaded(bool ngui)
 	{
 		StateController engine = Start(ngui);
+		Pick(ngui);
+		return engine;
+	}
+
+	public static void Pick(bool ngui)
+	{
 		if (ngui)
 			Program.Command("select NGUI/Menu/MenuBase/Buttons/Races Plain Regatta");
 		else
@@ -34,6 +40,5 @@ static class TestScene
 			Program.Command("click HUD/Menu/MenuBase/Races/Plain Regatta");
 		}
 		Program.Command("wait 2");
-		return engine;
 	}
 }
