@@ -307,6 +307,7 @@ public static class Program
 		UI_CustomEventGraphicHandler logo = Child(viewer, "EventLogo", typeof(Image)).AddComponent<UI_CustomEventGraphicHandler>();
 		logo.targetImage = logo.GetComponent<Image>();
 		Press(viewer, "FullScreen", "Full screen", viewer.AddComponent<UI_MaximizeFunction>().GoFullScreen);
+		Press(viewer, "Menu", "Menu", hud.transform.Find("Menu").GetComponent<UI_MainMenuHandler>().callMainMenu);
 
 		// The camera views (CameraManager's modes 0-6) and the zoom buttons.
 		UI_CameraButton[] views = new UI_CameraButton[CameraViews.Length];
@@ -602,9 +603,14 @@ public static class Program
 				target = Find(path);
 				if (path.StartsWith("GUI/")) Host.ClickGUI(path.Substring(4));
 				else if (target == null) Console.WriteLine("no such object: " + path);
-				else if (w[0] == "click") Click(target);
-				else if (w[0] == "select") Select(target, value);
-				else Slide(target, Number(value));
+				// as the event system does, a listener's exception is logged and the program goes on
+				else try
+				{
+					if (w[0] == "click") Click(target);
+					else if (w[0] == "select") Select(target, value);
+					else Slide(target, Number(value));
+				}
+				catch (Exception e) { Debug.LogException(e); }
 				break;
 			case "key":
 				KeyCode[] keys = (rest.Length > 1 ? rest.Split('+') : new[] { rest }).Select(Input.Code).ToArray();

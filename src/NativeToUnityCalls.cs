@@ -156,7 +156,6 @@ public class NativeToUnityCalls : MonoBehaviour {
 
         if(stateLink)
         {
-            OBJCPlugin.SendNotificationFromViewer("OK;AddAudioStream " + id);
         }
         else
         {

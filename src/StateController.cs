@@ -32,7 +32,18 @@ public class StateController : MonoBehaviour
 
 	public GameObject terrainLink;
 	public ActivateDeactivate terrainActive;
-	public bool setTerrainActive;
+	bool mTerrainOn;
+	// The terrain setting: the next load reads it, and a loaded terrain is hidden or shown at once.
+	public bool setTerrainActive
+	{
+		get { return mTerrainOn; }
+		set
+		{
+			mTerrainOn = value;
+			if (terrainActive)
+				terrainActive.setActive(terrainActive.transform, value);
+		}
+	}
 	public string loadedTerrain;
 	public string loadedUnderwaterAsset;
 	private Vector3 mCoastlineTarget;
@@ -92,7 +103,8 @@ public class StateController : MonoBehaviour
 	/// made active, and its packets fed through the decoder.
 	/// Without an item it starts the live races instead: the newest event's XML (the config's last
 	/// item), then the live server's feed; while live and connected it goes to the newest live race.
-	/// With show it then gives the race the screen itself, as a menu does after its own pick.
+	/// Once the race has boats it gives it the screen, as a menu does after its own pick; with show
+	/// it first waits for them (the feed's first boats) while the run lasts.
 	/// </summary>
 	public IEnumerator runModeShared(PostRacesMenuItem item, bool show)
 	{
@@ -183,11 +195,11 @@ public class StateController : MonoBehaviour
 
 	// Once the active race has boats: the menus make way for the viewer and the camera takes its
 	// first view.
-	IEnumerator showRace(bool show)
+	IEnumerator showRace(bool wait)
 	{
-		while (show && runMode != 0 && !hasBoats())
+		while (wait && runMode != 0 && !hasBoats())
 			yield return null;
-		if (!show || !hasBoats())
+		if (!hasBoats())
 			yield break;
 		if (UI_MainMenuHandler.Instance)
 			UI_MainMenuHandler.Instance.mainMenuState = false;

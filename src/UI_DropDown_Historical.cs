@@ -53,7 +53,7 @@ public class UI_DropDown_Historical : UI_DropDownMenu {
 		this.listPanelCollapse();
 
 			StateController.Instance.runMode = StateController.POSTRACE;
-			UI_MainMenuHandler.Instance.postRaceSelection(StartupConfig.Instance.menuItems[selectedButton].eventVenue);
+			StartCoroutine( StateController.Instance.runModeShared(StartupConfig.Instance.menuItems[selectedButton], false ) );
 		
 	}
 

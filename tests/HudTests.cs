@@ -268,6 +268,17 @@ public class HudTests : System.IDisposable
 		Assert.All(tiles, t => Assert.False(t.gameObject.activeSelf));
 	}
 
+	[Fact]
+	public void TerrainOffHidesTheShownTerrainAndOnShowsIt()
+	{
+		GameObject island = Loaded(false).terrainLink.transform.GetChild(0).gameObject;
+		Program.Command("click HUD/SettingsButton");
+		Program.Command("click HUD/Settings/SettingsPanel/Terrain/Off");
+		Assert.False(island.activeSelf);
+		Program.Command("click HUD/Settings/SettingsPanel/Terrain/On");
+		Assert.True(island.activeSelf);
+	}
+
 	OnGUIDisplaySolvetro Scores(string file)
 	{
 		File.WriteAllText(Path.Combine(prefs, "SolvetroScores.txt"), file);

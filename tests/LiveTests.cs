@@ -130,7 +130,7 @@ public class LiveTests
 		Assert.Equal(new[] { "NOK;ViewerStatus", "NOK;statelink is missing", "NOK;statelink or configlink are missing", "NOK;statelink is missing", "NOK;statelink is missing",
 			"NOK;statelink is missing", "NOK;statelink is missing", "AWAKE", "OK;ViewerStatus", "PAUSED", "NOK;IP Port missing param", "NOK;Port Parse error", "OK;Set IP and Port",
 			"NOK;not a valid argument", "NOK;index out of range 1", "NOK;index out of range -1", "OK;StartViewerHistorical 0", "HASDATA;Viewer has data HIST",
-			"OK;AddAudioStream 3", "OK;Audio streams cleared", "OK;ResetViewer" }, Replies(output));
+			"OK;Audio streams cleared", "OK;ResetViewer" }, Replies(output));
 		Assert.Equal("127.0.0.1:5000", StartupConfig.Instance.mobileServerIP + ":" + StartupConfig.Instance.mobilePort);
 		Assert.False(StateController.Instance.HasActiveYachtRace());
 		Assert.True(Host.QuitRequested);

@@ -31,7 +31,19 @@ public class StartTests
 		Assert.Equal("Race 1", engine.postRaces.getList()[0]);
 		Assert.Equal(StateController.POSTRACE, engine.getRunMode());
 		Assert.Null(Program.Find(ngui ? "NGUI/Menu/MenuBase" : "HUD/Menu/MenuBase"));
-		Assert.Equal("Loading Data...", ngui ? NGUI_MainMenuHandler.Instance.dataBar.loadingText.text : UI_MainMenuHandler.Instance.dataBar.loadingText.text);
+		if (ngui) Assert.Equal("Loading Data...", NGUI_MainMenuHandler.Instance.dataBar.loadingText.text);
+	}
+
+	[Fact]
+	public void TheViewersMenuButtonGoesBackAndAPickBringsTheViewerAgain()
+	{
+		Loaded(false);
+		Program.Command("click HUD/Viewer/Menu");
+		Assert.NotNull(Program.Find("HUD/Menu/MenuBase"));
+		Assert.Null(Program.Find("HUD/Viewer"));
+		Pick(false);
+		Assert.Null(Program.Find("HUD/Menu/MenuBase"));
+		Assert.Equal(3, StateController.Instance.getActiveYachtRace().Yachts.Count);
 	}
 
 	[Fact]
