@@ -23,26 +23,11 @@ public class DatafileDownloader : MonoBehaviour
 	{
 		List<byte[]> found = new List<byte[]>();
 		List<byte> packet = null;
-		for (int i = 0; i < data.Length; i++)
+		bool escaped = false;
+		foreach (byte b in data)
 		{
-			if (data[i] != 0x10)
-			{
-				if (packet != null) packet.Add(data[i]);
-			}
-			else if (packet == null)
-			{
-				packet = new List<byte>();
-			}
-			else if (++i < data.Length)
-			{
-				// 10 03 ends the packet, 10 10 is a data 0x10
-				if (data[i] == 0x03)
-				{
-					found.Add(packet.ToArray());
-					packet = null;
-				}
-				else packet.Add(data[i]);
-			}
+			byte[] p = ServerData.cut(b, ref packet, ref escaped);
+			if (p != null) found.Add(p);
 		}
 		return found;
 	}

@@ -52,7 +52,7 @@ public class ScreenRecord : MonoBehaviour {
 				frame.ReadPixels (new Rect(0,0,Screen.width, Screen.height), 0,0);
 				bytes = frame.EncodeToPNG ();
 				// Four-digit zero-padded numbers, e.g. frame 7 gives screen0007.png in directory.
-				filename = directory + "\\screen" + string.Format ("{0:0000}",frameNumber) + ".png";
+				filename = Path.Combine (directory, "screen" + string.Format ("{0:0000}",frameNumber) + ".png");
 				SaveFrame ();
 				// The texture is released every frame so memory does not grow.
 				Destroy (frame);

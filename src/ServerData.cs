@@ -60,7 +60,10 @@ public class ServerData : MonoBehaviour
 			{
 				int n = client.GetStream().Read(buffer, 0, buffer.Length);
 				for (int i = 0; i < n && client != null; i++)
-					cut(buffer[i]);
+				{
+					byte[] p = cut(buffer[i], ref packet, ref escaped);
+					if (p != null) received(p);
+				}
 			}
 			// readable with nothing to read: the server has closed the connection
 			if (client != null && client.Client.Poll(0, SelectMode.SelectRead) && client.Available == 0)
@@ -73,8 +76,8 @@ public class ServerData : MonoBehaviour
 		}
 	}
 
-	// 0x10 starts a packet; inside one, 10 10 is a data 0x10 and 10 03 ends it
-	void cut(byte b)
+	// 0x10 starts a packet; inside one, 10 10 is a data 0x10 and 10 03 ends it; returns each packet it ends
+	public static byte[] cut(byte b, ref List<byte> packet, ref bool escaped)
 	{
 		if (packet == null)
 		{
@@ -90,13 +93,14 @@ public class ServerData : MonoBehaviour
 			{
 				byte[] p = packet.ToArray();
 				packet = null;
-				received(p);
+				return p;
 			}
 		}
 		else if (b == 0x10)
 			escaped = true;
 		else
 			packet.Add(b);
+		return null;
 	}
 
 	// Heartbeats (0x00 in the first protocol, 0xB0 in the later ones) only mark the channel alive;

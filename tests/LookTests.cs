@@ -179,7 +179,7 @@ public class LookTests
 	{
 		Host.Reset();
 		Host.SetPlatform(RuntimePlatform.WindowsPlayer);
-		string dir = Path.Combine(Path.GetTempPath(), "look12rec");
+		string dir = Directory.CreateTempSubdirectory().FullName;
 		ScreenRecord rec = new GameObject("cam", typeof(Camera)).AddComponent<ScreenRecord>();
 		rec.directory = dir;
 		rec.record = true;
@@ -187,8 +187,8 @@ public class LookTests
 		Host.SetScreen(16, 8);
 		try { Host.Step(2); }
 		finally { Host.SetScreen(w, h); }
-		byte[] png = File.ReadAllBytes(dir + "\\screen0001.png");
-		foreach (string f in Directory.GetFiles(Path.GetTempPath()).Where(f => f.StartsWith(dir + "\\"))) File.Delete(f);
+		byte[] png = File.ReadAllBytes(Path.Combine(dir, "screen0001.png"));
+		Directory.Delete(dir, true);
 		Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png[0..4]);
 		Assert.Equal(0.05f, Time.deltaTime);
 	}

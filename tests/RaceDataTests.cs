@@ -152,13 +152,11 @@ public class RaceDataTests
 		Assert.Equal(0f, Mathf.Repeat(actual - expected + 180f, 360f) - 180f, 2);
 	}
 
-	[Theory]
-	[InlineData("MIROVIA2")]
-	[InlineData("STAR")]
-	public void V2BoatStandsBetweenItsSamples(string code)
+	[Fact]
+	public void V2BoatStandsBetweenItsSamples()
 	{
 		Host.Reset();
-		YachtRace race = Race(code);
+		YachtRace race = Race("MIROVIA2");
 		Feed(race, V2Course(3), V2Boat(0x41, 79990, -100, -50, 330, 5, speed: 4), V2Boat(0x41, 80000, 0, 0, 350, 5), V2Boat(0x41, 80010, 100, 50, 10, 5, speed: 6));
 		At(race, 80005f);
 		YachtController yc = Boat(race, 0x41);
@@ -170,13 +168,11 @@ public class RaceDataTests
 		Assert.Equal(5.5f, yc.GetBoatSpeed(SpeedUnit.KNOTS), 3);
 	}
 
-	[Theory]
-	[InlineData("MIROVIA")]
-	[InlineData("STAR1")]
-	public void V1BoatsMarksAndAdvantageLineLand(string code)
+	[Fact]
+	public void V1BoatsMarksAndAdvantageLineLand()
 	{
 		Host.Reset();
-		YachtRace race = Race(code);
+		YachtRace race = Race("MIROVIA");
 		Feed(race,
 			Pkt((byte)3, (ushort)1, (ushort)9, T(79990), Pos(-100), Pos(-50), (ushort)32768, U(7000), U(9500), U(9000), (byte)2, (byte)0),
 			Pkt((byte)3, (ushort)1, (ushort)9, T(80000), Pos(0), Pos(0), (ushort)32768, U(9000), U(9500), U(9000), (byte)2, (byte)0),

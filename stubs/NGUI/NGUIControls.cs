@@ -86,7 +86,7 @@ public class UIButtonMessage : MonoBehaviour
 public class UICheckbox : MonoBehaviour
 {
 	public GameObject eventReceiver;
-	public string functionName = "OnActivate";
+	public string functionName;
 	bool mChecked;
 
 	public bool isChecked
@@ -112,7 +112,7 @@ public class UIPopupList : MonoBehaviour
 {
 	public List<string> items = new List<string>();
 	public GameObject eventReceiver;
-	public string functionName = "OnSelectionChange";
+	public string functionName;
 	string mSelected;
 
 	public string selection
@@ -139,7 +139,7 @@ public class UIInput : MonoBehaviour
 {
 	public string text = "";
 	public GameObject eventReceiver;
-	public string functionName = "OnSubmit";
+	public string functionName;
 
 	public void Submit()
 	{
@@ -152,16 +152,16 @@ public class UIInput : MonoBehaviour
 public class UITooltip : MonoBehaviour
 {
 	public UILabel text;
-	static UITooltip mInstance;
+	static UITooltip current;
 
-	void Awake() { mInstance = this; }
-	void OnDestroy() { if (mInstance == this) mInstance = null; }
+	void Awake() { current = this; }
+	void OnDestroy() { if (current == this) current = null; }
 
 	public static void ShowText(string tooltipText)
 	{
-		if (mInstance == null || mInstance.text == null) return;
+		if (current == null || current.text == null) return;
 		bool show = !string.IsNullOrEmpty(tooltipText);
-		if (show) mInstance.text.text = tooltipText;
-		mInstance.text.enabled = show;
+		if (show) current.text.text = tooltipText;
+		current.text.enabled = show;
 	}
 }

@@ -13,8 +13,8 @@ public class UIWidget : MonoBehaviour
 
 public class UILabel : UIWidget
 {
-	[SerializeField] string mText = "";
-	public string text { get { return mText; } set { mText = value ?? ""; } }
+	[SerializeField] string content = "";
+	public string text { get { return content; } set { content = value ?? ""; } }
 }
 
 public class UISprite : UIWidget
