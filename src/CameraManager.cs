@@ -21,7 +21,6 @@ public class CameraManager : MonoBehaviour, MouseInputReceiver
 		Vector3 position = transform.position;
 		Quaternion rotation = transform.rotation;
 		followCam = new Camera_Follow(cam, terrain, position, rotation);
-		positionCam = new Camera_Position(cam, terrain, position, rotation);
 		targetCam = new Camera_Target(cam, terrain, position, rotation);
 		activeCam = followCam;
 	}
@@ -63,13 +62,16 @@ public class CameraManager : MonoBehaviour, MouseInputReceiver
 				followCam.setRetarget();
 				break;
 			case 1:
+				positionCam = new Camera_Position(GetComponent<Camera>(), terrain, transform.position, activeCam.camTarget());
 				positionCam.setCameraView(state.coastlineTarget, Quaternion.Euler(85, 0, 0), 15000);
 				activeCam = positionCam;
 				return;
 			case 2:
-				Vector3[] legEnds = state.getLegEnds();
-				if (legEnds[0] == Vector3.zero)
+				YachtRace race = state.getActiveYachtRace();
+				if (!race || race.Buoys.Count == 0)
 					goto default;
+				Vector3[] legEnds = state.getLegEnds();
+				positionCam = new Camera_Position(GetComponent<Camera>(), terrain, transform.position, activeCam.camTarget());
 				positionCam.setCameraView((legEnds[0] + legEnds[1]) / 2, Quaternion.Euler(85, 0, 0), 1.1f * (legEnds[0] - legEnds[1]).magnitude);
 				activeCam = positionCam;
 				return;

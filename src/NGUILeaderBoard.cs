@@ -145,12 +145,12 @@ public class NGUILeaderBoard : MonoBehaviour {
 
 			// When every boat is on the same leg, distance gaps are forced on and the checkbox is
 			// hidden.
+			timesCheckbox.gameObject.SetActive(!race.allBoatsSameLeg());
 			if(race.allBoatsSameLeg())
 			{
 				bDisplayTimes = true;
 				if(!timesCheckbox.isChecked)
 					timesCheckbox.isChecked = false;
-				timesCheckbox.gameObject.SetActive(false);
 			}
 			else if(race.RaceTimeLink.raceTime-race.Yachts[0].contr.getMarkTime(race.currentLeg-1)>180f)
 			{

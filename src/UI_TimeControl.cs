@@ -129,7 +129,7 @@ public class UI_TimeControl : MonoBehaviour {
 		setStop();
 		// Under two seconds after the mark steps back two legs, so a repeated press does not land
 		// on the mark just passed.
-		if(StateController.Instance.getTimeSinceMark(StateController.Instance.getActiveYachtRace().currentLeg)<2.0f) jumpToEndOfLegOffset( Mathf.Clamp(StateController.Instance.getActiveYachtRace().currentLeg-2, 0, StateController.Instance.getActiveYachtRace().numLegs()), -1.0f);
+		if(StateController.Instance.getTimeSinceLastMark()<2.0f) jumpToEndOfLegOffset( Mathf.Clamp(StateController.Instance.getActiveYachtRace().currentLeg-2, 0, StateController.Instance.getActiveYachtRace().numLegs()), -1.0f);
 		else jumpToEndOfLegOffset( Mathf.Clamp(StateController.Instance.getActiveYachtRace().currentLeg-1, 0, StateController.Instance.getActiveYachtRace().numLegs()), -1.0f);
 	}
 

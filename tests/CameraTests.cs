@@ -127,7 +127,7 @@ public class CameraTests
 			mark.transform.parent = race.transform;
 			BuoyController buoy = mark.AddComponent<BuoyController>();
 			buoy.key = key;
-			buoy.Positions.Add(new BuoyPosRotTime { positionX = key == 1 ? 0 : key - 100, positionY = key == 1 ? 1100 : 100, theta = -1 });
+			buoy.Positions.Add(new BuoyPosRotTime { positionX = key == 1 ? 0 : key - 100, positionY = key == 1 ? 1000 : 0, theta = -1 });
 			race.Buoys.Add(new BuoyWrapper { contr = buoy });
 		}
 		Transform cam = Cameras<InputManager>();
@@ -136,8 +136,8 @@ public class CameraTests
 		Host.Step(150);
 		button.trigger(true);
 		Host.Step(60);
-		// The middle of the start line and the first mark, from 1.1 times the leg's length.
-		Assert.True(Gap(cam.position + cam.forward * 1100, new Vector3(0, 0, 600)) < 1);
+		// The middle of the start line (on the origin) and the first mark, from 1.1 times the leg's length.
+		Assert.True(Gap(cam.position + cam.forward * 1100, new Vector3(0, 0, 500)) < 1);
 		Host.HoldMouse(0);
 		Host.MoveMouse(20, 0);
 		Host.Step();

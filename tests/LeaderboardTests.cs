@@ -303,6 +303,21 @@ public class LeaderboardTests
 	}
 
 	[Fact]
+	public void NguiTimesCheckboxShowsWhileTheBoatsSplitAndSwitchesTheGaps()
+	{
+		TestScene.Loaded(true);
+		Program.Command("click NGUI/Stop");
+		Assert.Null(Program.Find("NGUI/Viewer/Legend/Times"));
+		StateController.Instance.toTime(108f); // the leader rounded mark 1 8 s ago
+		Program.Command("wait 0.1");
+		UILabel gap = Program.Find("NGUI/Viewer/Legend/Rows/BoatEntry_0003/Gap").GetComponent<UILabel>();
+		Assert.Equal("0:08", gap.text);
+		Program.Command("click NGUI/Viewer/Legend/Times");
+		Program.Command("wait 0.1");
+		Assert.Equal("+79m", gap.text);
+	}
+
+	[Fact]
 	public void NguiSpeedTrialRanksByItsOwnSort()
 	{
 		Scene();

@@ -46,6 +46,10 @@ public class PlaybackTests
 		Assert.Equal(36180f, clock.raceTime);
 		Program.Command("click " + p + (ngui ? "PreviousLeg" : "StepBack"));
 		Assert.Equal(ngui ? 36100f : 36099f, clock.raceTime);
+		StateController.Instance.toTime(140f); // from mid leg 2 too, back to just before mark 1
+		Program.Command("wait 0.1");
+		Program.Command("click " + p + (ngui ? "PreviousLeg" : "StepBack"));
+		Assert.Equal(ngui ? 36100f : 36099f, clock.raceTime);
 		Program.Command("click " + p + "Start");
 		Assert.Equal(36000f, clock.raceTime);
 		// five minutes before the start is before the data, so play resumes from the first data
