@@ -123,6 +123,12 @@ public class StateController : MonoBehaviour
 		yield return textureBank.TextureControllerFromXml(new XMLParser().Parse(eventWWW.text).GetNode("texturebank>0"), dataPath);
 		forceLVFleetRacing = textureBank.lvFleetRacing;
 		PacketProcessor processor = textureBank.GeneratePacketProcessor;
+		if (processor == null)
+		{
+			Debug.LogError("No packet processor for the event's processor code");
+			postRaceState = "BREAK";
+			yield break;
+		}
 		coroutineProgress = 0.2f;
 		yield return textureBank.getCoordsFile();
 		textureBank.StartCoroutine(textureBank.ReturnTerrain());
@@ -148,7 +154,7 @@ public class StateController : MonoBehaviour
 		List<byte[]> packets = downloader.packets;
 		foreach (byte[] packet in packets)
 		{
-			int id = packet.Length < 3 ? -1 : processor.GetRaceIDFromPacket(packet);
+			int id = packet.Length < 3 || packet[0] == 186 ? -1 : processor.GetRaceIDFromPacket(packet);
 			if (id < 0 || postRaces.races.Exists(r => r.ID == id)) continue;
 			newRace(id, false);
 		}
@@ -163,7 +169,7 @@ public class StateController : MonoBehaviour
 			}
 		}
 		coroutineProgress = 1f;
-		setWakeResolution(wakeState);
+		setPostRace(0);
 		postRaceState = "NULL";
 		yield return showRace(show);
 	}
@@ -362,7 +368,7 @@ public class StateController : MonoBehaviour
 	public float getRaceTime() { return clock.raceTime - clock.raceStartTime; }
 	public float getRaceStartTime() { return clock.getRaceStartTime(); }
 	public float getRaceMaxTime() { return clock.maxTime; }
-	public float getRaceElapsedTime() { return clock.getRaceElapsedTime(); }
+	public float getRaceElapsedTime() { return activeRace ? clock.getRaceElapsedTime() : -1f; }
 
 	// The mark the fleet clock times: the last one the leader rounded.
 	public string getMarkLabel() { int mark = getCurrentLeg() - 1; return mark < 0 ? string.Empty : mark == 0 ? "START" : mark >= numLegs() ? "FINISH" : "MARK " + mark; }
@@ -414,7 +420,7 @@ public class StateController : MonoBehaviour
 
 	/// <summary>
 	/// Wake levels: 0 high, 1 low, 2 off. The active race's wakes are shown or hidden, and its
-	/// physical wakes take their full or half length from the next StartWake.
+	/// physical wakes take their full or half length, a built one rebuilt to it.
 	/// </summary>
 	public void setWakeResolution(int level)
 	{
@@ -424,6 +430,10 @@ public class StateController : MonoBehaviour
 		foreach (MonoBehaviour wake in race.GetComponentsInChildren<MonoBehaviour>(true))
 			if (wake is Wake || wake is WakePhysical) wake.gameObject.SetActive(level < 2);
 		foreach (WakePhysical wake in race.GetComponentsInChildren<WakePhysical>(true))
+		{
 			wake.wakeLength = level == 0 ? wake.MAXLEN + 1 : wake.MAXLEN / 2 + 1;
+			if (wake.centralVerts.Length > 0 && wake.centralVerts.Length != wake.wakeLength)
+				wake.StartWake();
+		}
 	}
 }

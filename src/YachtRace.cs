@@ -108,11 +108,13 @@ public class YachtRace : MonoBehaviour
 		InfoTitles[2] = clock.raceStartDateAndTime.ToString("MMMM d, HH:mm");
 	}
 
-	private YachtController getYacht(int key)
+	private YachtController getYacht(int key, bool make)
 	{
 		foreach (YachtWrapper w in Yachts)
 			if (w.contr.ID == key)
 				return w.contr;
+		if (!make)
+			return null;
 		int team = (key >> 6) & 511;
 		int entry = texContr.packetProcessorType > PacketProcessorType.TORRONIX ? texContr.getBoatEntryByBowNumber(team) : Mathf.Clamp(team - 1, 0, texContr.yachtEntries.Length - 1);
 		GameObject go = (GameObject)Instantiate(texContr.getYachtPrefab(entry));
@@ -127,15 +129,17 @@ public class YachtRace : MonoBehaviour
 
 	/// <summary>
 	/// The samples keep the slots as passed. The curves and the boat take their values by decoder
-	/// family: MiroVia slots are (z, heading, heel, pitch, .., speed, distToLeader), Torronix
+	/// family: MiroVia V2 slots are (z, heading, heel, pitch, .., speed, distToLeader), V1 (speed,
+	/// heading, heel, pitch) at height 0, Torronix
 	/// (height, speed, heading, heel, .., nearest angle, nearest distance), U4/U5 (heel, speed,
 	/// heading, pitch, .., fc, fly percentage).
 	/// </summary>
 	public void AddBoatData(byte packetID, int key, float t, float x, float y, float z, float theta, float heel, float pitch, byte sails, byte status, bool processForward, bool invalid, float speed, float distToLeader, float twa)
 	{
 		bool gps = texContr.packetProcessorType >= PacketProcessorType.TORRONIX, bow = texContr.packetProcessorType > PacketProcessorType.TORRONIX;
+		bool v1 = texContr.packetProcessorType == PacketProcessorType.MIROVIA || texContr.packetProcessorType == PacketProcessorType.STAR1;
 		PosRotTime p = new PosRotTime { chron = t, positionX = x, positionY = y, positionZ = z, theta = theta, heelAng = heel, pitch = pitch, speed = speed, distToLeader = distToLeader, sails = sails, status = status, dataPnt = !invalid };
-		getYacht(key).addSample(p, bow ? 0f : z, gps ? heel : theta, bow ? z : gps ? pitch : heel, gps && !bow ? 0f : pitch, gps ? theta : speed, bow ? distToLeader : 0f);
+		getYacht(key, true).addSample(p, bow || v1 ? 0f : z, gps ? heel : theta, bow ? z : gps ? pitch : heel, gps && !bow ? 0f : pitch, gps ? theta : v1 ? z : speed, bow ? distToLeader : 0f);
 		if (invalid)
 			return;
 		// the first sample sets the start of the data, later ones widen it
@@ -183,7 +187,10 @@ public class YachtRace : MonoBehaviour
 
 	public void AddMarkRoundTime(int key, int mark, float t)
 	{
-		getYacht(key).setMarkTime(mark, t);
+		YachtController yc = getYacht(key, false);
+		if (!yc)
+			return;
+		yc.setMarkTime(mark, t);
 		clock.setMark(mark, t);
 	}
 
@@ -208,7 +215,9 @@ public class YachtRace : MonoBehaviour
 
 	public void AddPenaltyData(int key, float timePen, int type, int number, float distance, float angle)
 	{
-		getYacht(key).penalties.PenList.Add(new Penalty { timePen = timePen, type = type, number = number, distance = distance, angle = angle });
+		YachtController yc = getYacht(key, false);
+		if (yc)
+			yc.penalties.PenList.Add(new Penalty { timePen = timePen, type = type, number = number, distance = distance, angle = angle });
 	}
 
 	public void AddAdvantageLineState(AdvLineState state)

@@ -97,6 +97,25 @@ public class HudTests : System.IDisposable
 	}
 
 	[Fact]
+	public void ARaceSwitchRebuildsTheWakesToTheLevel()
+	{
+		StateController engine = Loaded(false);
+		YachtRace second = Object.Instantiate(engine.getActiveYachtRace().gameObject).GetComponent<YachtRace>();
+		second.ID = 2;
+		engine.postRaces.races.Add(second);
+		Program.Command("wait 1");
+		Program.Command("click HUD/SettingsButton");
+		Program.Command("click HUD/Settings/SettingsPanel/Wake/Low");
+		Program.Command("click HUD/Viewer/RaceButton");
+		Program.Command("click HUD/Viewer/RaceList/Race 2");
+		Program.Command("wait 1");
+		Assert.Same(second, engine.getActiveYachtRace());
+		WakePhysical[] wakes = second.GetComponentsInChildren<WakePhysical>();
+		Assert.NotEmpty(wakes);
+		Assert.All(wakes, w => Assert.True(w.wakeLength == 9 && w.centralVerts.Length == 9));
+	}
+
+	[Fact]
 	public void AWakeLevelChosenBeforeALoadHoldsForTheLoadedRace()
 	{
 		StateController engine = Start(false);

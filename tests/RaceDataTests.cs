@@ -178,9 +178,9 @@ public class RaceDataTests
 		Host.Reset();
 		YachtRace race = Race(code);
 		Feed(race,
-			Pkt((byte)3, (ushort)1, (ushort)9, T(79990), Pos(-100), Pos(-50), (ushort)32768, U(7000), U(9500), U(9000), (byte)2, (byte)0),
-			Pkt((byte)3, (ushort)1, (ushort)9, T(80000), Pos(0), Pos(0), (ushort)32768, U(9000), U(9500), U(9000), (byte)2, (byte)0),
-			Pkt((byte)3, (ushort)1, (ushort)9, T(80010), Pos(100), Pos(50), (ushort)32768, U(11000), U(9500), U(9000), (byte)2, (byte)0),
+			Pkt((byte)3, (ushort)1, (ushort)9, T(79990), Pos(-100), Pos(-50), (ushort)37768, U(7000), U(9500), U(9000), (byte)2, (byte)0),
+			Pkt((byte)3, (ushort)1, (ushort)9, T(80000), Pos(0), Pos(0), (ushort)37768, U(9000), U(9500), U(9000), (byte)2, (byte)0),
+			Pkt((byte)3, (ushort)1, (ushort)9, T(80010), Pos(100), Pos(50), (ushort)37768, U(11000), U(9500), U(9000), (byte)2, (byte)0),
 			Pkt((byte)5, (ushort)1, (ushort)4, (ushort)0, (byte)1, T(80000), Pos(10), Pos(20)),
 			Pkt((byte)6, (ushort)1, (byte)2, 80003),
 			Pkt((byte)7, (ushort)1, (ushort)9, 800050, (byte)1, (byte)3));
@@ -189,6 +189,7 @@ public class RaceDataTests
 		Near(new Vector3(50f, 0f, 25f), yc.transform.position);
 		Angle(100f, yc.transform.eulerAngles.y);
 		Angle(5f, yc.transform.eulerAngles.z); // heel offset by 90 in V1
+		Assert.Equal(5f, yc.GetBoatSpeed(SpeedUnit.KNOTS), 3); // the speed slot, not the height
 		BuoyController mark = race.Buoys.Single().contr;
 		Assert.Equal(-1f, mark.Positions[0].theta);
 		Near(new Vector3(10f, 0f, 20f), mark.transform.position);
@@ -361,13 +362,14 @@ public class RaceDataTests
 		Host.Reset();
 		YachtRace race = Race("MIROVIA2");
 		Feed(race, V2Course(3), V2Boat(0x0141, 79990, 0, 0, 0, 0), V2Boat(0x0141, 80010, 0, 0, 0, 0),
-			V2Round(0x0141, 0, 80001), V2Round(0x01C1, 0, 80000.5), V2Round(0x0141, 3, 80100));
+			V2Round(0x0141, 0, 80001), V2Round(0x01C1, 0, 80000.5), V2Penalty(0x01C1, 80005), V2Round(0x0141, 3, 80100));
 		TimeController clock = race.RaceTimeLink;
+		Assert.Single(race.Yachts); // no boat packet came for 0x01C1: its rounding and penalty are dropped
 		Assert.Equal(80000f, clock.raceStartTime);
 		Assert.Equal(new DateTime(2023, 11, 14, 22, 13, 20), clock.raceStartDateAndTime);
 		Assert.Equal(79990f, clock.minTime);
 		Assert.Equal(80010f, clock.maxTime);
-		Assert.Equal(80000.5f, clock.getTimeAtMark(0));
+		Assert.Equal(80001f, clock.getTimeAtMark(0));
 		// a race's roundings use its own leg count, whichever race is active
 		Assert.Equal(80100f, clock.getFinishTime());
 	}

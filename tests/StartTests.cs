@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
@@ -10,6 +11,26 @@ using static TestScene;
 // the framing of the race file, and the mended slips.
 public class StartTests
 {
+	// example/data's files in a folder of their own, with the event's processor and the race file given.
+	static string Folder(string processor, IEnumerable<byte[]> packets)
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "start-" + System.Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		foreach (string f in Directory.GetFiles(Data))
+			File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+		File.WriteAllText(Path.Combine(dir, "event.xml"), File.ReadAllText(Path.Combine(Data, "event.xml")).Replace("MIROVIA2", processor));
+		VEBinaryDataGenerator gen = new VEBinaryDataGenerator();
+		List<byte> file = new List<byte>();
+		foreach (byte[] p in packets)
+		{
+			gen.StartPacket(file);
+			gen.AddBytes(file, p);
+			gen.EndPacket(file);
+		}
+		File.WriteAllBytes(Path.Combine(dir, "race.bin"), file.ToArray());
+		return dir;
+	}
+
 	[Fact]
 	public void AnNguiLoadPingsItsOwnMenu()
 	{
@@ -49,6 +70,33 @@ public class StartTests
 		Host.Step(200);
 		Assert.Equal("BREAK", engine.postRaceState);
 		Assert.False(engine.HasActiveYachtRace());
+	}
+
+	[Fact]
+	public void AnUnknownProcessorBreaksTheLoad()
+	{
+		string dir = Folder("MIROVIA3", new byte[0][]);
+		StateController engine = Start(false, dir);
+		Pick(false);
+		Directory.Delete(dir, true);
+		// the menu has taken the break and takes picks again
+		Assert.Equal("NULL", engine.postRaceState);
+		Assert.False(engine.HasActiveYachtRace());
+	}
+
+	[Fact]
+	public void ALoadShowsOnlyTheFirstRaceAndTheAudioPacketMakesNone()
+	{
+		List<byte[]> packets = DatafileDownloader.getPackets(File.ReadAllBytes(Path.Combine(Data, "race.bin")));
+		packets.AddRange(packets.Select(p => { byte[] q = (byte[])p.Clone(); q[3] = 2; return q; }).ToList());
+		packets.Add(new byte[] { 0xBA, 1, 2, 1, 2 });
+		string dir = Folder("MIROVIA2", packets);
+		StateController engine = Start(false, dir);
+		Pick(false);
+		Directory.Delete(dir, true);
+		Assert.Equal(new[] { 1, 2 }, engine.postRaces.races.Select(r => r.ID));
+		Assert.True(engine.postRaces.races[0].Yachts[0].contr.gameObject.activeInHierarchy);
+		Assert.All(engine.postRaces.races[1].GetComponentsInChildren<Transform>(true).Skip(1), t => Assert.False(t.gameObject.activeInHierarchy));
 	}
 
 	[Fact]

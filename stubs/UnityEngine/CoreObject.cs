@@ -279,7 +279,7 @@ namespace UnityEngine
 
 		static bool Engine(Type t) { return t.Namespace != null && t.Namespace.StartsWith("UnityEngine"); }
 
-		// As Unity's serializer does, a script's serialized arrays, lists and serializable classes are never null.
+		// As Unity's serializer does, a script's serialized strings, arrays, lists and serializable classes are never null.
 		static void InitSerialized(Component c)
 		{
 			for (Type t = c.GetType(); !Engine(t); t = t.BaseType)
@@ -291,6 +291,7 @@ namespace UnityEngine
 					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
 					else if (ft.IsClass && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && ft != typeof(string) && ft.GetConstructor(Type.EmptyTypes) != null)
 						f.SetValue(c, Activator.CreateInstance(ft));
+					else if (ft == typeof(string)) f.SetValue(c, string.Empty);
 				}
 		}
 
