@@ -129,8 +129,8 @@ public class YachtRace : MonoBehaviour
 
 	/// <summary>
 	/// The samples keep the slots as passed. The curves and the boat take their values by decoder
-	/// family: MiroVia V2 slots are (z, heading, heel, pitch, .., speed, distToLeader), V1 (speed,
-	/// heading, heel, pitch) at height 0, Torronix
+	/// family: MiroVia V2 slots are (z, heading, heel, pitch, .., speed, distToLeader), V1 (speed in
+	/// m/s, shown in knots, heading, heel, pitch) at height 0, Torronix
 	/// (height, speed, heading, heel, .., nearest angle, nearest distance), U4/U5 (heel, speed,
 	/// heading, pitch, .., fc, fly percentage).
 	/// </summary>
@@ -139,7 +139,7 @@ public class YachtRace : MonoBehaviour
 		bool gps = texContr.packetProcessorType >= PacketProcessorType.TORRONIX, bow = texContr.packetProcessorType > PacketProcessorType.TORRONIX;
 		bool v1 = texContr.packetProcessorType == PacketProcessorType.MIROVIA || texContr.packetProcessorType == PacketProcessorType.STAR1;
 		PosRotTime p = new PosRotTime { chron = t, positionX = x, positionY = y, positionZ = z, theta = theta, heelAng = heel, pitch = pitch, speed = speed, distToLeader = distToLeader, sails = sails, status = status, dataPnt = !invalid };
-		getYacht(key, true).addSample(p, bow || v1 ? 0f : z, gps ? heel : theta, bow ? z : gps ? pitch : heel, gps && !bow ? 0f : pitch, gps ? theta : v1 ? z : speed, bow ? distToLeader : 0f);
+		getYacht(key, true).addSample(p, bow || v1 ? 0f : z, gps ? heel : theta, bow ? z : gps ? pitch : heel, gps && !bow ? 0f : pitch, gps ? theta : v1 ? z * 3600f / 1852f : speed, bow ? distToLeader : 0f);
 		if (invalid)
 			return;
 		// the first sample sets the start of the data, later ones widen it

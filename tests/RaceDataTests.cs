@@ -185,7 +185,7 @@ public class RaceDataTests
 		Near(new Vector3(50f, 0f, 25f), yc.transform.position);
 		Angle(100f, yc.transform.eulerAngles.y);
 		Angle(5f, yc.transform.eulerAngles.z); // heel offset by 90 in V1
-		Assert.Equal(5f, yc.GetBoatSpeed(SpeedUnit.KNOTS), 3); // the speed slot, not the height
+		Assert.Equal(9.719f, yc.GetBoatSpeed(SpeedUnit.KNOTS), 3); // the speed slot's 5 m/s, not the height
 		BuoyController mark = race.Buoys.Single().contr;
 		Assert.Equal(-1f, mark.Positions[0].theta);
 		Near(new Vector3(10f, 0f, 20f), mark.transform.position);

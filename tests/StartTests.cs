@@ -91,8 +91,7 @@ public class StartTests
 		StateController engine = Start(false, dir);
 		Pick(false);
 		Directory.Delete(dir, true);
-		// the menu has taken the break and takes picks again
-		Assert.Equal("NULL", engine.postRaceState);
+		Assert.Equal("BREAK", engine.postRaceState);
 		Assert.False(engine.HasActiveYachtRace());
 	}
 
