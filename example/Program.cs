@@ -16,21 +16,24 @@ public static class Program
 
 	public static void Main(string[] args)
 	{
-		Build(args[0], args.Contains("--ngui"));
+		Build(args[0], args.Contains("--ngui"), args);
 		// the viewer is up (AWAKE to the host) before the commands
 		Host.Step(2);
 		string line;
 		while (!Host.QuitRequested && (line = Console.ReadLine()) != null && Command(line)) { }
 	}
 
-	public static void Build(string dataFolder, bool ngui)
+	// --phone or --tablet: the native app's build, with the phone's platform and touch input.
+	public static void Build(string dataFolder, bool ngui, params string[] flags)
 	{
+		StateController.enDeviceType device = flags.Contains("--phone") ? StateController.enDeviceType.PHONE : flags.Contains("--tablet") ? StateController.enDeviceType.TABLET : StateController.enDeviceType.WEB;
+		Host.SetPlatform(device == StateController.enDeviceType.WEB ? RuntimePlatform.WindowsPlayer : RuntimePlatform.IPhonePlayer);
 		prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
 		Host.AddLayer("GUI", 8);
 		Host.AddLayer("NGUI_Leaderboard", 9);
 		Scene0();
-		Scene1(dataFolder, ngui);
+		Scene1(dataFolder, ngui, device);
 		Host.SetLoadedLevel(1);
 	}
 
@@ -55,12 +58,13 @@ public static class Program
 		bank.buoyPrefab.SetActive(false);
 	}
 
-	static void Scene1(string dataFolder, bool ngui)
+	static void Scene1(string dataFolder, bool ngui, StateController.enDeviceType device)
 	{
 		GameObject engine = new GameObject("Engine", typeof(FileLoadManager), typeof(DatafileDownloader)) { tag = "Engine" };
 		engine.AddComponent<StateController>().dataPath = new Uri(Path.GetFullPath(dataFolder) + "/").AbsoluteUri;
 		// terrain on, as the inspector sets it; the uGUI settings menu then applies the saved choice
 		engine.GetComponent<StateController>().setTerrainActive = true;
+		engine.GetComponent<StateController>().deviceType = device;
 		new GameObject("Terrain", typeof(TerrainPatchGenerator), typeof(UTRterrainLoader)).GetComponent<UTRterrainLoader>().terrainObjectPrefab =
 			Template("TerrainObject", typeof(MeshFilter), typeof(MeshRenderer), typeof(fileWriter));
 		// The streamed quadtree terrain (data folder's quadtree/), 1 km square north of the course, its quads'
@@ -79,7 +83,7 @@ public static class Program
 		camera.SetActive(true);
 		GameObject events = new GameObject("EventSystem");
 		events.SetActive(false);
-		events.AddComponent<InputManager>().eventSystem = events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+		(device == StateController.enDeviceType.WEB ? events.AddComponent<InputManager>() : events.AddComponent<InputManagerIOS>()).eventSystem = events.AddComponent<UnityEngine.EventSystems.EventSystem>();
 		events.SetActive(true);
 		hud = ngui ? NguiHud() : UguiHud();
 		HudParts(ngui);
@@ -621,6 +625,17 @@ public static class Program
 				Host.ReleaseMouse(button);
 				break;
 			case "scroll": Host.Scroll(Number(w[1])); break;
+			case "touch":
+				// fingers 100 px apart from the screen's middle, held, moved and lifted: N fingers by DX DY, or a pinch that moves the second of two by D
+				bool pinch = w[1] == "pinch";
+				Vector2 move = new Vector2(Number(w[2]), pinch ? 0f : Number(w[3]));
+				Touch[] fingers = Enumerable.Range(0, pinch ? 2 : int.Parse(w[1])).Select(i => new Touch { fingerId = i, position = new Vector2(Screen.width / 2 + 100 * i, Screen.height / 2) }).ToArray();
+				Host.SetTouches(fingers);
+				Host.Step();
+				Host.SetTouches(fingers.Select(t => { t.deltaPosition = move * (pinch ? t.fingerId : 1); t.position += t.deltaPosition; t.phase = TouchPhase.Moved; return t; }).ToArray());
+				Host.Step();
+				Host.SetTouches();
+				break;
 			case "native": GameObject.Find("NativeToUnityCalls").SendMessage(w[1], w.Length > 2 ? w[2] : null, SendMessageOptions.DontRequireReceiver); break;
 			default: Console.WriteLine("unknown command: " + line); return true;
 		}

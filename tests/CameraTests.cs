@@ -178,6 +178,20 @@ public class CameraTests
 		Assert.Same(row.ourYacht.contr.viewTarget.transform, CameraManager.Instance.currentTarget());
 	}
 
+	[Fact]
+	public void ThePhoneBuildTurnsAndZoomsByTouch()
+	{
+		TestScene.Loaded(false, "--phone");
+		Assert.Equal(500f, Program.hud.transform.Find("GUICamera").GetComponent<Camera>().orthographicSize);
+		Transform cam = Camera.main.transform;
+		float yaw = cam.eulerAngles.y, height = cam.position.y;
+		Program.Command("touch 1 40 0");
+		Assert.True(Angle(cam.eulerAngles.y, yaw + 20) < 0.01f);
+		Program.Command("touch pinch 10");
+		Program.Command("wait 1");
+		Assert.True(cam.position.y < height - 10f);
+	}
+
 	class Receiver : MouseInputReceiver
 	{
 		public bool consume;

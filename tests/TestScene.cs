@@ -14,18 +14,18 @@ static class TestScene
 		}
 	}
 
-	public static StateController Start(bool ngui, string data = null)
+	public static StateController Start(bool ngui, string data = null, params string[] flags)
 	{
 		Host.Reset();
-		Program.Build(data ?? Data, ngui);
+		Program.Build(data ?? Data, ngui, flags);
 		Host.Step(2);
 		return StateController.Instance;
 	}
 
 	// The start with the replay picked from the menu: the viewer is up.
-	public static StateController Loaded(bool ngui)
+	public static StateController Loaded(bool ngui, params string[] flags)
 	{
-		StateController engine = Start(ngui);
+		StateController engine = Start(ngui, null, flags);
 		Pick(ngui);
 		return engine;
 	}
