@@ -45,17 +45,12 @@ public static class Program
 		new GameObject("NativeToUnityCalls").AddComponent<NativeToUnityCalls>().configLink = startup;
 		TextureController bank = new GameObject(StateController.textureBankTag).AddComponent<TextureController>();
 		bank.colorBoard = new Texture2D(2, 2) { name = "none" };
-		bank.prefab = Template("Yacht", typeof(YachtController));
-		YachtController yacht = bank.prefab.GetComponent<YachtController>();
-		yacht.mastTip = Child(bank.prefab, "MastTip").transform;
-		yacht.mastTip.localPosition = new Vector3(0f, 20f, 0f);
-		yacht.viewTarget = Child(bank.prefab, "ViewTarget");
-		yacht.LabelFade = 1f;
+		bank.prefab = Yacht("Yacht");
 		YachtLook(bank.prefab);
+		bank.selectableYachts = OtherYachts();
 		bank.buoyPrefab = Template("Mark", typeof(BuoyController));
 		// the race parents its copies before it activates them, so that their Awake finds the race
-		bank.prefab.SetActive(false);
-		bank.buoyPrefab.SetActive(false);
+		foreach (GameObject g in bank.selectableYachts.Append(bank.prefab).Append(bank.buoyPrefab)) g.SetActive(false);
 	}
 
 	static void Scene1(string dataFolder, bool ngui, StateController.enDeviceType device)
@@ -104,6 +99,50 @@ public static class Program
 		return g;
 	}
 
+	// A boat: its controller, with the mast tip that the labels follow and the camera's view target.
+	static GameObject Yacht(string name)
+	{
+		GameObject g = Template(name, typeof(YachtController));
+		YachtController yacht = g.GetComponent<YachtController>();
+		yacht.mastTip = Child(g, "MastTip").transform;
+		yacht.mastTip.localPosition = new Vector3(0f, 20f, 0f);
+		yacht.viewTarget = Child(g, "ViewTarget");
+		yacht.LabelFade = 1f;
+		return g;
+	}
+
+	// The boats a team's overridemodel names, with the other sail models as they are rigged together: AC (main,
+	// AC jib, gennaker), Star (star sail, half jib), U5 (main, U5 jib, spinnaker), U5LR (main, LR jib and gennaker).
+	static GameObject[] OtherYachts()
+	{
+		GameObject[] boats = { Yacht("AC"), Yacht("Star"), Yacht("U5"), Yacht("U5LR") };
+		foreach (int i in new[] { 0, 2, 3 }) Sail<SailBlend_Mainsail>(boats[i], "Mainsail");
+		Sail<SailBlend_ACJib>(boats[0], "Jib");
+		SailBlend_Gennaker genny = Sail<SailBlend_Gennaker>(boats[0], "Gennaker");
+		genny.alternateSailID = 1;
+		genny.morphPathLR = new[] { 0, 1 };
+		genny.morphUpLeft = new[] { 2, 3 };
+		genny.morphUpRight = new[] { 4, 5 };
+		genny.morphDownLeft = new[] { 6, 7 };
+		genny.morphDownRight = new[] { 8, 9 };
+		genny.upControlMain = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+		SailBlend_StarClass star = Sail<SailBlend_StarClass>(boats[1], "StarSail");
+		star.morphPathLR = new[] { 0, 1 };
+		star.morphPathForwardLR = new[] { 2, 3 };
+		star.morphForwardBlend = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+		SailBlend_JibHalf half = Sail<SailBlend_JibHalf>(Child(boats[1], "JibPivot"), "Jib");
+		half.morphRenderer_Right = Child(half.gameObject, "Right", typeof(SkinnedMeshRenderer)).GetComponent<SkinnedMeshRenderer>();
+		half.morphRenderer_Right.sharedMaterial = new Material(Shader.Find("Jib"));
+		Sail<SailBlend_U5Jib>(boats[2], "Jib");
+		Sail<SailBlend_U5Spinaker>(boats[2], "Spinaker").alternateSailID = 1;
+		Sail<SailBlend_U5JibLR>(boats[3], "Jib");
+		Sail<SailBlend_U5GennakerLR>(boats[3], "Gennaker").alternateSailID = 1;
+		foreach (GameObject boat in boats) Rig(boat);
+		return boats;
+	}
+
+	static T Sail<T>(GameObject parent, string name) where T : Component { return Look<T>(parent, name, typeof(SkinnedMeshRenderer)); }
+
 	// The sails (bit 2 main and jib, bit 1 gennaker), the wakes and the trails of a yacht; each sail's
 	// blend shapes are the indices its script weights, and every part has its own blank material.
 	public static void YachtLook(GameObject yacht)
@@ -119,6 +158,11 @@ public static class Program
 		genny.morphUpRight = 2;
 		genny.morphDownLeft = 3;
 		genny.morphDownRight = 4;
+		Rig(yacht);
+	}
+
+	static void Rig(GameObject yacht)
+	{
 		foreach (SailBlend_Base sail in yacht.GetComponentsInChildren<SailBlend_Base>(true))
 			sail.morphRenderer = sail.GetComponent<SkinnedMeshRenderer>();
 		Look<Wake>(yacht, "Wake", typeof(MeshFilter), typeof(MeshRenderer));

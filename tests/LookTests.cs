@@ -114,10 +114,27 @@ public class LookTests
 		TestScene.Loaded(false);
 		Program.Command("wait 3");
 		YachtController yc = StateController.Instance.getActiveYachtRace().Yachts[0].contr;
-		Assert.Equal(1f, yc.GetComponentInChildren<SailBlend_U5Gennaker>().upFactor);
+		Assert.Equal(1f, yc.GetComponentInChildren<SailBlend_Jib>().upFactor);
 		Assert.True(yc.GetComponentInChildren<TrailMesh>().trailPoint0Idx > 0);
 		WakePhysical wp = yc.GetComponentInChildren<WakePhysical>();
 		Assert.Equal(17 * 5, wp.GetComponent<MeshFilter>().sharedMesh.vertexCount);
+	}
+
+	[Fact]
+	public void TheOverrideModelTeamSailsItsOwnBoatAndHoistsOnTheSailByte()
+	{
+		TestScene.Loaded(false);
+		YachtController yc = StateController.Instance.getActiveYachtRace().Yachts.First(y => y.contr.teamName == "Yellow Team").contr;
+		SkinnedMeshRenderer genny = yc.GetComponentInChildren<SailBlend_Gennaker>().morphRenderer;
+		Assert.NotNull(yc.GetComponentInChildren<SailBlend_ACJib>());
+		// the gennaker is down on the first leg, its side path unweighted; hoisted at its rounding at 2:00 (a step stops the clock)
+		Program.Command("wait 2");
+		Assert.Equal(0f, genny.GetBlendShapeWeight(0) + genny.GetBlendShapeWeight(1));
+		Program.Command("click HUD/TimeControl/StepForward");
+		Program.Command("click HUD/TimeControl/StepForward");
+		Program.Command("click HUD/TimeControl/Play");
+		Program.Command("wait 22");
+		Assert.Equal(100f, genny.GetBlendShapeWeight(0) + genny.GetBlendShapeWeight(1), 3);
 	}
 
 	[Fact]
