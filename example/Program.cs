@@ -99,7 +99,8 @@ public static class Program
 		return g;
 	}
 
-	// A boat: its controller, with the mast tip that the labels follow and the camera's view target.
+	// A boat: its controller, with the mast tip that the labels follow and the camera's view target, grown
+	// with camera distance and drawn with its low or high model.
 	static GameObject Yacht(string name)
 	{
 		GameObject g = Template(name, typeof(YachtController));
@@ -108,6 +109,9 @@ public static class Program
 		yacht.mastTip.localPosition = new Vector3(0f, 20f, 0f);
 		yacht.viewTarget = Child(g, "ViewTarget");
 		yacht.LabelFade = 1f;
+		CameraScaleObject scale = g.AddComponent<CameraScaleObject>();
+		scale.yachtLow = Child(g, "HullLow", typeof(MeshRenderer));
+		scale.yachtHigh = Child(g, "HullHigh", typeof(MeshRenderer));
 		return g;
 	}
 

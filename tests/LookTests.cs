@@ -138,6 +138,20 @@ public class LookTests
 	}
 
 	[Fact]
+	public void ABoatGrowsWithCameraDistanceAndSwapsToItsLowModel()
+	{
+		TestScene.Loaded(false);
+		Transform boat = StateController.Instance.getActiveYachtRace().Yachts[0].contr.transform;
+		Assert.Equal(Vector3.one, boat.localScale);
+		Assert.True(boat.Find("HullHigh").gameObject.activeSelf && !boat.Find("HullLow").gameObject.activeSelf);
+		Program.Command("click HUD/Viewer/Cameras/Coastline");
+		Program.Command("wait 5");
+		// 1 up to 500 m, then 1 more each 500 m
+		Assert.Equal(1f + ((Camera.main.transform.position - boat.position).magnitude - 500f) / 500f, boat.localScale.x, 2);
+		Assert.True(!boat.Find("HullHigh").gameObject.activeSelf && boat.Find("HullLow").gameObject.activeSelf);
+	}
+
+	[Fact]
 	public void TrailHoldsTheLastSecondsAndRefillsAfterAJumpBack()
 	{
 		YachtRace race = Race();
