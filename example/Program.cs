@@ -34,6 +34,8 @@ public static class Program
 		Host.AddLayer("NGUI_Leaderboard", 9);
 		Scene0();
 		Scene1(dataFolder, ngui, device);
+		// the Solvetro clock and scores panel (the data folder's SolvetroScores.txt), drawn with OnGUI
+		if (flags.Contains("--solvetro")) new GameObject("Solvetro", typeof(SolvetroClock), typeof(OnGUIDisplaySolvetro));
 		Host.SetLoadedLevel(1);
 	}
 
@@ -749,7 +751,7 @@ public static class Program
 		return t ? t.text : l ? l.text : null;
 	}
 
-	// The renderer's stand-in: the HUD's texts, then the boats and the camera.
+	// The renderer's stand-in: the HUD's texts and the labels drawn with OnGUI, then the boats and the camera.
 	public static void Show()
 	{
 		foreach (Transform t in hud.GetComponentsInChildren<Transform>())
@@ -759,6 +761,7 @@ public static class Program
 			if (text && text.enabled) Console.WriteLine(PathOf(t) + ": " + text.text);
 			if (label && label.enabled) Console.WriteLine(PathOf(t) + ": " + label.text);
 		}
+		foreach (var drawn in Host.Drawn()) if (drawn.text != null) Console.WriteLine("GUI: " + drawn.text);
 		YachtRace race = StateController.Instance.getActiveYachtRace();
 		if (race)
 			foreach (YachtWrapper y in race.Yachts)

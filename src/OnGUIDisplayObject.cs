@@ -9,4 +9,8 @@ public class OnGUIDisplayObject : MonoBehaviour {
 	private void Awake() {
 		DontDestroyOnLoad(this);
 	}
+
+	void OnGUI() {
+		DrawGUIElements();
+	}
 }

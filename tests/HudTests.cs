@@ -285,6 +285,18 @@ public class HudTests : System.IDisposable
 	}
 
 	[Fact]
+	public void TheSolvetroStartDrawsTheScoresInOrderAndTheClockOnceTheFleetSplits()
+	{
+		Loaded(false, "--solvetro");
+		string[] labels() => Host.Drawn().Where(d => d.text != null).Select(d => d.text).ToArray();
+		// no mark label before the start, and no clock while the fleet sails one leg
+		Assert.Equal(new[] { "", "", "1: Blue Team", "7.5  ", "2: Yellow Team", "9  ", "3: Red Team", "12  " }, labels());
+		StateController.Instance.toTime(105f);
+		Program.Command("wait 0.5");
+		Assert.Equal(new[] { "MARK 1", "MARK 1", "0:05" }, labels().Take(3));
+	}
+
+	[Fact]
 	public void AScoresFileOfOneLineDraws()
 	{
 		OnGUIDisplaySolvetro scores = Scores("Red;3");

@@ -1,6 +1,9 @@
 // Stand-in for the Unity engine (UnityEngine): immediate-mode GUI, GL and other drawing-only types. Not Unity's
 // code; only the members the viewer's scripts call. Nothing is drawn; GUI.Button reports the host's click
-// (Host.ClickGUI) to the next button drawn with that text.
+// (Host.ClickGUI) to the next button drawn with that text, and the labels and textures of a frame's OnGUI are
+// kept (Host.Drawn).
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public class GUIStyle { }
@@ -13,6 +16,7 @@ namespace UnityEngine
 		public static Color color = Color.white;
 
 		internal static string clicked;
+		internal static List<(Rect position, string text, Texture image)> drawn = new List<(Rect, string, Texture)>();
 
 		public static bool Button(Rect position, string text)
 		{
@@ -20,8 +24,8 @@ namespace UnityEngine
 			clicked = null;
 			return true;
 		}
-		public static void Label(Rect position, string text, GUIStyle style) { }
-		public static void DrawTexture(Rect position, Texture image) { }
+		public static void Label(Rect position, string text, GUIStyle style) { drawn.Add((position, text, null)); }
+		public static void DrawTexture(Rect position, Texture image) { drawn.Add((position, null, image)); }
 	}
 
 	public static class GL

@@ -101,6 +101,7 @@ namespace UnityEngine
 					if (!c.done && !c.endOfFrame && (c.ready == null || c.ready())) c.Advance();
 				foreach (MonoBehaviour mb in Live()) if (mb.started && IsLive(mb)) mb.Call("LateUpdate");
 				foreach (MonoBehaviour mb in Live()) if (mb.started && mb.GetComponent<Camera>() is Camera cam && cam.enabled) mb.Call("OnPostRender");
+				GUI.drawn.Clear();
 				foreach (MonoBehaviour mb in Live()) if (mb.started) mb.Call("OnGUI");
 				foreach (Coroutine c in routines.ToList()) if (!c.done && c.endOfFrame) c.Advance();
 				routines.RemoveAll(c => c.done || !c.owner);
@@ -147,6 +148,8 @@ namespace UnityEngine
 		public static void SetMousePosition(Vector3 p) { Input.mousePos = p; }
 		public static void Scroll(float value) { pendingScroll += value; }
 		public static void ClickGUI(string buttonText) { GUI.clicked = buttonText; }
+		// What the last frame's OnGUI drew: labels (text) and textures (image), in order.
+		public static (Rect position, string text, Texture image)[] Drawn() { return GUI.drawn.ToArray(); }
 		// As Unity's Input.simulateMouseWithTouches: touch i holds mouse button i, and the first touch moves the mouse.
 		public static void SetTouches(params Touch[] touches)
 		{
