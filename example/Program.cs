@@ -16,21 +16,26 @@ public static class Program
 
 	public static void Main(string[] args)
 	{
-		Build(args[0], args.Contains("--ngui"));
+		Build(args[0], args.Contains("--ngui"), args);
 		// the viewer is up (AWAKE to the host) before the commands
 		Host.Step(2);
 		string line;
 		while (!Host.QuitRequested && (line = Console.ReadLine()) != null && Command(line)) { }
 	}
 
-	public static void Build(string dataFolder, bool ngui)
+	// --phone or --tablet: the native app's build, with the phone's platform and touch input.
+	public static void Build(string dataFolder, bool ngui, params string[] flags)
 	{
+		StateController.enDeviceType device = flags.Contains("--phone") ? StateController.enDeviceType.PHONE : flags.Contains("--tablet") ? StateController.enDeviceType.TABLET : StateController.enDeviceType.WEB;
+		Host.SetPlatform(device == StateController.enDeviceType.WEB ? RuntimePlatform.WindowsPlayer : RuntimePlatform.IPhonePlayer);
 		prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
 		Host.AddLayer("GUI", 8);
 		Host.AddLayer("NGUI_Leaderboard", 9);
 		Scene0();
-		Scene1(dataFolder, ngui);
+		Scene1(dataFolder, ngui, device);
+		// the Solvetro clock and scores panel (the data folder's SolvetroScores.txt), drawn with OnGUI
+		if (flags.Contains("--solvetro")) new GameObject("Solvetro", typeof(SolvetroClock), typeof(OnGUIDisplaySolvetro));
 		Host.SetLoadedLevel(1);
 	}
 
@@ -42,25 +47,21 @@ public static class Program
 		new GameObject("NativeToUnityCalls").AddComponent<NativeToUnityCalls>().configLink = startup;
 		TextureController bank = new GameObject(StateController.textureBankTag).AddComponent<TextureController>();
 		bank.colorBoard = new Texture2D(2, 2) { name = "none" };
-		bank.prefab = Template("Yacht", typeof(YachtController));
-		YachtController yacht = bank.prefab.GetComponent<YachtController>();
-		yacht.mastTip = Child(bank.prefab, "MastTip").transform;
-		yacht.mastTip.localPosition = new Vector3(0f, 20f, 0f);
-		yacht.viewTarget = Child(bank.prefab, "ViewTarget");
-		yacht.LabelFade = 1f;
+		bank.prefab = Yacht("Yacht");
 		YachtLook(bank.prefab);
+		bank.selectableYachts = OtherYachts();
 		bank.buoyPrefab = Template("Mark", typeof(BuoyController));
 		// the race parents its copies before it activates them, so that their Awake finds the race
-		bank.prefab.SetActive(false);
-		bank.buoyPrefab.SetActive(false);
+		foreach (GameObject g in bank.selectableYachts.Append(bank.prefab).Append(bank.buoyPrefab)) g.SetActive(false);
 	}
 
-	static void Scene1(string dataFolder, bool ngui)
+	static void Scene1(string dataFolder, bool ngui, StateController.enDeviceType device)
 	{
 		GameObject engine = new GameObject("Engine", typeof(FileLoadManager), typeof(DatafileDownloader)) { tag = "Engine" };
 		engine.AddComponent<StateController>().dataPath = new Uri(Path.GetFullPath(dataFolder) + "/").AbsoluteUri;
 		// terrain on, as the inspector sets it; the uGUI settings menu then applies the saved choice
 		engine.GetComponent<StateController>().setTerrainActive = true;
+		engine.GetComponent<StateController>().deviceType = device;
 		new GameObject("Terrain", typeof(TerrainPatchGenerator), typeof(UTRterrainLoader)).GetComponent<UTRterrainLoader>().terrainObjectPrefab =
 			Template("TerrainObject", typeof(MeshFilter), typeof(MeshRenderer), typeof(fileWriter));
 		// The streamed quadtree terrain (data folder's quadtree/), 1 km square north of the course, its quads'
@@ -79,7 +80,7 @@ public static class Program
 		camera.SetActive(true);
 		GameObject events = new GameObject("EventSystem");
 		events.SetActive(false);
-		events.AddComponent<InputManager>().eventSystem = events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+		(device == StateController.enDeviceType.WEB ? events.AddComponent<InputManager>() : events.AddComponent<InputManagerIOS>()).eventSystem = events.AddComponent<UnityEngine.EventSystems.EventSystem>();
 		events.SetActive(true);
 		hud = ngui ? NguiHud() : UguiHud();
 		HudParts(ngui);
@@ -100,6 +101,54 @@ public static class Program
 		return g;
 	}
 
+	// A boat: its controller, with the mast tip that the labels follow and the camera's view target, grown
+	// with camera distance and drawn with its low or high model.
+	static GameObject Yacht(string name)
+	{
+		GameObject g = Template(name, typeof(YachtController));
+		YachtController yacht = g.GetComponent<YachtController>();
+		yacht.mastTip = Child(g, "MastTip").transform;
+		yacht.mastTip.localPosition = new Vector3(0f, 20f, 0f);
+		yacht.viewTarget = Child(g, "ViewTarget");
+		yacht.LabelFade = 1f;
+		CameraScaleObject scale = g.AddComponent<CameraScaleObject>();
+		scale.yachtLow = Child(g, "HullLow", typeof(MeshRenderer));
+		scale.yachtHigh = Child(g, "HullHigh", typeof(MeshRenderer));
+		return g;
+	}
+
+	// The boats a team's overridemodel names, with the other sail models as they are rigged together: AC (main,
+	// AC jib, gennaker), Star (star sail, half jib), U5 (main, U5 jib, spinnaker), U5LR (main, LR jib and gennaker).
+	static GameObject[] OtherYachts()
+	{
+		GameObject[] boats = { Yacht("AC"), Yacht("Star"), Yacht("U5"), Yacht("U5LR") };
+		foreach (int i in new[] { 0, 2, 3 }) Sail<SailBlend_Mainsail>(boats[i], "Mainsail");
+		Sail<SailBlend_ACJib>(boats[0], "Jib");
+		SailBlend_Gennaker genny = Sail<SailBlend_Gennaker>(boats[0], "Gennaker");
+		genny.alternateSailID = 1;
+		genny.morphPathLR = new[] { 0, 1 };
+		genny.morphUpLeft = new[] { 2, 3 };
+		genny.morphUpRight = new[] { 4, 5 };
+		genny.morphDownLeft = new[] { 6, 7 };
+		genny.morphDownRight = new[] { 8, 9 };
+		genny.upControlMain = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+		SailBlend_StarClass star = Sail<SailBlend_StarClass>(boats[1], "StarSail");
+		star.morphPathLR = new[] { 0, 1 };
+		star.morphPathForwardLR = new[] { 2, 3 };
+		star.morphForwardBlend = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+		SailBlend_JibHalf half = Sail<SailBlend_JibHalf>(Child(boats[1], "JibPivot"), "Jib");
+		half.morphRenderer_Right = Child(half.gameObject, "Right", typeof(SkinnedMeshRenderer)).GetComponent<SkinnedMeshRenderer>();
+		half.morphRenderer_Right.sharedMaterial = new Material(Shader.Find("Jib"));
+		Sail<SailBlend_U5Jib>(boats[2], "Jib");
+		Sail<SailBlend_U5Spinaker>(boats[2], "Spinaker").alternateSailID = 1;
+		Sail<SailBlend_U5JibLR>(boats[3], "Jib");
+		Sail<SailBlend_U5GennakerLR>(boats[3], "Gennaker").alternateSailID = 1;
+		foreach (GameObject boat in boats) Rig(boat);
+		return boats;
+	}
+
+	static T Sail<T>(GameObject parent, string name) where T : Component { return Look<T>(parent, name, typeof(SkinnedMeshRenderer)); }
+
 	// The sails (bit 2 main and jib, bit 1 gennaker), the wakes and the trails of a yacht; each sail's
 	// blend shapes are the indices its script weights, and every part has its own blank material.
 	public static void YachtLook(GameObject yacht)
@@ -115,6 +164,11 @@ public static class Program
 		genny.morphUpRight = 2;
 		genny.morphDownLeft = 3;
 		genny.morphDownRight = 4;
+		Rig(yacht);
+	}
+
+	static void Rig(GameObject yacht)
+	{
 		foreach (SailBlend_Base sail in yacht.GetComponentsInChildren<SailBlend_Base>(true))
 			sail.morphRenderer = sail.GetComponent<SkinnedMeshRenderer>();
 		Look<Wake>(yacht, "Wake", typeof(MeshFilter), typeof(MeshRenderer));
@@ -627,6 +681,17 @@ public static class Program
 				Host.ReleaseMouse(button);
 				break;
 			case "scroll": Host.Scroll(Number(w[1])); break;
+			case "touch":
+				// fingers 100 px apart from the screen's middle, held, moved and lifted: N fingers by DX DY, or a pinch that moves the second of two by D
+				bool pinch = w[1] == "pinch";
+				Vector2 move = new Vector2(Number(w[2]), pinch ? 0f : Number(w[3]));
+				Touch[] fingers = Enumerable.Range(0, pinch ? 2 : int.Parse(w[1])).Select(i => new Touch { fingerId = i, position = new Vector2(Screen.width / 2 + 100 * i, Screen.height / 2) }).ToArray();
+				Host.SetTouches(fingers);
+				Host.Step();
+				Host.SetTouches(fingers.Select(t => { t.deltaPosition = move * (pinch ? t.fingerId : 1); t.position += t.deltaPosition; t.phase = TouchPhase.Moved; return t; }).ToArray());
+				Host.Step();
+				Host.SetTouches();
+				break;
 			case "native": GameObject.Find("NativeToUnityCalls").SendMessage(w[1], w.Length > 2 ? w[2] : null, SendMessageOptions.DontRequireReceiver); break;
 			default: Console.WriteLine("unknown command: " + line); return true;
 		}
@@ -692,7 +757,7 @@ public static class Program
 		return t ? t.text : l ? l.text : null;
 	}
 
-	// The renderer's stand-in: the HUD's texts, then the boats and the camera.
+	// The renderer's stand-in: the HUD's texts and the labels drawn with OnGUI, then the boats and the camera.
 	public static void Show()
 	{
 		foreach (Transform t in hud.GetComponentsInChildren<Transform>())
@@ -702,6 +767,7 @@ public static class Program
 			if (text && text.enabled) Console.WriteLine(PathOf(t) + ": " + text.text);
 			if (label && label.enabled) Console.WriteLine(PathOf(t) + ": " + label.text);
 		}
+		foreach (var drawn in Host.Drawn()) if (drawn.text != null) Console.WriteLine("GUI: " + drawn.text);
 		YachtRace race = StateController.Instance.getActiveYachtRace();
 		if (race)
 			foreach (YachtWrapper y in race.Yachts)

@@ -114,10 +114,41 @@ public class LookTests
 		TestScene.Loaded(false);
 		Program.Command("wait 3");
 		YachtController yc = StateController.Instance.getActiveYachtRace().Yachts[0].contr;
-		Assert.Equal(1f, yc.GetComponentInChildren<SailBlend_U5Gennaker>().upFactor);
+		Assert.Equal(1f, yc.GetComponentInChildren<SailBlend_Jib>().upFactor);
 		Assert.True(yc.GetComponentInChildren<TrailMesh>().trailPoint0Idx > 0);
 		WakePhysical wp = yc.GetComponentInChildren<WakePhysical>();
 		Assert.Equal(17 * 5, wp.GetComponent<MeshFilter>().sharedMesh.vertexCount);
+	}
+
+	[Fact]
+	public void TheOverrideModelTeamSailsItsOwnBoatAndHoistsOnTheSailByte()
+	{
+		TestScene.Loaded(false);
+		YachtController yc = StateController.Instance.getActiveYachtRace().Yachts.First(y => y.contr.teamName == "Yellow Team").contr;
+		SkinnedMeshRenderer genny = yc.GetComponentInChildren<SailBlend_Gennaker>().morphRenderer;
+		Assert.NotNull(yc.GetComponentInChildren<SailBlend_ACJib>());
+		// the gennaker is down on the first leg, its side path unweighted; hoisted at its rounding at 2:00 (a step stops the clock)
+		Program.Command("wait 2");
+		Assert.Equal(0f, genny.GetBlendShapeWeight(0) + genny.GetBlendShapeWeight(1));
+		Program.Command("click HUD/TimeControl/StepForward");
+		Program.Command("click HUD/TimeControl/StepForward");
+		Program.Command("click HUD/TimeControl/Play");
+		Program.Command("wait 22");
+		Assert.Equal(100f, genny.GetBlendShapeWeight(0) + genny.GetBlendShapeWeight(1), 3);
+	}
+
+	[Fact]
+	public void ABoatGrowsWithCameraDistanceAndSwapsToItsLowModel()
+	{
+		TestScene.Loaded(false);
+		Transform boat = StateController.Instance.getActiveYachtRace().Yachts[0].contr.transform;
+		Assert.Equal(Vector3.one, boat.localScale);
+		Assert.True(boat.Find("HullHigh").gameObject.activeSelf && !boat.Find("HullLow").gameObject.activeSelf);
+		Program.Command("click HUD/Viewer/Cameras/Coastline");
+		Program.Command("wait 5");
+		// 1 up to 500 m, then 1 more each 500 m
+		Assert.Equal(1f + ((Camera.main.transform.position - boat.position).magnitude - 500f) / 500f, boat.localScale.x, 2);
+		Assert.True(!boat.Find("HullHigh").gameObject.activeSelf && boat.Find("HullLow").gameObject.activeSelf);
 	}
 
 	[Fact]
