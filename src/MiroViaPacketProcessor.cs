@@ -786,9 +786,8 @@ internal class MiroViaPacketProcessor : PacketProcessor {
     }
 
     protected override void ProcessWindPointPacket(YachtRace race, byte[] packet, bool processForward) {
-        // The byte ranges below overlap. Longitude bytes 12 to 15 share bytes with speed (13 to
-        // 14) and direction (15 to 16), so the length check only covers index 16.
-        if (packet.Length < 17) {
+        // Longitude takes bytes 12 to 15; speed (16 to 17) and direction (18 to 19) follow it.
+        if (packet.Length < 20) {
             return;
         }
 
@@ -804,8 +803,8 @@ internal class MiroViaPacketProcessor : PacketProcessor {
         Array.Copy(packet, 12, ba, 0, 4);
         double longitude = BitPosition(ba) / 10000f;
 
-        float speed = (float)((packet[13] << 8) | packet[14]) / 100;
-        float dir = (float)((packet[15] << 8) | packet[16]) / 100;
+        float speed = (float)((packet[16] << 8) | packet[17]) / 100;
+        float dir = (float)((packet[18] << 8) | packet[19]) / 100;
         float posX = 0.0f, posY = 0.0f;
         double tempX = 0.0, tempY = 0.0;
         int ind1 = 0, ind2 = 0;
@@ -817,7 +816,7 @@ internal class MiroViaPacketProcessor : PacketProcessor {
         posX = (float)(tempX - race.texContr.offsetX);
         posY = (float)(tempY - race.texContr.offsetY);
 
-        race.AddWindPointData(windpointId, isTrueWind, chron, posX, posY, dir, speed);
+        race.AddWindPointData(windpointId, isTrueWind, chron, posX, posY, speed, dir);
     }
 
     #endregion

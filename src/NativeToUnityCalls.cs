@@ -84,6 +84,11 @@ public class NativeToUnityCalls : MonoBehaviour {
         {
             yield return 0;
         }
+        if (!stateLink.loadingRelease())
+        {
+            OBJCPlugin.SendNotificationFromViewer("NOK;no data " + type);
+            yield break;
+        }
         Debug.Log(type + ": viewer has data");
         OBJCPlugin.SendNotificationFromViewer("HASDATA;Viewer has data " + type);
 	}

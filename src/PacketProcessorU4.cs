@@ -45,8 +45,10 @@ public class PacketProcessorU4 : TorronixPacketProcessor {
             yc.teamLabel = TC.yachtEntries[boatEntryIndex].teamLabel;
             yc.legendHover = TC.yachtEntries[boatEntryIndex].legendHover;
         }
-        // This overrides both boatNum assignments above with the team number.
-        yc.boatNum = yc.team;
+        // Outside forced fleet racing the team number replaces the boat number set above.
+        if (!StateController.forceLVFleetRacing) {
+            yc.boatNum = yc.team;
+        }
         yc.Flag = TC.yachtEntries[boatEntryIndex].flag;
         yc.BroadcastMessage("setYachtTexture", TC.yachtEntries[boatEntryIndex].boatTexture, SendMessageOptions.DontRequireReceiver);
         if (TC.eventBowSticker) {
@@ -91,10 +93,10 @@ public class PacketProcessorU4 : TorronixPacketProcessor {
         float time = ((packet[6] << 24) | (packet[7] << 16) | (packet[8] << 8) | packet[9]) / 100.0f;
         byte[] bytes = new byte[4];
         System.Array.Copy(packet, 10, bytes, 0, 4);
-        // The extra /1000 on top of BitPosition makes the raw unit a millionth of a degree.
-        double latitudeCord = PacketProcessor.BitPosition(bytes) / 1000.0f;
+        // The raw unit is a millionth of a degree.
+        double latitudeCord = (PacketProcessor.BitNumber(bytes) - two31) / 1000000.0;
         System.Array.Copy(packet, 14, bytes, 0, 4);
-        double longitudeCord = PacketProcessor.BitPosition(bytes) / 1000.0f;
+        double longitudeCord = (PacketProcessor.BitNumber(bytes) - two31) / 1000000.0;
         // Worked example: a raw value of 37768 minus 32768 is 5000, which gives 5.0 degrees of
         // heel.
         float heel = (((packet[18] << 8) | packet[19]) - two15) / 1000.0f;
@@ -136,9 +138,9 @@ public class PacketProcessorU4 : TorronixPacketProcessor {
         float time = ((packet[9] << 24) | (packet[10] << 16) | (packet[11] << 8) | packet[12]) / 100.0f;
         byte[] bytes = new byte[4];
         System.Array.Copy(packet, 13, bytes, 0, 4);
-        float latitudeCord = PacketProcessor.BitPosition(bytes) / 1000.0f;
+        double latitudeCord = (PacketProcessor.BitNumber(bytes) - two31) / 1000000.0;
         System.Array.Copy(packet, 17, bytes, 0, 4);
-        float longitudeCord = PacketProcessor.BitPosition(bytes) / 1000.0f;
+        double longitudeCord = (PacketProcessor.BitNumber(bytes) - two31) / 1000000.0;
         float orientation = ((packet[21] << 8) | packet[22]) / 100.0f;
         int repeatNumber = packet[23];
         int tideState = packet[24];
@@ -148,8 +150,8 @@ public class PacketProcessorU4 : TorronixPacketProcessor {
         int zone = 0;
         int zoneChar = 0;
         UTMConverter.latlon2utm(latitudeCord, longitudeCord, 361, ref zone, ref zoneChar, out Xp, out Yp);
-        easting = (float)Xp - (float)race.texContr.offsetX;
-        northing = (float)Yp - (float)race.texContr.offsetY;
+        easting = (float)(Xp - race.texContr.offsetX);
+        northing = (float)(Yp - race.texContr.offsetY);
         race.AddBuoyData(PRID, markID, markType, easting, northing, time, orientation, repeatNumber, tideState);
         return true;
     }
@@ -167,23 +169,23 @@ public class PacketProcessorU4 : TorronixPacketProcessor {
         }
         int nextIndex = 0;
         float easting = 0, northing = 0;
-        float latitudeCord = 0;
-        float longitudeCord = 0;
+        double latitudeCord = 0;
+        double longitudeCord = 0;
         Vector3[] loopCoords = new Vector3[(int)NodeCount];
         byte[] bytes = new byte[4];
         for(int i = 0; i < NodeCount; i++) {
             nextIndex = i * 8; // 1 node = 8 bytes.
             System.Array.Copy(packet, 9 + nextIndex, bytes, 0, 4);
-            latitudeCord = PacketProcessor.BitPosition(bytes) / 1000.0f;
+            latitudeCord = (PacketProcessor.BitNumber(bytes) - two31) / 1000000.0;
             System.Array.Copy(packet, 13 + nextIndex, bytes, 0, 4);
-            longitudeCord = PacketProcessor.BitPosition(bytes) / 1000.0f;
+            longitudeCord = (PacketProcessor.BitNumber(bytes) - two31) / 1000000.0;
             
             double Xp = 0, Yp = 0;
             int zone = 0;
             int zoneChar = 0;
             UTMConverter.latlon2utm(latitudeCord, longitudeCord, 361, ref zone, ref zoneChar, out Xp, out Yp);
-            easting = (float)Xp - (float)race.texContr.offsetX;
-            northing = (float)Yp - (float)race.texContr.offsetY;
+            easting = (float)(Xp - race.texContr.offsetX);
+            northing = (float)(Yp - race.texContr.offsetY);
             loopCoords[i] = new Vector3(easting, 0.0f, northing);
         }
         race.UpdateCourseBoundary(time, loopCoords);

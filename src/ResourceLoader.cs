@@ -91,6 +91,7 @@ public class ResourceLoader
 			if(newfilewww.bytes.Length>0)
 			{
 				// FileMode.Create overwrites any earlier cached copy at the same path.
+				Directory.CreateDirectory(Path.GetDirectoryName(persistentPath));
 				FileStream objfilestream = new FileStream(persistentPath,FileMode.Create);
 				objfilestream.Write(newfilewww.bytes, 0, newfilewww.bytes.Length);
 				objfilestream.Close();
@@ -169,6 +170,7 @@ public class ResourceLoader
 	 
 			if(newfilewww.bytes.Length>0)
 			{
+				Directory.CreateDirectory(Path.GetDirectoryName(persistentPath));
 				FileStream objfilestream = new FileStream(persistentPath,FileMode.Create);
 				objfilestream.Write(newfilewww.bytes, 0, newfilewww.bytes.Length);
 				objfilestream.Close();
@@ -246,6 +248,7 @@ public class ResourceLoader
 			// Cache
 			if(newfilewww.bytes.Length>0)
 			{
+				Directory.CreateDirectory(Path.GetDirectoryName(persistentPath));
 				FileStream objfilestream = new FileStream(persistentPath,FileMode.Create);
 				objfilestream.Write(newfilewww.bytes, 0, newfilewww.bytes.Length);
 				objfilestream.Close();
@@ -270,6 +273,7 @@ public class ResourceLoader
 	public IEnumerator findUniversalTerrain(string serverPath, string thisItem, bool bPrecache, int version)
 	{
 		bIsDone = false;
+		error = string.Empty;
 
 		// Emptied so the zipFile.Length==0 check further down treats this call's download as the
 		// result.
@@ -299,7 +303,7 @@ public class ResourceLoader
 				if (filewww.error != null) {
 					Debug.Log("E:\tthisItem persistent download error: "+filewww.error);
 					filewww.Dispose();
-					bIsDone = true;
+					bIsDone = false;
 				}
 				else
 				{
@@ -383,6 +387,7 @@ public class ResourceLoader
 	public IEnumerator findAssetBundle(string serverPath, string thisItem, bool bPrecache, int version)
 	{
 		bIsDone = false;
+		error = string.Empty;
 
 		if(thisAssetBundle != null)
 		{
@@ -401,6 +406,7 @@ public class ResourceLoader
 			if(resObj != null)
 			{
 				thisAssetBundle = resObj;
+				bIsDone = true;
 				yield break;
 			}
 			else
@@ -419,7 +425,7 @@ public class ResourceLoader
 					if (filewww.error != null) {
 						Debug.Log("E:\tthisItem persistent download error: "+filewww.error);
 						filewww.Dispose();
-						bIsDone = true;
+						bIsDone = false;
 					}
 					else
 					{
@@ -501,6 +507,7 @@ public class ResourceLoader
 	private void SaveBytesAsFile(string fPath, byte[] arr)
 	{
 		Debug.Log("Saving Binary file to: "+fPath);
+		Directory.CreateDirectory(Path.GetDirectoryName(fPath));
 		File.WriteAllBytes(fPath, arr);
 	}
 

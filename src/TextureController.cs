@@ -196,7 +196,7 @@ public class TextureController : MonoBehaviour {
             string NAME = yachtLong[0];
             // Long names are cut to trimLength-2 characters plus "...". With a trim length of 10,
             // a 14-character name becomes 8 characters plus "...", 11 in total.
-            if (NAME.Length > NGUILeaderBoard.Instance.nameTrimLength) {
+            if (NGUILeaderBoard.Instance != null && NAME.Length > NGUILeaderBoard.Instance.nameTrimLength) {
                 string chopName = string.Empty;
                 for (int j = 0; j < NGUILeaderBoard.Instance.nameTrimLength - 2; j++) {
                     chopName += NAME[j];
@@ -394,12 +394,15 @@ public class TextureController : MonoBehaviour {
                 if (oceanDetailsWWW.error != null) {
                     if (oceanDetailsWWW.error.Length > 0) {
                         Debug.LogError("Ocean Download Error: " + oceanDetailsWWW.error);
+                        StateController.Instance.loadedUnderwaterAsset = null;
+                        oceanDetailsWWW.Dispose();
                         yield break;
                     }
                 }
 
                 XMLParser parser = new XMLParser();
                 XMLNode xml = parser.Parse(oceanDetailsWWW.text);
+                oceanDetailsWWW.Dispose();
                 // Settings are read from the first oceanbank node: values holds the base texture
                 // name, and position holds the texture placement.
                 XMLNode baseNode = xml.GetNode("oceanbank>0");
@@ -547,6 +550,7 @@ public class TextureController : MonoBehaviour {
             // processCoordsData.
             calculateOffsets(gpsDataOrigin.x, gpsDataOrigin.y, gpsXZone);
         }
+        coordsWWW.Dispose();
     }
 
     
@@ -915,8 +919,10 @@ public class TextureController : MonoBehaviour {
                 yield return StartCoroutine(findObject(thisEventGraphic, dataPath));
                 eventCustomGraphic = thisTex;
                 // Trilinear filtering with anisotropy 12 is applied only to the event graphic.
-                eventCustomGraphic.filterMode = FilterMode.Trilinear;
-                eventCustomGraphic.anisoLevel = 12;
+                if (eventCustomGraphic != null) {
+                    eventCustomGraphic.filterMode = FilterMode.Trilinear;
+                    eventCustomGraphic.anisoLevel = 12;
+                }
                 yield return null;
                
             }

@@ -47,6 +47,11 @@ public class XMLNode : System.Collections.Hashtable {
 				indexNextNode = true;
 				continue;
 			}
+			if(obj is XMLNode)
+			{
+				currRef = (XMLNode)obj;
+				continue;
+			}
 			return obj;
 		}
 		return indexNextNode ? currArr : (object)currRef;

@@ -64,6 +64,15 @@ public class FormatTests
 	}
 
 	[Fact]
+	public void AnXmlPathDescendsThroughAChildNode()
+	{
+		XMLNode root = new XMLNode(), child = new XMLParser().Parse("<c v=\"1\"><d v=\"2\"/></c>");
+		root["b"] = child;
+		Assert.Equal("2", root.GetValue("b>c>0>d>0>@v"));
+		Assert.Same(child, root.GetNode("b"));
+	}
+
+	[Fact]
 	public void ProcessorCodesMapToTheirDecoders()
 	{
 		Assert.Equal(PacketProcessorType.ACUPV2, PacketProcessor.GetPacketProcessorType("MIROVIA2"));

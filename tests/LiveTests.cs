@@ -137,6 +137,17 @@ public class LiveTests
 	}
 
 	[Fact]
+	public void AFailedLoadIsNotReportedAsData()
+	{
+		StringWriter output = Start();
+		StartupConfig.Instance.menuItems[0].raceFilename = "missing.bin";
+		Program.Command("native StartViewerHistorical 0");
+		Run(10, () => StateController.Instance.postRaceState == "BREAK");
+		Host.Step(2);
+		Assert.Equal(new[] { "OK;StartViewerHistorical 0", "NOK;no data HIST" }, Replies(output).Skip(1));
+	}
+
+	[Fact]
 	public void AudioPacketMakesAChannelButton()
 	{
 		StringWriter output = Start();

@@ -191,6 +191,11 @@ public class RaceDataTests
 		Near(new Vector3(10f, 0f, 20f), mark.transform.position);
 		Assert.Equal(2, ((AdvLineState)((ArrayList)typeof(YachtRace).GetField("advLineStates", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(race))[0]).state);
 		Assert.Equal(80005f, yc.penalties.PenList.Single().timePen);
+		// a wind point: speed and direction after the longitude
+		typeof(PacketProcessor).GetMethod("ProcessWindPointPacket", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(PacketProcessor.GetPacketProcessor(race.texContr.packetProcessorType),
+			new object[] { race, Pkt((byte)0xBE, (byte)1, (byte)3, (byte)1, T(80000), Pos(50.0, 1e7), Pos(-1.0, 1e7), U(1250), U(18000)), true });
+		WindPoint wp = race.WindMgr.Points.Single();
+		Assert.Equal(new[] { 12.5f, 180f }, new[] { wp.speed, wp.theta });
 	}
 
 	[Fact]
@@ -215,16 +220,35 @@ public class RaceDataTests
 		Host.Reset();
 		YachtRace race = Race("PROCESSORU4");
 		// heel, speed, heading, pitch, then fc and fly percentage
-		Feed(race, GpsBoat(2, 0x01C1, 79990, 50.0, -1.001, 1e6, 4, 5, 90, 2, (ushort)100, 500), GpsBoat(2, 0x01C1, 80000, 50.0, -1.0, 1e6, 4, 5, 90, 2, (ushort)100, 500),
-			GpsBoat(2, 0x01C1, 80010, 50.0, -0.999, 1e6, 4, 5, 90, 2, (ushort)100, 500));
+		// the millionths of a degree that a float loses (0.2 m)
+		Feed(race, GpsBoat(2, 0x01C1, 79990, 50.000002, -1.001, 1e6, 4, 5, 90, 2, (ushort)100, 500), GpsBoat(2, 0x01C1, 80000, 50.000002, -1.0, 1e6, 4, 5, 90, 2, (ushort)100, 500),
+			GpsBoat(2, 0x01C1, 80010, 50.000002, -0.999, 1e6, 4, 5, 90, 2, (ushort)100, 500));
 		At(race, 80005f);
 		YachtController yc = Boat(race, 0x01C1);
 		Assert.Equal("Team B", yc.teamName);
-		Near((Utm(50.0, -1.0, race.texContr) + Utm(50.0, -0.999, race.texContr)) / 2, yc.transform.position, 0.2f);
+		Near((Utm(50.000002, -1.0, race.texContr) + Utm(50.000002, -0.999, race.texContr)) / 2, yc.transform.position, 0.05f);
 		Angle(90f, yc.transform.eulerAngles.y);
 		Angle(4f, yc.transform.eulerAngles.z);
 		Angle(2f, yc.transform.eulerAngles.x);
 		Assert.True(yc.posCurves.getFlying(80005f));
+	}
+
+	[Fact]
+	public void EntryListFillsTheBankBeforeAnyLeaderboard()
+	{
+		Host.Reset();
+		string dir = Directory.CreateTempSubdirectory().FullName;
+		File.WriteAllText(Path.Combine(dir, "entries.txt"), "Red Team;RED;gb;Red\n");
+		Host.SetResourcesFolder(dir);
+		GameObject bank = new GameObject(StateController.textureBankTag);
+		bank.SetActive(false);
+		TextureController tc = bank.AddComponent<TextureController>();
+		tc.yachtEntries = new[] { new yachtEntry() };
+		tc.yachtEntryList = (TextAsset)Resources.Load("entries", typeof(TextAsset));
+		bank.SetActive(true);
+		Host.SetResourcesFolder(null);
+		Directory.Delete(dir, true);
+		Assert.Equal(new[] { "Red Team", "RED", "Red", "flag_gb" }, new[] { tc.yachtEntries[0].teamName, tc.yachtEntries[0].teamLabel, tc.yachtEntries[0].legendHover, tc.yachtEntries[0].flag });
 	}
 
 	[Fact]

@@ -96,6 +96,19 @@ public class StartTests
 	}
 
 	[Fact]
+	public void AMissingEventGraphicLeavesTheLoadGoing()
+	{
+		string dir = Folder("MIROVIA2", DatafileDownloader.getPackets(File.ReadAllBytes(Path.Combine(Data, "race.bin"))));
+		string xml = Path.Combine(dir, "event.xml");
+		File.WriteAllText(xml, File.ReadAllText(xml).Replace("eventcustomgraphic=\"\"", "eventcustomgraphic=\"missing.png\""));
+		StateController engine = Start(false, dir);
+		Pick(false);
+		Directory.Delete(dir, true);
+		Assert.False(engine.methodLoading);
+		Assert.Equal(3, engine.getActiveYachtRace().Yachts.Count);
+	}
+
+	[Fact]
 	public void ALoadShowsOnlyTheFirstRaceAndTheAudioPacketMakesNone()
 	{
 		List<byte[]> packets = DatafileDownloader.getPackets(File.ReadAllBytes(Path.Combine(Data, "race.bin")));

@@ -177,6 +177,35 @@ public class TerrainTests
 	}
 
 	[Fact]
+	public void ALoaderCachesInNewFoldersAndClearsAnEarlierError()
+	{
+		string before = Application.persistentDataPath, cache = Path.Combine(Path.GetTempPath(), "terr36-" + System.Guid.NewGuid());
+		try
+		{
+			Host.SetDataFolder(cache);
+			Start();
+			ResourceLoader loader = new ResourceLoader();
+			StateController engine = StateController.Instance;
+			engine.StartCoroutine(loader.findTexture("mapbox/15/16292/11112.png"));
+			Host.Step(20);
+			Assert.NotNull(loader.thisTex);
+			Assert.True(File.Exists(Path.Combine(cache, "mapbox/15/16292/11112.png")));
+			engine.StartCoroutine(loader.findUniversalTerrain(engine.dataPath + "missing.utx", "venue.utx", false, 1));
+			Host.Step(20);
+			Assert.NotEmpty(loader.error);
+			engine.StartCoroutine(loader.findUniversalTerrain(engine.dataPath + "venue.utx", "venue.utx", false, 1));
+			Host.Step(20);
+			Assert.True(loader.bIsDone && loader.zipFile.Length > 0);
+			Assert.Empty(loader.error);
+		}
+		finally
+		{
+			Host.SetDataFolder(before);
+			Directory.Delete(cache, true);
+		}
+	}
+
+	[Fact]
 	public void TheMapPatchIsPlacedByItsCoordsAndCoversItsCorners()
 	{
 		Start();
