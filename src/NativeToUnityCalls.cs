@@ -145,7 +145,7 @@ public class NativeToUnityCalls : MonoBehaviour {
 
 		for(int i = 0; i < ourParams.Length; i++)
 		{
-            string[] keyValPair = ourParams[i].Split('=');
+            string[] keyValPair = ourParams[i].Split(new char[] { '=' }, 2);
             if (keyValPair.Length < 2) continue;
             string key = keyValPair[0].Trim().Replace("\"", string.Empty);
             string val = keyValPair[1].Trim().Replace("\"", string.Empty);
