@@ -115,11 +115,18 @@ public class NGUI_LegendValues : MonoBehaviour
 
 		} // end time
 
-		// Backing and banner are redrawn only when alpha moves by more than 0.05, which limits
-		// rebuilds during fades.
-		if ( Mathf.Abs( setAlpha - _setAlpha) > 0.05f )
+		// Backing, banner and labels are redrawn only when the colour changes or alpha moves by more
+		// than 0.05, which limits rebuilds during fades.
+		if ( Mathf.Abs( setAlpha - _setAlpha) > 0.05f || _newColor != newColor )
 		{
 			_setAlpha = setAlpha;
+			_newColor = newColor;
+
+			foreach ( UILabel label in new UILabel[]{ place, name, time } )
+			{
+				if ( label ) label.color = new Color( label.color[ 0 ], label.color[ 1 ], label.color[ 2 ], setAlpha );
+
+			} // end foreach
 
 			if ( backing )
 			{

@@ -318,6 +318,17 @@ public class LeaderboardTests
 	}
 
 	[Fact]
+	public void NguiRowBannerTakesItsBoatsNewColour()
+	{
+		TestScene.Loaded(true);
+		YachtController boat = StateController.Instance.getActiveYachtRace().Yachts[0].contr;
+		boat.colour = Color.green;
+		Program.Command("wait 0.1");
+		Color banner = boat.ourLegendEntry.banner.color;
+		Assert.Equal(Color.green, new Color(banner.r, banner.g, banner.b, 1f));
+	}
+
+	[Fact]
 	public void NguiSpeedTrialRanksByItsOwnSort()
 	{
 		Scene();
