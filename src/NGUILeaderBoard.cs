@@ -150,7 +150,7 @@ public class NGUILeaderBoard : MonoBehaviour {
 			{
 				bDisplayTimes = true;
 				if(!timesCheckbox.isChecked)
-					timesCheckbox.isChecked = false;
+					timesCheckbox.isChecked = true;
 			}
 			else if(race.RaceTimeLink.raceTime-race.Yachts[0].contr.getMarkTime(race.currentLeg-1)>180f)
 			{
@@ -167,8 +167,8 @@ public class NGUILeaderBoard : MonoBehaviour {
 				bDisplayTimes=false;
 			}
 
-			// The toggle's choice holds until the automatic choice changes.
-			if(bDisplayTimes == lastAutoDisplayTimes && !race.allBoatsSameLeg()) bDisplayTimes = userDisplayTimes; else lastAutoDisplayTimes = bDisplayTimes;
+			// The toggle's choice holds until the automatic choice changes, which the checkbox then shows.
+			if(bDisplayTimes == lastAutoDisplayTimes && !race.allBoatsSameLeg()) bDisplayTimes = userDisplayTimes; else timesCheckbox.isChecked = lastAutoDisplayTimes = bDisplayTimes;
 
 			if(ourGrid.gameObject.transform.childCount<race.Yachts.Count || bRequestPopulate)
 			{
