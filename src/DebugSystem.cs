@@ -73,13 +73,13 @@ public class DebugSystem : MonoBehaviour
 
     void HandleLog(string message, string stackTrace, LogType type)
     {
-        //Check that the previous log was not an equivelent
-        if (messageHistory.Count > 0 && message == messageHistory[0].message)
+        //Check that the previous log was not an equivelent (an error's stored text also holds its stack trace)
+        if (messageHistory.Count > 0 && (message == messageHistory[0].message || messageHistory[0].message.StartsWith(message + "\nStackTrace:")))
         {
             //If the equivelent and at the front of the log repeat and update
             messageHistory[0].repeats++;
             // The rebuilt line adds " xN", e.g. "War: timeout x3".
-            messageHistory[0].fullMessage = messageHistory[0].color + messageHistory[0].message + " x" + messageHistory[0].repeats;
+            messageHistory[0].fullMessage = messageHistory[0].color + message + " x" + messageHistory[0].repeats;
 
         }
 
@@ -117,8 +117,7 @@ public class DebugSystem : MonoBehaviour
             if (type == LogType.Error)
             {
                 // The stack trace is appended only for errors. It goes into message, not into the
-                // displayed fullMessage, and it also changes the text that later repeats are
-                // compared against.
+                // displayed fullMessage.
                 messItem.message += "\nStackTrace:===========================\n" + stackTrace;
             }
             messItem.color = color;
@@ -168,7 +167,7 @@ public class DebugSystem : MonoBehaviour
                 else
                 {
                     displayText = messageHistory[i].fullMessage + "\n" + displayText;
-                    savedText = messageHistory[i].message + "\n" + displayText;
+                    savedText = messageHistory[i].message + "\n" + savedText;
                 }
             }
 
