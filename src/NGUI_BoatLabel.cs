@@ -75,6 +75,12 @@ public class NGUI_BoatLabel : MonoBehaviour
 
 		} // end foreach
 
+		foreach ( UILabel thisLabel in additionalLabels )
+		{
+			thisLabel.color = new Color( thisLabel.color[ 0 ], thisLabel.color[ 1 ], thisLabel.color[ 2 ], alpha );
+
+		} // end foreach
+
 	} // end sortAlphas
 
 	private void updateLabelPosition()

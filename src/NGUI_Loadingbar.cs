@@ -39,9 +39,9 @@ public class NGUI_Loadingbar : MonoBehaviour
 
 	void Update()
 	{
-		// Fade-out is requested once the bar has settled and holdTime has passed since the last
-		// movement.
-		if ( Time.time - lastSetTime > holdTime && Mathf.Abs( mFill - actualFill) < 0.001f )
+		// With bHideWhenFull, fade-out is requested once the bar has settled and holdTime has passed
+		// since the last movement.
+		if ( bHideWhenFull && Time.time - lastSetTime > holdTime && Mathf.Abs( mFill - actualFill) < 0.001f )
 		{
 			bFadeOut = true;
 
@@ -81,7 +81,7 @@ public class NGUI_Loadingbar : MonoBehaviour
 	
 	/// <summary>
 	/// Sets the fill without easing; with bFadeState true, the hold time is treated as already
-	/// elapsed.
+	/// elapsed, else it starts now.
 	/// </summary>
 	public void hardSet(float value, bool bFadeState )
 	{
@@ -93,6 +93,11 @@ public class NGUI_Loadingbar : MonoBehaviour
 		if (bFadeState)
 		{
 			lastSetTime = Time.time - holdTime;
+
+		}
+		else
+		{
+			lastSetTime = Time.time;
 
 		} // end holdTime
 

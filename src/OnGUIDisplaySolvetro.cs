@@ -87,8 +87,8 @@ public class OnGUIDisplaySolvetro : OnGUIDisplayObject {
 	}
 
 	/// <summary>
-	/// Shows a "Loading..." panel until boatNames exists, then lays rows out in two columns of
-	/// Count/2 each.
+	/// Shows a "Loading..." panel until boatNames exists, then lays rows out in two columns, the
+	/// first of (Count+1)/2.
 	/// </summary>
 	public override void DrawGUIElements() {
 		if(boatNames == null) {
@@ -101,8 +101,8 @@ public class OnGUIDisplaySolvetro : OnGUIDisplayObject {
 		} else {
 			GUI.DrawTexture(new Rect		(listOffset[0]		-backingBorder	-(lineMargin/2f), Screen.height-listOffset[1]	-(((boatNames.Length)*lineHeight)/2)			-backingBorder, 
 		                 	              		 				backingBorder*2+(lineLength*2),		  (backingBorder*2)+((boatNames.Length*lineHeight)/2))	,		backingTexture);
-			// Rows per column, at least one. With an odd count the extra row starts a third column.
-			int half = Mathf.Max(1, boatRecords.Count/2);
+			// Rows per column, at least one. With an odd count the first column holds the extra row.
+			int half = Mathf.Max(1, (boatRecords.Count+1)/2);
 			for(int i=0; i<boatRecords.Count; i++) {
 				float adjustedIDX = half - (i%half);
 				GUI.DrawTexture(new Rect		(listOffset[0] + (Mathf.FloorToInt(i/half)*lineLength),Screen.height-listOffset[1] -(  adjustedIDX*lineHeight), 
