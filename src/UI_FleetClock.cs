@@ -51,7 +51,8 @@ public class UI_FleetClock : FleetClock
 			// Logo and backing finish collapsing in the first two thirds; at fade/fadeMax 0.33
 			// this gives 0.5.
 			float fadeLogo = Mathf.Clamp01(((fade / fadeMax)) * 3f/2);
-			clockLabel.color = Color.Lerp(clockLabelClear, clockLabelColor, fadeTime);
+			if (clockLabel)
+				clockLabel.color = Color.Lerp(clockLabelClear, clockLabelColor, fadeTime);
 			if (clockBacking)
 				clockBacking.transform.localScale = Vector3.Lerp(Vector3.up, Vector3.one, fadeLogo);
 			if (clockLogo)

@@ -120,9 +120,8 @@ public class UI_LabelBoat : UI_Label
 		gameObject.name = labelName;
 		name.text = labelName;
 		
-		if (flagImage != null)
+		if (flagImage != null && newFlagImage != null)
         {
-			// Requires newFlagImage to be non-null whenever a flagImage is assigned.
 			flagImage.overrideSprite = Sprite.Create(newFlagImage, new Rect(0, 0, newFlagImage.width, newFlagImage.height), Vector2.one * 0.5f);
 		}
 		else
@@ -163,7 +162,7 @@ public class UI_LabelBoat : UI_Label
             flagMat.SetTexture("_MainTex", ourLoader.thisTex);
 		}
 		
-		if (flagImage)
+		if (flagImage && ourLoader.thisTex)
 		{
             flagImage.overrideSprite = Sprite.Create(ourLoader.thisTex, new Rect(0, 0, ourLoader.thisTex.width, ourLoader.thisTex.height), Vector2.one * 0.5f);
 		}

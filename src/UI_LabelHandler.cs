@@ -11,6 +11,7 @@ public class UI_LabelHandler : MonoBehaviour
     public GameObject buoyLabelPrefab;
     public GameObject windLabelPrefab;
     private int raceID = -1;
+    private int requestedLabels;
 
     private void Awake()
     {
@@ -32,9 +33,9 @@ public class UI_LabelHandler : MonoBehaviour
             if (StateController.Instance.HasActiveYachtRace())
             {
 
-                // The child count check relies on exactly one child per yacht, buoy and free
-                // label.
-                if ((StateController.Instance.GetRaceID() != raceID || StateController.Instance.getActiveYachtRace().Yachts.Count + StateController.Instance.getActiveYachtRace().Buoys.Count + StateController.Instance.getActiveYachtRace().FreeLabels.Count != transform.childCount))
+                // The child count check relies on exactly one child per yacht, buoy, free label
+                // and requested label.
+                if ((StateController.Instance.GetRaceID() != raceID || StateController.Instance.getActiveYachtRace().Yachts.Count + StateController.Instance.getActiveYachtRace().Buoys.Count + StateController.Instance.getActiveYachtRace().FreeLabels.Count + requestedLabels != transform.childCount))
                 {
                     if (StateController.Instance.GetRaceID() >= 0)
                     {
@@ -48,6 +49,7 @@ public class UI_LabelHandler : MonoBehaviour
 
     private void StripLabels()
     {
+        requestedLabels = 0;
         foreach (Transform child in transform)
             Destroy(child.gameObject);
     }
@@ -59,6 +61,7 @@ public class UI_LabelHandler : MonoBehaviour
 
         thisLabel.transform.SetParent(gameObject.transform);
         thisLabel.transform.localScale = Vector3.one;
+        requestedLabels++;
 
         UI_LabelBuoy ourLabel = thisLabel.GetComponent<UI_LabelBuoy>();
 

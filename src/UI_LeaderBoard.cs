@@ -106,11 +106,12 @@ public class UI_LeaderBoard : MonoBehaviour {
 
 
 
-		// With no active race the cached ID is cleared, so a later race with the same ID still
-		// triggers a rebuild.
+		// With no active race the cached ID and race are cleared, so a later race with the same ID
+		// still triggers a rebuild.
 		if (StateController.Instance.activeRaceID == -1){
 
 			raceID = -1;
+			race = null;
 		}
 
 

@@ -127,6 +127,7 @@ public class UI_LegendValues : MonoBehaviour {
 				time.text = "Problem";
 				
 			}
+			_newTime = time.text;
 			
 			
 			

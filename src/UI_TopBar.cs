@@ -19,7 +19,7 @@ public class UI_TopBar : MonoBehaviour {
 	void Update() {
 		if(StateController.Instance.getActiveYachtRace()!=null && StateController.Instance.getActiveYachtRace().hasBoats()) {
 			// Title is rebuilt once per race change, and only after boats are loaded.
-			if( (currentRaceID != StateController.Instance.GetRaceID() ) && StateController.Instance.getActiveYachtRace().hasBoats()) {
+			if( (currentRaceID != StateController.Instance.GetRaceID() || race != StateController.Instance.getActiveYachtRace()) && StateController.Instance.getActiveYachtRace().hasBoats()) {
 				currentRaceID = StateController.Instance.GetRaceID();
 				race = StateController.Instance.getActiveYachtRace();
 				pushTitles(  race.InfoTitles[1].ToUpper() + " " + race.InfoTitles[2] ); 

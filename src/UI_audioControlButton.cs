@@ -25,11 +25,12 @@ public class UI_audioControlButton : MonoBehaviour {
 		colorTab.color = newColor ;
 		toggleTab.color = Color.Lerp(newColor , Color.grey , 0.5f);
 
-		// If the button is on and its channel changes, the new channel is sent as on; the old one
-		// gets no off call.
+		// If the button is on and its channel changes, the old channel is sent as off and the new
+		// one as on.
 		if(bToggleState == true && channel != targetChannel ) {
+			setToggleState(false);
 			channel = targetChannel;
-			setToggleState(bToggleState);
+			setToggleState(true);
 		}
 
 		channel = targetChannel;

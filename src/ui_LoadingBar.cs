@@ -64,6 +64,7 @@ public class UI_LoadingBar : MonoBehaviour {
 				
 				setFillBar(actualFill);
 
+				lastSetTime = Time.time;
 
 			}
 
@@ -72,7 +73,10 @@ public class UI_LoadingBar : MonoBehaviour {
 		}else {
 			
 			// Decreases are never animated and snap down at once; only increases ease in.
-			if (actualFill > mFill) actualFill = mFill;
+			if (actualFill > mFill){
+				actualFill = mFill;
+				setFillBar(actualFill);
+			}
 			
 			if (Mathf.Abs(mFill - actualFill) > 0.001f)
 			{

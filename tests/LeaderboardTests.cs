@@ -358,4 +358,51 @@ public class LeaderboardTests
 		Assert.Equal("1 Delta|2 Echo +45m|3 Foxtrot +100m", Rows());
 		Assert.Equal(Rows(), NRows());
 	}
+
+	[Fact]
+	public void BoatLabelWithAnImageButNoIconTakesItsTabsAndItsFlagByName()
+	{
+		Scene();
+		UI_LabelBoat prefab = labels.labelPrefab.GetComponent<UI_LabelBoat>();
+		prefab.flagImage = Child(prefab.gameObject, "FlagImage", typeof(Image)).GetComponent<Image>();
+		prefab.colorTabs = new[] { Child(prefab.gameObject, "Tab", typeof(Image)).GetComponent<Image>() };
+		YachtController alpha = Race(1, 1).Yachts[0].contr;
+		alpha.Flag = "blank.png";
+		Host.SetResourcesFolder(TestScene.Data);
+		engine.setPostRace(0);
+		At(80050f);
+		Host.Step(3);
+		Host.SetResourcesFolder(null);
+		UI_LabelBoat label = labels.GetComponentsInChildren<UI_LabelBoat>().Single(l => l.ourYacht == alpha);
+		Assert.Equal(alpha.colour, label.colorTabs[0].color);
+		Assert.NotNull(label.flagImage.overrideSprite);
+	}
+
+	[Fact]
+	public void ARequestedMarkLabelStaysBesideTheRacesLabels()
+	{
+		Scene();
+		Race(1, 1);
+		engine.setPostRace(0);
+		At(80050f);
+		UI_LabelBoat boat = labels.GetComponentInChildren<UI_LabelBoat>();
+		BuoyController finish = engine.getActiveYachtRace().Buoys.Single(b => b.contr.key == 2).contr;
+		UI_LabelBuoy extra = labels.requestBuoyLabel("Extra", finish.gameObject);
+		extra.setController(finish);
+		Host.Step(3);
+		Assert.True(extra != null && boat != null);
+	}
+
+	[Fact]
+	public void BoardLetsGoOfItsRaceWhenNoRaceIsActive()
+	{
+		Scene();
+		Race(1, 1);
+		engine.setPostRace(0);
+		At(80050f);
+		UI_LegendValues[] rows = board.GetComponentsInChildren<UI_LegendValues>();
+		engine.activeRaceID = -1;
+		Host.Step(3);
+		Assert.All(rows, r => Assert.True(r != null));
+	}
 }

@@ -161,4 +161,17 @@ public class LiveTests
 		string[] calls = output.ToString().Split('\n').Where(l => l.StartsWith("nativeProxy.sendAudioChannel")).Select(l => l.Trim()).ToArray();
 		Assert.Equal(new[] { "0;audio;True", "0;audio;False", "1;audio;False" }, calls.Distinct().Select(c => c.Substring(30)));
 	}
+
+	[Fact]
+	public void AnOnChannelButtonMovedToAnotherChannelTurnsTheOldOneOff()
+	{
+		StringWriter output = Start();
+		UI_audioControlMaster audio = UI_MainMenuHandler.Instance.ourAudioControl;
+		mediaChannel media = new mediaChannel { channel = 0 };
+		media.attachedButton = audio.addButton(0, "Red Team", Color.red, false);
+		media.attachedButton.GetComponent<Toggle>().isOn = true;
+		audio.updateButton(media, 1, "Red Team", Color.red, false);
+		string[] calls = output.ToString().Split('\n').Where(l => l.StartsWith("nativeProxy.sendAudioChannel")).Select(l => l.Trim().Substring(30)).ToArray();
+		Assert.Equal(new[] { "0;audio;True", "0;audio;False", "1;audio;True" }, calls);
+	}
 }

@@ -181,4 +181,16 @@ public class PlaybackTests
 		Application.RegisterLogCallback(null);
 		Assert.Empty(errors);
 	}
+
+	[Fact]
+	public void TheTitleClockFollowsTheSameRaceLoadedAgain()
+	{
+		Load(false);
+		Program.Command("click HUD/Viewer/Menu");
+		Pick(false);
+		Program.Command("click HUD/TimeControl/Stop");
+		StateController.Instance.toTime(50f);
+		Program.Command("wait 0.1");
+		Assert.Equal("0:00:50", Text("HUD/Viewer/Title/Clock"));
+	}
 }

@@ -179,4 +179,15 @@ public class StartTests
 		File.Delete(cached);
 		Assert.False(placed);
 	}
+
+	[Fact]
+	public void ALoweredLoadingBarShowsTheLowerFill()
+	{
+		Start(false);
+		UI_LoadingBar bar = UI_MainMenuHandler.Instance.dataBar;
+		bar.hardSet(0.8f, false);
+		UI_MainMenuHandler.Instance.setLoadingDetails("", 0.1f);
+		Host.Step();
+		Assert.Equal(0.1f, bar.loadingBar.value);
+	}
 }
