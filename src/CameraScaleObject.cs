@@ -22,8 +22,9 @@ public class CameraScaleObject : MonoBehaviour {
 	public bool usePolySwtich = true;
 	
 	void Start() {
-		camTrans = Camera.main.transform;
 		transformLink = transform;
+		if(Camera.main)
+			camTrans = Camera.main.transform;
 	}
 	
 	void LateUpdate() {

@@ -112,9 +112,9 @@ public class Camera_Follow : CameraBehaviour
     public void setTargetAngle(Quaternion newAngle)
     {
         bLerpAngle = true;
-        // Pitch is clamped before storing, so a target angle below yMinLimit still ends the
-        // transition at a legal pitch.
-        newAngle = Quaternion.Euler(Mathf.Clamp(newAngle.eulerAngles[0], yMinLimit, yMaxLimit), newAngle.eulerAngles[1], newAngle.eulerAngles[2]);
+        // Pitch is read as -180..180 and clamped before storing, so a target angle below yMinLimit
+        // still ends the transition at a legal pitch.
+        newAngle = Quaternion.Euler(Mathf.Clamp(Mathf.Repeat(newAngle.eulerAngles[0] + 180f, 360f) - 180f, yMinLimit, yMaxLimit), newAngle.eulerAngles[1], newAngle.eulerAngles[2]);
         targetAngle = newAngle;
         bLerpZero = true;
         lerpValue = 0f;
@@ -270,7 +270,7 @@ public class Camera_Follow : CameraBehaviour
                 getCameraInterfaceValues();
                 // During a transition the focus eases toward the group centre; otherwise it snaps
                 // to it every frame, so pan changes to targetFocus do not last.
-                targetFocus = Vector3.Slerp(targetFocus, cameraCenter, lerpValue);
+                targetFocus = Vector3.Lerp(targetFocus, cameraCenter, lerpValue);
             }
             else
             {
@@ -317,7 +317,7 @@ public class Camera_Follow : CameraBehaviour
 
         // The camera sits distance units behind the focus along the view, shifted sideways by
         // frameOffset times distance.
-        position = rotation * new Vector3(0.0f, 0.0f, -distance) + focus + (camTrans.right * distance * CameraFramer.Instance.frameOffset);
+        position = rotation * new Vector3(0.0f, 0.0f, -distance) + focus + (camTrans.right * distance * (cameraInterfaceLink ? cameraInterfaceLink.frameOffset : 0f));
         
         if (bLerpZero)          // lerping scale
 		{
@@ -337,7 +337,7 @@ public class Camera_Follow : CameraBehaviour
                 position = rotation * new Vector3(0.0f, 0.0f, -distance) + focus + (camTrans.right * distance * CameraFramer.Instance.frameOffset);
             }
 
-            camTrans.position = Vector3.Slerp(camTrans.position, position, lerpValue);
+            camTrans.position = Vector3.Lerp(camTrans.position, position, lerpValue);
             camTrans.rotation = Quaternion.Lerp(camTrans.rotation, rotation, lerpValue);
 
             if (lerpValue >= 1)

@@ -181,7 +181,7 @@ using UnityEngine;
 
                 // Focus glides toward targetPosition, which is the preset focus point rather than
                 // the camera position.
-                focus = Vector3.Slerp(focus, targetPosition, lerpValue);
+                focus = Vector3.Lerp(focus, targetPosition, lerpValue);
                 distance = Mathf.Lerp(distance, targetDist, lerpValue);
 
                 cam.transform.rotation = Quaternion.Lerp(cam.transform.rotation, rotation, lerpValue);
@@ -193,7 +193,7 @@ using UnityEngine;
                     0.0f,
                     0.0f,
                     -distance) +
-                    focus + (camTrans.right * distance * CameraFramer.Instance.frameOffset);
+                    focus + (camTrans.right * distance * (cameraInterfaceLink ? cameraInterfaceLink.frameOffset : 0f));
 
                 cam.transform.position = position;
             }
@@ -214,7 +214,7 @@ using UnityEngine;
                     0.0f,
                     0.0f,
                     -distance) +
-                    focus + (camTrans.right * distance * CameraFramer.Instance.frameOffset);
+                    focus + (camTrans.right * distance * (cameraInterfaceLink ? cameraInterfaceLink.frameOffset : 0f));
 
                 cam.transform.position = position;
 

@@ -63,7 +63,7 @@ public class Camera_Target : CameraBehaviour
 		this.terrain = terrain;
 
 		//use zero point on y=0 plane as focus pt
-		float groundYDist = cam.transform.position.y / cam.transform.forward.y;
+		float groundYDist = -cam.transform.position.y / cam.transform.forward.y;
 		focus = cam.transform.position + cam.transform.forward * groundYDist;
 
 		distance = (focus - cam.transform.position).magnitude;
@@ -156,7 +156,6 @@ public class Camera_Target : CameraBehaviour
     {
         float dist = (new Vector2(theseBounds.x, theseBounds.z)
                         - new Vector2(theseBounds.y, theseBounds.w)).magnitude / 2f;
-        dist = 0f;
         Vector3 center = new Vector3((theseBounds.x + theseBounds.y) / 2, 0, (theseBounds.z + theseBounds.w) / 2);
 
         if ((thisVector - center).magnitude > dist)
@@ -261,7 +260,7 @@ public class Camera_Target : CameraBehaviour
         else
         {
             camTrans.rotation = rotation;
-            camTrans.position = position + camTrans.right * distance * CameraFramer.Instance.frameOffset; ;
+            camTrans.position = position + camTrans.right * distance * (cameraInterfaceLink != null ? cameraInterfaceLink.frameOffset : 0f);
         }
 
         // Uses the computed position, not camTrans.position, which may still be mid-blend.
@@ -361,6 +360,7 @@ public class Camera_Target : CameraBehaviour
             targetFocus.z = focus.z;
 		}
 
+		CameraFramer.raceBounds(followTargets, out cameraCenter, out float groupRadius, out cameraLimits);
 		targetFocus = softWithinBounds(targetFocus, cameraLimits);	
 	}
 

@@ -272,6 +272,53 @@ public class CameraTests
 	}
 
 	[Fact]
+	public void FollowCameraRaisesATargetPitchAboveTheHorizonToItsLowest()
+	{
+		Host.Reset();
+		Race(new Vector3(0, 0, 0), new Vector3(100, 0, 0));
+		Cameras<InputManager>();
+		Camera cam = new GameObject("cam").AddComponent<Camera>();
+		Camera_Follow follow = new Camera_Follow(cam, null, new Vector3(0, 100, -100), Quaternion.Euler(45, 0, 0));
+		follow.setTargetAngle(Quaternion.Euler(-10, 40, 0));
+		for (int i = 0; i < 60; i++) { Host.Step(); follow.UpdateCam(); }
+		Assert.True(Angle(cam.transform.eulerAngles.x, 15) < 0.01f);
+	}
+
+	[Fact]
+	public void TargetCameraFocusesOnTheSeaAndPansWithinTheFleetWithoutAFramer()
+	{
+		Host.Reset();
+		typeof(CameraFramer).GetProperty("Instance").SetValue(null, null);
+		Race(new Vector3(0, 0, 0), new Vector3(400, 0, 300));
+		Camera cam = new GameObject("cam").AddComponent<Camera>();
+		cam.transform.position = new Vector3(100, 300, -150);
+		cam.transform.rotation = Quaternion.Euler(45, 0, 0);
+		Camera_Target target = new Camera_Target(cam, null);
+		// the point of the sea straight ahead
+		Assert.True(Gap(target.camTarget(), new Vector3(100, 0, 150)) < 0.01f);
+		for (int i = 0; i < 60; i++) { Host.Step(); target.LateUpdateCam(); }
+		Assert.True(Gap(cam.transform.position, new Vector3(100, 300, -150)) < 0.01f);
+		// within the boats' circle a pan and its way back end where they began, pulled neither to the origin nor the centre
+		target.MoveFocus(0.05f, 0f);
+		target.LateUpdateCam();
+		Assert.True(target.camTarget().x > 101);
+		target.MoveFocus(-0.05f, 0f);
+		target.LateUpdateCam();
+		Assert.True(Gap(target.camTarget(), new Vector3(100, 0, 150)) < 0.05f);
+	}
+
+	[Fact]
+	public void ABoatWithoutAMainCameraKeepsUnitScale()
+	{
+		Host.Reset();
+		GameObject boat = new GameObject("boat");
+		boat.transform.localScale = new Vector3(2, 2, 2);
+		boat.AddComponent<CameraScaleObject>();
+		Host.Step(2);
+		Assert.Equal(Vector3.one, boat.transform.localScale);
+	}
+
+	[Fact]
 	public void ScaledBoatSwapsItsDetailWithHysteresis()
 	{
 		Host.Reset();
