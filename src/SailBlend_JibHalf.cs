@@ -124,8 +124,14 @@ public class SailBlend_JibHalf : SailBlend_Base {
                 
                 
                 // Below 0.5 the right half runs from fullUp at 0 to 100 at 0.5; above it the left
-                // half runs from 100 back to fullUp at 1, so the two meet at weight 100.
-                if(positionRatio<=0.5f)
+                // half runs from 100 back to fullUp at 1, so the two meet at weight 100. A lowered
+                // sail is hidden instead.
+                if(upFactor<0.01f)
+                {
+                    morphRenderer.enabled=false;
+                    morphRenderer_Right.enabled=false;
+                }
+                else if(positionRatio<=0.5f)
                 {
                     morphRenderer_Right.SetBlendShapeWeight(0, Mathf.Lerp(fullUp, 100, positionRatio/0.5f));
                     morphRenderer.enabled=false;

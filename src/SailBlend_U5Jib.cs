@@ -30,9 +30,8 @@ public class SailBlend_U5Jib : SailBlend_Base {
                 else upFactor=Mathf.Clamp01(upFactor-morphSpeed*trurasDelt);
 
 
-            // Reads the parent's heading; it has no null check on yachtRaceLink, unlike the
-            // guarded branch in other sails.
-            locAngle=yachtRaceLink.getAngleToWind(transform.parent.transform.eulerAngles.y);
+            // Reads the parent's heading; without a race the last angle is kept.
+            if (yachtRaceLink) locAngle=yachtRaceLink.getAngleToWind(transform.parent.transform.eulerAngles.y);
             // Repeat folds the angle into 0..360 first, and a value below 180 counts as left, the
             // opposite of the other sails.
             bIsLeft=(Mathf.Repeat(locAngle,360))<180;

@@ -59,10 +59,10 @@ public class SailBlend_U5JibLR : SailBlend_Base {
 
         if (!Mathf.Approximately(upFactor,1))
             {
-                // The left hoist runs 0 up to morphRange[0]; the right runs 100 down to 1 -
-                // morphRange[0], 53 with the defaults.
+                // The left hoist runs 0 up to morphRange[0]; the right runs 100 down to
+                // morphRange[1], 67 with the defaults.
                 if(bIsLeft) setZeroBlends(upFactor*morphRange[0]*100) ;
-                else setZeroBlends((1-upFactor*morphRange[0])*100) ;
+                else setZeroBlends((1-upFactor*(1-morphRange[1]))*100) ;
 
             }
         else

@@ -144,8 +144,7 @@ public abstract class SailMorphBase : reciever_Sail {
 	
 	protected void GetTargNamesFromFile()
 	{
-		// Splits on '\n' only, so a file with Windows line endings keeps a trailing '\r' in each
-		// name and Find will not match it.
+		// Splits on '\n'; a trailing '\r' of Windows line endings is cut from each name below.
 		String[] targNames_txtform = targNamesTxt.text.Split('\n');
 		
 		// Missing lines leave the remaining names null.
@@ -153,7 +152,7 @@ public abstract class SailMorphBase : reciever_Sail {
 		
         for (int i = 0; i < targNames.Length && i < targNames_txtform.Length; i++) {
 
-            targNames[i] = targNames_txtform[i];
+            targNames[i] = targNames_txtform[i].TrimEnd('\r');
         }
 		
 

@@ -61,6 +61,8 @@ public class TrailMesh : MonoBehaviour
 			// this component.
 			DestroyImmediate(mesh, true);
 		}
+		if (mat)
+			Destroy(mat);
 	}
 	
 
@@ -196,6 +198,7 @@ public class TrailMesh : MonoBehaviour
 	{
 		mesh.vertices = verts;
 		mesh.uv2 = uv2s;
+		mesh.colors = cols;
 
 		// don't set the bounds all the time, as it costs performance - we pick the max time to set it instead
 
@@ -269,6 +272,8 @@ public class TrailMesh : MonoBehaviour
 			uv2s[i + tpIdxStart] = circleUV[i];
 			
 			cols[i + tpIdxStart] = colour;
+			if (!visible)
+				cols[i + tpIdxStart].a = 0f;
 		}
 
 		// The mesh is uploaded only on request, so a batch of points costs a single upload.
@@ -366,8 +371,8 @@ public class TrailMesh : MonoBehaviour
 					
 					floatingPointTime += setFrequency;
 					// Uploads when the point is within one interval of the current time, or on the
-					// second-to-last allowed jump. This gives one upload per batch.
-					AddTrailPoint(ourYachtController.posCurves.getPosition(floatingPointTime), 1, true, false, (((Mathf.Abs(currentTime - floatingPointTime)) < setFrequency) || ((jumps + 2) == trailJumpFill)));
+					// last allowed jump. This gives one upload per batch.
+					AddTrailPoint(ourYachtController.posCurves.getPosition(floatingPointTime), 1, true, false, (((Mathf.Abs(currentTime - floatingPointTime)) < setFrequency) || ((jumps + 1) == trailJumpFill)));
 					jumps++;
 				}
 			}
@@ -380,11 +385,11 @@ public class TrailMesh : MonoBehaviour
 					{
 						// Going backward, the point at the far end of the window, (trailNumPoints
 						// - 1) intervals back, is re-added.
-						AddTrailPoint(ourYachtController.posCurves.getPosition(floatingPointTime - (trailNumPoints - 1) * setFrequency), -1, true, false, (((Mathf.Abs(currentTime - (floatingPointTime - setFrequency))) < setFrequency) || ((jumps + 2) == trailJumpFill)));
+						AddTrailPoint(ourYachtController.posCurves.getPosition(floatingPointTime - (trailNumPoints - 1) * setFrequency), -1, true, false, (((Mathf.Abs(currentTime - (floatingPointTime - setFrequency))) < setFrequency) || ((jumps + 1) == trailJumpFill)));
 					}
 					else
 					{
-						AddTrailPoint(ourYachtController.posCurves.getPosition(floatingPointTime - (trailNumPoints - 1) * setFrequency), -1, false, false, (((Mathf.Abs(currentTime - (floatingPointTime - setFrequency))) < setFrequency) || ((jumps + 2) == trailJumpFill)));
+						AddTrailPoint(ourYachtController.posCurves.getPosition(floatingPointTime - (trailNumPoints - 1) * setFrequency), -1, false, false, (((Mathf.Abs(currentTime - (floatingPointTime - setFrequency))) < setFrequency) || ((jumps + 1) == trailJumpFill)));
 					}
 					floatingPointTime -= setFrequency;
 					jumps++;

@@ -71,6 +71,8 @@ public class TrailMeshLine : MonoBehaviour {
         {
             DestroyImmediate(mesh, true);
         }
+        if (mat)
+            Destroy(mat);
     }
 
     /// <summary>

@@ -55,8 +55,10 @@ public class TexturePatch : MonoBehaviour
 
     void processPatches()
     {
-        // Each capture adds a new clone and allocates a new Texture2D.
+        // Each capture adds a new clone, without the earlier patches under the plane, and allocates a
+        // new Texture2D.
         GameObject patch = (GameObject)Instantiate(basePlane, basePlane.transform.position, basePlane.transform.rotation);
+        foreach (Transform earlier in patch.transform) Destroy(earlier.gameObject);
         patch.transform.parent = basePlane.transform; // inherits scale
         
         // Subtraction -> -x/-y = right/up

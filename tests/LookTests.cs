@@ -253,6 +253,83 @@ public class LookTests
 		Assert.Equal(100f, jib.morphRenderer.GetBlendShapeWeight(0), 3);
 	}
 
+	static T Jib<T>(Transform parent, string name) where T : SailBlend_Base
+	{
+		SkinnedMeshRenderer r = new GameObject(name, typeof(SkinnedMeshRenderer)).GetComponent<SkinnedMeshRenderer>();
+		r.transform.parent = parent;
+		T jib = r.gameObject.AddComponent<T>();
+		jib.morphRenderer = r;
+		return jib;
+	}
+
+	[Fact]
+	public void LoweredHalfJibIsHiddenAndTheLRJibHoistsOnTheRightWithinItsRange()
+	{
+		YachtRace race = Race();
+		Transform pivot = new GameObject("JibPivot").transform;
+		pivot.parent = race.texContr.prefab.transform;
+		SailBlend_JibHalf half = Jib<SailBlend_JibHalf>(pivot, "Half");
+		half.morphRenderer_Right = new GameObject("Right", typeof(SkinnedMeshRenderer)).GetComponent<SkinnedMeshRenderer>();
+		half.morphRenderer_Right.transform.parent = half.transform;
+		Jib<SailBlend_U5JibLR>(race.texContr.prefab.transform, "LR");
+		YachtController yc = Boat(race, -10f, t => (byte)(t < 10 ? 0 : 2));
+		At(race, 5f, 30);
+		half = Part<SailBlend_JibHalf>(yc, "Half");
+		Assert.False(half.morphRenderer.enabled || half.morphRenderer_Right.enabled);
+		// angle 170, on the right: hoisted from 100 down to the sweep's 67
+		SailBlend_U5JibLR lr = Part<SailBlend_U5JibLR>(yc, "LR");
+		for (int i = 0; i < 20; i++)
+		{
+			At(race, 15f);
+			Assert.InRange(lr.morphRenderer.GetBlendShapeWeight(0), 66.99f, 100f);
+		}
+		Assert.Equal(67f, lr.morphRenderer.GetBlendShapeWeight(0), 3);
+	}
+
+	[Fact]
+	public void U5JibWithoutARaceStillHoistsAndSwings()
+	{
+		Host.Reset();
+		SailBlend_U5Jib jib = Jib<SailBlend_U5Jib>(null, "U5Jib");
+		Host.Step(30);
+		// up on the left: the bottom of the range
+		Assert.Equal(47f, jib.morphRenderer.GetBlendShapeWeight(0), 3);
+	}
+
+	[Fact]
+	public void TrailPointsShowInTheirColourAndThoseBeforeTheDataAreHidden()
+	{
+		YachtRace race = Race();
+		race.texContr.yachtEntries[0].colour = Color.red;
+		YachtController yc = Boat(race, 0f, t => 2);
+		At(race, 100f);
+		At(race, 41f);
+		Color[] c = Part<TrailMesh>(yc, "Trail").GetComponent<MeshFilter>().sharedMesh.colors;
+		// 20 vertices a ring: slots 1 to 21 hold the points of 2 to 42 s, 22 to 49 went to points before the data
+		Assert.Equal(1f, c[10 * 20].a);
+		Assert.Equal(0f, c[30 * 20].a);
+	}
+
+	[Fact]
+	public void EachCaptureAddsOnePatchToThePlane()
+	{
+		Host.Reset();
+		TexturePatch patcher = new GameObject("patcher").AddComponent<TexturePatch>();
+		patcher.basePlane = new GameObject("plane", typeof(MeshFilter), typeof(MeshRenderer));
+		patcher.basePlane.GetComponent<Renderer>().sharedMaterial = Mat();
+		patcher.captureCam = new GameObject("capture", typeof(Camera)).GetComponent<Camera>();
+		patcher.imageSquare = 8;
+		patcher.boatPatches = new[] { new texturePatch { patchPosition = new Vector4(0.2f, 0.3f, 0.4f, 0.5f) } };
+		for (int i = 0; i < 2; i++)
+		{
+			Host.PressKey(KeyCode.Space);
+			Host.Step();
+			Host.ReleaseKey(KeyCode.Space);
+			Host.Step();
+		}
+		Assert.Equal(3, patcher.basePlane.GetComponentsInChildren<Transform>().Length);
+	}
+
 	[Fact]
 	public void TrailRingUsesEverySlot()
 	{
