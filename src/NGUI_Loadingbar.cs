@@ -54,6 +54,7 @@ public class NGUI_Loadingbar : MonoBehaviour
 			{
 				actualFill = mFill;
 				setFillBar( actualFill );
+				lastSetTime = Time.time;
 
 			} // end if
 		

@@ -49,9 +49,9 @@ public class UI_LoadingBar : MonoBehaviour {
 	void Update () {
 
 
-		// Fades out only when the fill has reached its target and no step has been made for
-		// holdTime seconds.
-		if ((Time.time - lastSetTime > holdTime) && (Mathf.Abs(mFill - actualFill) < 0.001f)){
+		// With bHideWhenFull, fades out only when the fill has reached its target and no step has
+		// been made for holdTime seconds.
+		if (bHideWhenFull && (Time.time - lastSetTime > holdTime) && (Mathf.Abs(mFill - actualFill) < 0.001f)){
 			bFadeOut = true;
 		}
 
@@ -103,7 +103,8 @@ public class UI_LoadingBar : MonoBehaviour {
 
 
 	/// <summary>
-	/// Sets the fill without easing. Passing true backdates lastSetTime so the fade starts at once.
+	/// Sets the fill without easing. Passing true backdates lastSetTime so the fade starts at once;
+	/// false starts the hold time now.
 	/// setFillBar clears bFadeOut, so that flag must be set after it.
 	/// </summary>
 	public void	hardSet(float value, bool bFadeState){
@@ -113,6 +114,7 @@ public class UI_LoadingBar : MonoBehaviour {
 		setFillBar(value);
 
 		if (bFadeState) lastSetTime = Time.time - holdTime;
+		else lastSetTime = Time.time;
 		
 		bFadeOut = bFadeState;
 
