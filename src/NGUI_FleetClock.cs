@@ -56,7 +56,7 @@ public class NGUI_FleetClock : FleetClock
 			// appear.
 			float fadeBacking = Mathf.Clamp01( fade / fadeMax * 3f/2f );
 
-			clockLabel.color = Color.Lerp( Color.clear, Color.white, fadeLabel );
+			if ( clockLabel ) clockLabel.color = Color.Lerp( Color.clear, Color.white, fadeLabel );
 			clockBacking.transform.localScale = Vector3.Lerp( backingCollapsedScale, backingBaseScale, fadeBacking );
 			// Disabled once fully collapsed so a sliver is not drawn.
 			clockBacking.enabled = (Mathf.Approximately( fadeBacking, 0)) ? false : true;
