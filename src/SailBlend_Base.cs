@@ -163,20 +163,20 @@ public class SailBlend_Base : reciever_Sail {
 		// Maps t in 0..1 across the path segments; with 4 shapes, t 0.5 becomes 1.5, segment 1 to
 		// 2, factor 0.5.
 		t *= path.Length-1;
-		int thisT = Mathf.FloorToInt(t);
+		int segment = Mathf.FloorToInt(t);
 		
 		// Clamping to Length-2 makes t 1 land on the last segment with factor 1 instead of reading
 		// past the array.
-		thisT = Mathf.Clamp(thisT,0,path.Length-2);
+		segment = Mathf.Clamp(segment,0,path.Length-2);
 		
 		
-		float factor = t-thisT;
+		float factor = t-segment;
 		
 		
-		factor = Mathf.Clamp(t-thisT, 0,1);
+		factor = Mathf.Clamp(t-segment, 0,1);
 		
-		morphVariable.from = path[thisT];
-		morphVariable.to= path[thisT+1];
+		morphVariable.from = path[segment];
+		morphVariable.to= path[segment+1];
 		morphVariable.factor = factor;
 		
 	}

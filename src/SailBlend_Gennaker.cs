@@ -65,28 +65,28 @@ public class SailBlend_Gennaker : SailBlend_Base {
 			}
 		}
 		
-		// varM and varD always sum to 1, sharing weight between raise/lower shapes and the
+		// hoistWeight and sideWeight always sum to 1, sharing weight between raise/lower shapes and the
 		// left/right path.
-		float varM = 1-upControlMain.Evaluate(upFactor);
-		float varD = upControlMain.Evaluate(upFactor);
+		float hoistWeight = 1-upControlMain.Evaluate(upFactor);
+		float sideWeight = upControlMain.Evaluate(upFactor);
 		
 		setMorph(positionRatio,morphPathLR,tempMorph);
-		setBlendWeight(tempMorph, morphPathLR, varD);
+		setBlendWeight(tempMorph, morphPathLR, sideWeight);
 
 		setMorph(upFactor,morphUpRight,tempMorph);
 
 
 		// Only one of the up or down paths gets weight at a time, picked by bSailUp, and each side
 		// is weighted by positionRatio.
-		setBlendWeight(tempMorph,morphUpRight, 		positionRatio	* varM * (bSailUp?1:0));
+		setBlendWeight(tempMorph,morphUpRight, 		positionRatio	* hoistWeight * (bSailUp?1:0));
 		setMorph(upFactor,morphUpLeft,	tempMorph);
-		setBlendWeight(tempMorph,morphUpLeft, 		(1-positionRatio)	* varM * (bSailUp?1:0));
+		setBlendWeight(tempMorph,morphUpLeft, 		(1-positionRatio)	* hoistWeight * (bSailUp?1:0));
 		
 		setMorph(1-upFactor,morphDownRight,			tempMorph);
-		setBlendWeight(tempMorph,morphDownRight,	positionRatio * varM * (bSailUp?0:1));
+		setBlendWeight(tempMorph,morphDownRight,	positionRatio * hoistWeight * (bSailUp?0:1));
 		
 		setMorph(1-upFactor,morphDownLeft,			tempMorph);
-		setBlendWeight(tempMorph,morphDownLeft,		(1-positionRatio) * varM * (bSailUp?0:1));
+		setBlendWeight(tempMorph,morphDownLeft,		(1-positionRatio) * hoistWeight * (bSailUp?0:1));
 	}
 	
 }

@@ -33,24 +33,24 @@ public class SailBlend_Jib : SailBlend_Base {
 
     void setRotate()
     {
-        float curTarg=baseJibTrans.localEulerAngles.y;
-        float trurasDelt=Time.deltaTime;
+        float curAngle=baseJibTrans.localEulerAngles.y;
+        float deltaTime=Time.deltaTime;
 
         if(yachtRaceLink)
         {
             // Uses the larger of the frame time and the race time step, so the sail never moves
             // slower than the race clock advances.
-            trurasDelt=Mathf.Max(Time.deltaTime,yachtRaceLink.RaceTimeLink.raceDeltaTime);
+            deltaTime=Mathf.Max(Time.deltaTime,yachtRaceLink.RaceTimeLink.raceDeltaTime);
         }
             
         // localEulerAngles.y is in 0..360; mapping it to -180..180 lets it be compared with a
         // signed sailAngle.
-        if(curTarg>180) curTarg-=360;
+        if(curAngle>180) curAngle-=360;
 
         // Turns at 20 degrees per second but clamps the step to the remaining gap, so the sail
         // stops on sailAngle instead of passing it.
-        if (curTarg<sailAngle) baseJibTrans.Rotate(Vector3.up,Mathf.Clamp(20*trurasDelt,0,sailAngle-curTarg));
-            else baseJibTrans.Rotate(Vector3.up,Mathf.Clamp(-20*trurasDelt,sailAngle-curTarg,0));
+        if (curAngle<sailAngle) baseJibTrans.Rotate(Vector3.up,Mathf.Clamp(20*deltaTime,0,sailAngle-curAngle));
+            else baseJibTrans.Rotate(Vector3.up,Mathf.Clamp(-20*deltaTime,sailAngle-curAngle,0));
     }
 
     // Update is called once per frame
@@ -73,18 +73,18 @@ public class SailBlend_Jib : SailBlend_Base {
 
         if (!manualOveride)
         {
-            float trurasDelt=Time.deltaTime;
+            float deltaTime=Time.deltaTime;
             if (yachtRaceLink)
             {
-                trurasDelt=Mathf.Max(Time.deltaTime,yachtRaceLink.RaceTimeLink.raceDeltaTime);
+                deltaTime=Mathf.Max(Time.deltaTime,yachtRaceLink.RaceTimeLink.raceDeltaTime);
             }
 
-            if(bSailUp) upFactor=Mathf.Clamp01(upFactor+morphSpeed*trurasDelt);
-                else upFactor=Mathf.Clamp01(upFactor-morphSpeed*trurasDelt);
+            if(bSailUp) upFactor=Mathf.Clamp01(upFactor+morphSpeed*deltaTime);
+                else upFactor=Mathf.Clamp01(upFactor-morphSpeed*deltaTime);
 
 
-            if(bIsLeft) positionRatio=Mathf.Clamp01(positionRatio-morphSpeed*trurasDelt);
-                else positionRatio=Mathf.Clamp01(positionRatio+morphSpeed*trurasDelt);
+            if(bIsLeft) positionRatio=Mathf.Clamp01(positionRatio-morphSpeed*deltaTime);
+                else positionRatio=Mathf.Clamp01(positionRatio+morphSpeed*deltaTime);
         }
 
         // Zero until upFactor reaches 0.9, then rises to 1 at full hoist; at 0.95 it is 0.5.

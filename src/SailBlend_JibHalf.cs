@@ -52,32 +52,32 @@ public class SailBlend_JibHalf : SailBlend_Base {
 
     void setRotate()
     {
-        float curTarg=baseJibTrans.localEulerAngles.y;
-        float trurasDelt=Time.deltaTime;
+        float curAngle=baseJibTrans.localEulerAngles.y;
+        float deltaTime=Time.deltaTime;
 
         if(yachtRaceLink)
             {
-                trurasDelt=Mathf.Max(Time.deltaTime,yachtRaceLink.RaceTimeLink.raceDeltaTime);
+                deltaTime=Mathf.Max(Time.deltaTime,yachtRaceLink.RaceTimeLink.raceDeltaTime);
             }
             
 
         
         // Maps localEulerAngles.y from 0..360 to -180..180 to compare it with the signed
         // sailAngle.
-        if(curTarg>180) curTarg-=360;
+        if(curAngle>180) curAngle-=360;
         
-        if (curTarg<sailAngle) baseJibTrans.Rotate(Vector3.up,Mathf.Clamp(20*trurasDelt,0,sailAngle-curTarg));
-        else baseJibTrans.Rotate(Vector3.up,Mathf.Clamp(-20*trurasDelt,sailAngle-curTarg,0));
+        if (curAngle<sailAngle) baseJibTrans.Rotate(Vector3.up,Mathf.Clamp(20*deltaTime,0,sailAngle-curAngle));
+        else baseJibTrans.Rotate(Vector3.up,Mathf.Clamp(-20*deltaTime,sailAngle-curAngle,0));
     }
 
     // Update is called once per frame
     void Update () {
 
-        float trurasDelt=Time.deltaTime;
+        float deltaTime=Time.deltaTime;
 
         if(yachtRaceLink)
             {
-                trurasDelt=Mathf.Max(Time.deltaTime,yachtRaceLink.RaceTimeLink.raceDeltaTime);
+                deltaTime=Mathf.Max(Time.deltaTime,yachtRaceLink.RaceTimeLink.raceDeltaTime);
             }
 
         morphRenderer.enabled=!Mathf.Approximately(upFactor,0);
@@ -90,8 +90,8 @@ public class SailBlend_JibHalf : SailBlend_Base {
             
             // upFactor is clamped to fullUp, not 1, because it is used directly as a blend shape
             // weight.
-            if(bSailUp) upFactor=Mathf.Clamp(upFactor+morphSpeed*trurasDelt,0,fullUp);
-            else upFactor=Mathf.Clamp(upFactor-morphSpeed*trurasDelt,0,fullUp);
+            if(bSailUp) upFactor=Mathf.Clamp(upFactor+morphSpeed*deltaTime,0,fullUp);
+            else upFactor=Mathf.Clamp(upFactor-morphSpeed*deltaTime,0,fullUp);
                 
             
             // While hoisting, only the renderer on the current side gets the weight; the other is

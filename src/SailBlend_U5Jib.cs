@@ -20,14 +20,14 @@ public class SailBlend_U5Jib : SailBlend_Base {
         if(!manualOveride)
         {
 
-            float trurasDelt=Time.deltaTime;
+            float deltaTime=Time.deltaTime;
             if (yachtRaceLink)
             {
-                trurasDelt=Mathf.Max(Time.deltaTime,yachtRaceLink.RaceTimeLink.raceDeltaTime);
+                deltaTime=Mathf.Max(Time.deltaTime,yachtRaceLink.RaceTimeLink.raceDeltaTime);
             }
 
-            if(bSailUp) upFactor=Mathf.Clamp01(upFactor+morphSpeed*trurasDelt);
-                else upFactor=Mathf.Clamp01(upFactor-morphSpeed*trurasDelt);
+            if(bSailUp) upFactor=Mathf.Clamp01(upFactor+morphSpeed*deltaTime);
+                else upFactor=Mathf.Clamp01(upFactor-morphSpeed*deltaTime);
 
 
             // Reads the parent's heading; without a race the last angle is kept.
@@ -35,8 +35,8 @@ public class SailBlend_U5Jib : SailBlend_Base {
             // Repeat folds the angle into 0..360 first, and a value below 180 counts as left, the
             // opposite of the other sails.
             bIsLeft=(Mathf.Repeat(locAngle,360))<180;
-            if(bIsLeft) positionRatio=Mathf.Clamp01(positionRatio-morphSpeed*trurasDelt);
-                else positionRatio=Mathf.Clamp01(positionRatio+morphSpeed*trurasDelt);
+            if(bIsLeft) positionRatio=Mathf.Clamp01(positionRatio-morphSpeed*deltaTime);
+                else positionRatio=Mathf.Clamp01(positionRatio+morphSpeed*deltaTime);
 
         }
 

@@ -42,18 +42,18 @@ public class SailBlend_U5JibLR : SailBlend_Base {
         if(!manualOveride)
         {
 
-            float trurasDelt=Time.deltaTime;
+            float deltaTime=Time.deltaTime;
             if (yachtRaceLink)
             {
-                trurasDelt=Mathf.Max(Time.deltaTime,yachtRaceLink.RaceTimeLink.raceDeltaTime);
+                deltaTime=Mathf.Max(Time.deltaTime,yachtRaceLink.RaceTimeLink.raceDeltaTime);
             }
 
-            if(bSailUp) upFactor=Mathf.Clamp01(upFactor+morphSpeed*trurasDelt);
-                else upFactor=Mathf.Clamp01(upFactor-morphSpeed*trurasDelt);
+            if(bSailUp) upFactor=Mathf.Clamp01(upFactor+morphSpeed*deltaTime);
+                else upFactor=Mathf.Clamp01(upFactor-morphSpeed*deltaTime);
 
 
-            if(bIsLeft) positionRatio=Mathf.Clamp01(positionRatio-morphSpeed*trurasDelt);
-                else positionRatio=Mathf.Clamp01(positionRatio+morphSpeed*trurasDelt);
+            if(bIsLeft) positionRatio=Mathf.Clamp01(positionRatio-morphSpeed*deltaTime);
+                else positionRatio=Mathf.Clamp01(positionRatio+morphSpeed*deltaTime);
         }
 
 

@@ -25,14 +25,14 @@ public class SailBlend_U5Spinaker : SailBlend_Base {
 
         if(!manualOveride)
         {
-            float trurasDelt=Time.deltaTime;
+            float deltaTime=Time.deltaTime;
             if (yachtRaceLink)
             {
-                trurasDelt=Mathf.Max(Time.deltaTime,yachtRaceLink.RaceTimeLink.raceDeltaTime);
+                deltaTime=Mathf.Max(Time.deltaTime,yachtRaceLink.RaceTimeLink.raceDeltaTime);
             }
 
-            if(bSailUp) upFactor=Mathf.Clamp01(upFactor+morphSpeed*trurasDelt);
-                else upFactor=Mathf.Clamp01(upFactor-morphSpeed*trurasDelt);
+            if(bSailUp) upFactor=Mathf.Clamp01(upFactor+morphSpeed*deltaTime);
+                else upFactor=Mathf.Clamp01(upFactor-morphSpeed*deltaTime);
         }
 
         // Shape weights stay as they are once the sail is fully down and hidden.
