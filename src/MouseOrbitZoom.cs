@@ -64,7 +64,7 @@ public class MouseOrbitZoom : MonoBehaviour
 	public const int TARGETMARK = 4;
 	public const int TARGETTARGET = 5;
 
-	private int CURRENTTARGET;
+	private int currentTarget;
 
 	//========================================================
 	// Private variables for domino updates
@@ -122,10 +122,10 @@ public class MouseOrbitZoom : MonoBehaviour
 	void Awake()
 	{
 		stateLink = GameObject.FindWithTag("Engine").GetComponent<StateController> ();
-		StartupConfig temp = GameObject.FindWithTag ("StartupConfig").GetComponent<StartupConfig> ();
-		if (temp) {
+		StartupConfig startupConfig = GameObject.FindWithTag ("StartupConfig").GetComponent<StartupConfig> ();
+		if (startupConfig) {
 			// Set the viewport of this camera 
-			this.GetComponent<Camera> ().rect = new Rect (temp.viewportXMin, temp.viewportYMin, temp.viewportXMax - temp.viewportXMin, temp.viewportYMax - temp.viewportYMin);
+			this.GetComponent<Camera> ().rect = new Rect (startupConfig.viewportXMin, startupConfig.viewportYMin, startupConfig.viewportXMax - startupConfig.viewportXMin, startupConfig.viewportYMax - startupConfig.viewportYMin);
 		}
 
 		transformLink = this.transform;
@@ -302,14 +302,14 @@ public class MouseOrbitZoom : MonoBehaviour
 		switch (mode)
 		{
 		case COASTLINE:
-			CURRENTTARGET = TARGETCOURSE;
+			currentTarget = TARGETCOURSE;
 			keepMode = true;
 			x = 0.0f;
 			y = 85;
 			swingCamera(x, y, coastlineViewTarget, coastlineViewHeight, cameraState);
 			break;
 		case COURSE:
-			CURRENTTARGET = TARGETCOURSE;
+			currentTarget = TARGETCOURSE;
 			keepMode = true;
 			x = 0.0f;
 			y = 85;
@@ -322,17 +322,16 @@ public class MouseOrbitZoom : MonoBehaviour
 			}
 			// Find two of the course objects
 			try{
-				Vector3[] legends = stateLink.getLegEnds();
-				Vector3 legend1 = legends[0];
-				Vector3[] legends2 = new Vector3[]{Vector3.zero, legends[1]};
-				Vector3 legend2 = legends2[1];
-				if(legend1 == Vector3.zero){
+				Vector3[] legEnds = stateLink.getLegEnds();
+				Vector3 legEnd1 = legEnds[0];
+				Vector3 legEnd2 = legEnds[1];
+				if(legEnd1 == Vector3.zero){
 					mode = OVERHEAD;
 					return;
 				}
 				// The camera centres on the midpoint of the leg and backs off to 1.1 times its
 				// length, so ends 1000 apart give a distance of 1100.
-				swingCamera(x, y, (legend1+legend2)/2, 1.1f*(legend1-legend2).magnitude, cameraState);
+				swingCamera(x, y, (legEnd1+legEnd2)/2, 1.1f*(legEnd1-legEnd2).magnitude, cameraState);
 			}
 			catch(Exception){
 				mode = OVERHEAD;
@@ -340,7 +339,7 @@ public class MouseOrbitZoom : MonoBehaviour
 			}
 			break;
 		case OVERHEAD:
-			CURRENTTARGET = TARGETCENTRE;
+			currentTarget = TARGETCENTRE;
 			keepMode = false;
 			distanceMultiplier = 1f;
 			additiveDist = 0;
@@ -353,7 +352,7 @@ public class MouseOrbitZoom : MonoBehaviour
 			swingCamera(x, y, getAverageFirst(followFirstBoats), targDist, cameraState);
 				break;
 		case SIDE:
-			CURRENTTARGET = TARGETCENTRE;
+			currentTarget = TARGETCENTRE;
 			keepMode = false;
 			distanceMultiplier = 1f;
 
@@ -366,7 +365,7 @@ public class MouseOrbitZoom : MonoBehaviour
 			swingCamera(x, y, getAverageFirst(followFirstBoats), targDist, cameraState);
 				break;
 		case DOWNWIND:
-			CURRENTTARGET = TARGETCENTRE;
+			currentTarget = TARGETCENTRE;
 			keepMode = false;
 			distanceMultiplier = 1f;
 
@@ -379,7 +378,7 @@ public class MouseOrbitZoom : MonoBehaviour
 			swingCamera(x, y, getAverageFirst(followFirstBoats), targDist, cameraState);
 				break;
 		case UPWIND:
-			CURRENTTARGET = TARGETCENTRE;
+			currentTarget = TARGETCENTRE;
 			keepMode = false;
 			distanceMultiplier = 1f;
 
@@ -400,7 +399,7 @@ public class MouseOrbitZoom : MonoBehaviour
 			if(stateLink.getRaceFormat () == 0)
 				mode = OVERHEAD;
 
-			CURRENTTARGET = TARGETBLUE;
+			currentTarget = TARGETBLUE;
 				keepMode = true;
 				Vector3 blueBoatPos = stateLink.getBlueBoatPos();
 				Vector3 angleVector = stateLink.getYellowBoatPos()-blueBoatPos;
@@ -417,7 +416,7 @@ public class MouseOrbitZoom : MonoBehaviour
 			if(stateLink.getRaceFormat () == 0)
 				mode = OVERHEAD;
 
-			CURRENTTARGET = TARGETYELLOW;
+			currentTarget = TARGETYELLOW;
 				keepMode = true;
 				Vector3 yellowBoatPos = stateLink.getYellowBoatPos();
 				angleVector = stateLink.getBlueBoatPos()-yellowBoatPos;
@@ -427,7 +426,7 @@ public class MouseOrbitZoom : MonoBehaviour
 				break;
 
 			case TARGETMODE:
-			CURRENTTARGET = TARGETTARGET;
+			currentTarget = TARGETTARGET;
 			keepMode = false;
 			distanceMultiplier = 1f;
 			// Target mode shares all of the free-mode input handling.
@@ -547,7 +546,7 @@ public class MouseOrbitZoom : MonoBehaviour
 	//========================================================
 	private Vector3 getTarget()
 	{
-		switch (CURRENTTARGET)
+		switch (currentTarget)
 		{
 		case TARGETCENTRE:
 			return getAverageFirst(followFirstBoats);
@@ -581,7 +580,7 @@ public class MouseOrbitZoom : MonoBehaviour
 	private float getTargetDistance()
 	{	
 		float targDist = 0f;
-		switch (CURRENTTARGET)
+		switch (currentTarget)
 		{
 		case TARGETCOURSE:
 			targDist = coastlineViewHeight;
