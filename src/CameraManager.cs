@@ -61,12 +61,12 @@ public class CameraManager : MonoBehaviour, MouseInputReceiver
 			case 0:
 				followCam.setRetarget();
 				break;
-			case 1:
+			case MouseOrbitZoom.COASTLINE:
 				positionCam = new Camera_Position(GetComponent<Camera>(), terrain, transform.position, activeCam.camTarget());
 				positionCam.setCameraView(state.coastlineTarget, Quaternion.Euler(85, 0, 0), 15000);
 				activeCam = positionCam;
 				return;
-			case 2:
+			case MouseOrbitZoom.COURSE:
 				YachtRace race = state.getActiveYachtRace();
 				if (!race || race.Buoys.Count == 0)
 					goto default;
@@ -75,13 +75,13 @@ public class CameraManager : MonoBehaviour, MouseInputReceiver
 				positionCam.setCameraView((legEnds[0] + legEnds[1]) / 2, Quaternion.Euler(85, 0, 0), 1.1f * (legEnds[0] - legEnds[1]).magnitude);
 				activeCam = positionCam;
 				return;
-			case 4:
+			case MouseOrbitZoom.SIDE:
 				followCam.setTargetAngle(Quaternion.Euler(10, state.getWindRot() + 90, 0));
 				break;
-			case 5:
+			case MouseOrbitZoom.DOWNWIND:
 				followCam.setTargetAngle(Quaternion.Euler(10, state.getWindRot() + 180, 0));
 				break;
-			case 6:
+			case MouseOrbitZoom.UPWIND:
 				followCam.setTargetAngle(Quaternion.Euler(10, state.getWindRot(), 0));
 				break;
 			default:
