@@ -88,8 +88,7 @@ public class Camera_Follow : CameraBehaviour
     {
         this.terrain = terrain;
 
-        Vector3 dist = new Vector3();
-        dist = startFocus - startPosition;
+        Vector3 dist = startFocus - startPosition;
         focus = startFocus;
         // Distance is derived from the two points, so equal start position and focus give a
         // distance of zero until UpdateCam clamps it to minZoom.
@@ -360,7 +359,7 @@ public class Camera_Follow : CameraBehaviour
             // Assume focus at 0-height sea plane...find a radius that would include almost all on-screen
             // terrain in that plane.
 
-            float focusZ = position.y;
+            float cameraHeight = position.y;
 
             float nearClip = 1.0f;
             float halfFOVRad = 0.5f * cam.fieldOfView * Mathf.Deg2Rad;
@@ -368,14 +367,14 @@ public class Camera_Follow : CameraBehaviour
 
             // Horizon distance on a sphere of radius 6,380,000: at 100 m height this is about
             // 35,700 units.
-            float farClip = focusZ < 0 ? 20000.0f : (float)Math.Sqrt(2.0 * focusZ * 6380000.0 + focusZ * focusZ);
+            float farClip = cameraHeight < 0 ? 20000.0f : (float)Math.Sqrt(2.0 * cameraHeight * 6380000.0 + cameraHeight * cameraHeight);
 
             // Slightly improved farClip estimate...
             float seaLevel = -20;
             Ray screenTop = cam.ViewportPointToRay(new Vector3(0.5f, 1.0f, 0.0f));
             // Where the top-centre ray meets a plane 20 below sea level; a ray pointing upward
             // gives a negative value and keeps the horizon estimate.
-            float seaPlaneIntercept = (seaLevel - focusZ) / screenTop.direction.y;
+            float seaPlaneIntercept = (seaLevel - cameraHeight) / screenTop.direction.y;
             seaPlaneIntercept *= cosTheta;       // Account for fairly large error on the edge of the viewport.
             if (seaPlaneIntercept > 0 && seaPlaneIntercept < farClip)
                 farClip = seaPlaneIntercept;
@@ -433,8 +432,6 @@ public class Camera_Follow : CameraBehaviour
 
     public void MoveFocus(float dx, float dy)
     {
-        Vector3 up;
-        Ray ray;
     }
 	
     public override bool ReceiveMouseScroll(float scrollValue)

@@ -116,8 +116,7 @@ using UnityEngine;
         {
             this.terrain = terrain;
 
-            Vector3 dist = new Vector3();
-            dist = startFocus - startPosition;
+            Vector3 dist = startFocus - startPosition;
             focus = startFocus;
             distance = dist.magnitude;
 
@@ -380,8 +379,6 @@ using UnityEngine;
 
     public void MoveFocus(float dx, float dy)
     {
-        Vector3 up;
-        Ray ray;
     }
 	
     public override bool ReceiveMouseScroll(float scrollValue)

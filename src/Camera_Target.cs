@@ -86,8 +86,7 @@ public class Camera_Target : CameraBehaviour
 	{
 		this.terrain = terrain;
 
-        Vector3 vectorBetween = new Vector3();
-        vectorBetween = startFocus - startPosition;
+        Vector3 vectorBetween = startFocus - startPosition;
 
         focus = startFocus;
 		distance = vectorBetween.magnitude;
@@ -274,7 +273,7 @@ public class Camera_Target : CameraBehaviour
 
             // Horizon distance sqrt(2·h·R + h²) with R = 6371000 + 14000. At h = 100 it is about
             // 35,736. Below y = 0 the far plane falls back to 20000.
-            float invSqrOfRadius = dY < 0 ? 20000f : (float)System.Math.Sqrt(2 * dY * (6371000.0 + 14000.0) + dY * dY);
+            float farClip = dY < 0 ? 20000f : (float)System.Math.Sqrt(2 * dY * (6371000.0 + 14000.0) + dY * dY);
             float guessMinH = -20f;
             //this is to fix the fact our earth surface is considerably lower (beyond max terrain height) than so lets clamp the max far view up from the frustum farthest side
             Ray cameraFarRay = cam.ViewportPointToRay(new Vector3(0.5f, 1, 0));
@@ -283,12 +282,12 @@ public class Camera_Target : CameraBehaviour
             float flatDist = (guessMinH - dY) / cameraFarRay.direction.y;
             flatDist *= cfov;   //scale up to get a true facing camera distance
             // The far plane takes the shorter of the horizon distance and this ground hit.
-            if (flatDist > 0 && flatDist < invSqrOfRadius)
-                invSqrOfRadius = flatDist;
+            if (flatDist > 0 && flatDist < farClip)
+                farClip = flatDist;
 
             // The near plane is always 1 on this path.
             cam.nearClipPlane = suggestedNear;
-            cam.farClipPlane = invSqrOfRadius;
+            cam.farClipPlane = farClip;
         }
     }
 
@@ -401,7 +400,7 @@ public class Camera_Target : CameraBehaviour
 				// the plane very far away.
 				if(camray.direction.y < -0.1f)
 				{
-					double surfaceHit = ((double)clickGroundPt[1] - (double)camray.origin.y) / (double)camray.direction.y;
+					double surfaceHit = (clickGroundPt[1] - (double)camray.origin.y) / (double)camray.direction.y;
 					if(surfaceHit > 0)
 					{
 						double xPt, yPt;
@@ -420,7 +419,7 @@ public class Camera_Target : CameraBehaviour
 				// Fallback pan scales with distance·tanTheta, so on-screen speed stays the same at
 				// any zoom. Example: 0.25·100·0.577 ≈ 14.4 units per unit of input.
 				float panOnDistanceRatio = this.panSpeed * this.distance * this.tanTheta;
-				float rot = this.camTrans.eulerAngles.y * (float)Mathf.Deg2Rad;
+				float rot = this.camTrans.eulerAngles.y * Mathf.Deg2Rad;
 
 				float dtx = dx * 0.3f;
 				float dty = dy;
