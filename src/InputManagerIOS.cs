@@ -53,7 +53,6 @@ public class InputManagerIOS : InputManager
 		mbClickTime = doubleClickSecs;
 		bool upDone = false;
 		MouseButton(mb, MouseButtonAction.DOWN);
-		int previousTouchCount = Input.touchCount;
 		// The loop runs while any finger is down, but HELD is sent only while the finger count
 		// matches the start. Going from one to two fingers stops rotating without starting a pan
 		// until all are lifted.
@@ -88,7 +87,7 @@ public class InputManagerIOS : InputManager
 			Touch touch2 = Input.touches[1];
 			// Pinch change divided by screen width, times 20. Spreading 10 px on a 1000 px screen
 			// gives 0.2.
-			float zoomIn = IsZoomingIn(touch1, touch2);
+			float zoomIn = PinchChange(touch1, touch2);
 			
 			foreach (KeyValuePair<InputOrder, MouseInputReceiver> pair in mouseInputReceivers)
 			{
@@ -109,7 +108,7 @@ public class InputManagerIOS : InputManager
 		}
 	}
 	
-	float IsZoomingIn(Touch touch1, Touch touch2)
+	float PinchChange(Touch touch1, Touch touch2)
 	{
 		float dist = Vector2.Distance(touch1.position, touch2.position);
 
