@@ -427,7 +427,7 @@ public class CTerrainQuad : MonoBehaviour
 
         if (mVisible)
         {
-            bool choseQuad = false;
+            bool choseChildren = false;
 
             if (!mIsLeafNode)
             {
@@ -436,26 +436,26 @@ public class CTerrainQuad : MonoBehaviour
                 {
                     // Projects the camera distance to screen size; below half a unit per screen
                     // pixel the node is too coarse and its children are chosen instead.
-                    double quadPixelWidth = mRootNode.mOneScreenPixelWidthB * dist;
-                    double metresPerScreenPixel = (quadPixelWidth / mMetresPerPixel);
-                    if (metresPerScreenPixel < 0.5)
+                    double metresPerScreenPixel = mRootNode.mOneScreenPixelWidthB * dist;
+                    double texelsPerScreenPixel = (metresPerScreenPixel / mMetresPerPixel);
+                    if (texelsPerScreenPixel < 0.5)
                     {
-                        choseQuad = true;
+                        choseChildren = true;
                     }
                     else
                     {
-                        choseQuad = false;
+                        choseChildren = false;
                     }
                 }
                 else
                 {
                     // A camera inside the bounding box always descends into children.
-                    choseQuad = true;
+                    choseChildren = true;
                 }
 				
                 // 129 marks that the subtree files were requested, so the requests are sent only
                 // once.
-                if (choseQuad && mHasSubtreeFiles == 128)
+                if (choseChildren && mHasSubtreeFiles == 128)
                 {
                     mHasSubtreeFiles = 129;
                     for (int ii = 0; ii < 4; ++ii)
@@ -482,7 +482,7 @@ public class CTerrainQuad : MonoBehaviour
 
             // Drawing this node itself at full mask; if its mesh is not ready the parent is asked
             // to cover it.
-            if (!choseQuad)
+            if (!choseChildren)
             {
                 mRenderMe = true;
 
@@ -515,7 +515,7 @@ public class CTerrainQuad : MonoBehaviour
                     if (ii == 4)
                     {
                         mNeedParentRender = false;
-                        choseQuad = true;
+                        choseChildren = true;
                         mRenderMe = false;
                         SetVisible(false);
                     }
@@ -534,7 +534,7 @@ public class CTerrainQuad : MonoBehaviour
             {
                 if (mChild[ii])
                 {
-                    mChild[ii].SetActive(choseQuad);
+                    mChild[ii].SetActive(choseChildren);
                 }
             }
             for (int ii = 0; ii < 4; ++ii)
@@ -546,7 +546,7 @@ public class CTerrainQuad : MonoBehaviour
             }
             // This node draws only the parts its children cannot: each 4x4 child mask is folded
             // into one quadrant by summing 2x2 blocks.
-            if (choseQuad && !mRenderMe)
+            if (choseChildren && !mRenderMe)
             {
                 mMaskVal = Matrix4x4.zero;
                 for (int ii = 0; ii < 4; ++ii)
@@ -634,8 +634,7 @@ public class CTerrainQuad : MonoBehaviour
             return;
         }
         TerrainCallbackArgs args = (TerrainCallbackArgs)data;
-        byte[] bytes = www.bytes;
-        mChild[args.quadRefIdx] = CTerrainObject.ReadQuadTree(bytes, args.level, args.cellX, args.cellY, args.tObj, transform);
+        mChild[args.quadRefIdx] = CTerrainObject.ReadQuadTree(www.bytes, args.level, args.cellX, args.cellY, args.tObj, transform);
     }
     #endregion
 
