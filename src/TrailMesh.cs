@@ -233,21 +233,21 @@ public class TrailMesh : MonoBehaviour
 		
 		// The direction only moves one step per call, capped at ±1. After running forward (+1),
 		// one backward point gives 0, which rewrites the current slot instead of advancing.
-		trailDirection = (int)Mathf.Clamp(trailDirection + direction, -1, 1); // -1 > 1
+		trailDirection = Mathf.Clamp(trailDirection + direction, -1, 1); // -1 > 1
 		// Wraps over trailNumPoints, so the index stays in 0..trailNumPoints-1.
-		trailPoint0Idx = (int)Mathf.RoundToInt(Mathf.Repeat(trailPoint0Idx + trailDirection, trailNumPoints));
+		trailPoint0Idx = Mathf.RoundToInt(Mathf.Repeat(trailPoint0Idx + trailDirection, trailNumPoints));
 		
 		UpdateTrailPointVerts(position, trailPoint0Idx, visible, bUpdate);
 		// Adds a quarter slot. For example, with 150 points, slot 30 going forward gives 30/150 +
 		// 0.25/150 ≈ 0.2017. Going backward, the previous slot is used.
-		float oneOverN = 0.25f / (float)trailNumPoints;
+		float quarterSlot = 0.25f / (float)trailNumPoints;
 		if (trailDirection > 0)
 		{
-			uvOffset = ((float)(trailPoint0Idx)) / ((float)trailNumPoints) + oneOverN; 
+			uvOffset = ((float)(trailPoint0Idx)) / ((float)trailNumPoints) + quarterSlot; 
 		}
 		else
 		{
-			uvOffset = ((float)(trailPoint0Idx - 1)) / ((float)trailNumPoints) + oneOverN; 
+			uvOffset = ((float)(trailPoint0Idx - 1)) / ((float)trailNumPoints) + quarterSlot; 
 		}
 
 		mat.SetFloat("_UVOffset", uvOffset);

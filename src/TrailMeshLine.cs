@@ -142,13 +142,13 @@ public class TrailMeshLine : MonoBehaviour {
             }
 
 
-        float ii = 0.0f;
+        float u = 0.0f;
         for (int i = 0; i < (trailNumPoints); i++)
             {
                 // U runs from 0 up to just under 1 along the ring. With 150 points each slot
                 // covers 1/151, so the gradient offset set in the shader can scroll the fade along
                 // it.
-                ii = i / (trailNumPoints + 1.0f);
+                u = i / (trailNumPoints + 1.0f);
                 // Only the centre vertices (1 and 4) get uv2.y = 1, which gives the shader a
                 // cross-ribbon value that peaks at the middle.
                 uv2s[i * 6] = new Vector2(0.0f, 0.0f);
@@ -158,12 +158,12 @@ public class TrailMeshLine : MonoBehaviour {
                 uv2s[i * 6 + 4] = new Vector2(0.0f, 1.0f);
                 uv2s[i * 6 + 5] = new Vector2(0.0f, 0.0f);
 
-                uvs[i * 6] = new Vector2(ii, 0.0f);
-                uvs[i * 6 + 1] = new Vector2(ii, 0.0f);
-                uvs[i * 6 + 2] = new Vector2(ii, 0.0f);
-                uvs[i * 6 + 3] = new Vector2(ii + 1.0f / (trailNumPoints + 1), 0.0f);
-                uvs[i * 6 + 4] = new Vector2(ii + 1.0f / (trailNumPoints + 1), 0.0f);
-                uvs[i * 6 + 5] = new Vector2(ii + 1.0f / (trailNumPoints + 1), 0.0f);
+                uvs[i * 6] = new Vector2(u, 0.0f);
+                uvs[i * 6 + 1] = new Vector2(u, 0.0f);
+                uvs[i * 6 + 2] = new Vector2(u, 0.0f);
+                uvs[i * 6 + 3] = new Vector2(u + 1.0f / (trailNumPoints + 1), 0.0f);
+                uvs[i * 6 + 4] = new Vector2(u + 1.0f / (trailNumPoints + 1), 0.0f);
+                uvs[i * 6 + 5] = new Vector2(u + 1.0f / (trailNumPoints + 1), 0.0f);
             }
 
             for (int i = 0; i < (uv2s.Length); i++)
