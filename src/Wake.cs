@@ -23,7 +23,7 @@ public class Wake : MonoBehaviour {
     private Vector3[] verts;
     private Vector2[] uv;
     private Vector2[] uv2;
-    private static int rq = 0;
+    private static int wakeCount = 0;
     
     
     // Used for final offset - keeps all boats from clipping by slightly offsetting
@@ -41,10 +41,10 @@ public class Wake : MonoBehaviour {
         // offset the boats in z so that the wakes are always drawn ontop of each other consistently
         if (offsetZSeq == true)
         {
-            // rq is shared by every Wake, so each new wake sits 0.1 above the previous one; the
+            // wakeCount is shared by every Wake, so each new wake sits 0.1 above the previous one; the
             // third is at y 0.2.
-            transform.localPosition = new Vector3(0f, rq * 0.1f, 0f);
-            rq++;
+            transform.localPosition = new Vector3(0f, wakeCount * 0.1f, 0f);
+            wakeCount++;
         }
     }
     

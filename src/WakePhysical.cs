@@ -49,7 +49,7 @@ public class WakePhysical : MonoBehaviour {
     private Vector2[] uv2;
     private Color[] colors;
     private Vector3 WakeForward;
-    private static int rq = 0;
+    private static int wakeCount = 0;
     private Color matFade;
     // optimisations
     private int pointKeys;
@@ -81,7 +81,7 @@ public class WakePhysical : MonoBehaviour {
         quat = Quaternion.AngleAxis(90, Vector3.up);
         rend = GetComponent<Renderer>();
         GetComponent<Renderer>().enabled = false;
-        rq++;
+        wakeCount++;
     }
 
     public void StartWake(){
@@ -116,32 +116,32 @@ public class WakePhysical : MonoBehaviour {
         
         var numPntDiff = pointKeys-1;
         var triangles = new int[(wakeLength-1) * (numPntDiff * 2) * 3]; // for each segment, two tris * 3 indices per gap between keys
-        var t = numPntDiff * 2 * 3;
+        var indicesPerSegment = numPntDiff * 2 * 3;
         // j walks the segments between rows. For example, 17 rows and 5 keys give 16 segments of
         // 24 indices, 384 in all.
-        for (var j = 0; j < triangles.Length/(t); j++)
+        for (var j = 0; j < triangles.Length/(indicesPerSegment); j++)
         {
             for (var i = 0; i < numPntDiff; ++i){
                 // Even and odd gaps split their quad along opposite diagonals, so the triangles
                 // alternate across the section.
                 if (i % 2 ==0){
-                    triangles[(j*t) + i * 6 + 0] = j * pointKeys + i;
-                    triangles[(j*t) + i * 6 + 1] = j * pointKeys + 1 + i;
-                    triangles[(j*t) + i * 6 + 2] = j * pointKeys + pointKeys + i;
+                    triangles[(j*indicesPerSegment) + i * 6 + 0] = j * pointKeys + i;
+                    triangles[(j*indicesPerSegment) + i * 6 + 1] = j * pointKeys + 1 + i;
+                    triangles[(j*indicesPerSegment) + i * 6 + 2] = j * pointKeys + pointKeys + i;
                     
-                    triangles[(j*t) + i * 6 + 3] = j * pointKeys + pointKeys + i;
-                    triangles[(j*t) + i * 6 + 4] = j * pointKeys + 1 + i;
-                    triangles[(j*t) + i * 6 + 5] = j * pointKeys + 1 + pointKeys + i;
+                    triangles[(j*indicesPerSegment) + i * 6 + 3] = j * pointKeys + pointKeys + i;
+                    triangles[(j*indicesPerSegment) + i * 6 + 4] = j * pointKeys + 1 + i;
+                    triangles[(j*indicesPerSegment) + i * 6 + 5] = j * pointKeys + 1 + pointKeys + i;
                 }
                 else
                 {
-                    triangles[(j*t) + i * 6 + 0] = j * pointKeys + i;
-                    triangles[(j*t) + i * 6 + 1] = j * pointKeys + 1 + i;
-                    triangles[(j*t) + i * 6 + 2] = j * pointKeys + 1 + pointKeys + i;
+                    triangles[(j*indicesPerSegment) + i * 6 + 0] = j * pointKeys + i;
+                    triangles[(j*indicesPerSegment) + i * 6 + 1] = j * pointKeys + 1 + i;
+                    triangles[(j*indicesPerSegment) + i * 6 + 2] = j * pointKeys + 1 + pointKeys + i;
                     
-                    triangles[(j*t) + i * 6 + 3] = j * pointKeys + i;
-                    triangles[(j*t) + i * 6 + 4] = j * pointKeys + 1 + pointKeys + i;
-                    triangles[(j*t) + i * 6 + 5] = j * pointKeys + pointKeys + i;
+                    triangles[(j*indicesPerSegment) + i * 6 + 3] = j * pointKeys + i;
+                    triangles[(j*indicesPerSegment) + i * 6 + 4] = j * pointKeys + 1 + pointKeys + i;
+                    triangles[(j*indicesPerSegment) + i * 6 + 5] = j * pointKeys + pointKeys + i;
                 }
             }
         }	

@@ -17,7 +17,7 @@ public class TrajectoryMark : MonoBehaviour {
 	private Renderer rend;
 	private Transform camTrans;
 	private float decay;
-	private float w; 
+	private float width; 
 	private float age;
 
 
@@ -86,8 +86,8 @@ public class TrajectoryMark : MonoBehaviour {
 			adjustTransp( age );
 
 			// The line widens as the camera rises so the ring stays visible from high up.
-			w = 0.25f + camTrans.position.y * 0.001f;
-			lineLink.SetWidth( w,w);
+			width = 0.25f + camTrans.position.y * 0.001f;
+			lineLink.SetWidth( width,width);
 
 		} else {
 				if( rend.enabled )
