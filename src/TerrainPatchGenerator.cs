@@ -23,8 +23,8 @@ public class TerrainPatchGenerator : MonoBehaviour
 		patch.transform.position = position;
 		double[] start = LatLon(startLatLon), end = LatLon(endLatLon), centre = LatLon(centreLatLon);
 		int zone = xzonet, band = 0, n = 1 << zoom;
-		double cx, cz;
-		UTMConverter.latlon2utm(centre[0], centre[1], 361, ref zone, ref band, out cx, out cz);
+		double centreEasting, centreNorthing;
+		UTMConverter.latlon2utm(centre[0], centre[1], 361, ref zone, ref band, out centreEasting, out centreNorthing);
 		string folder = StateController.Instance.textureBank.dataFolder + StateController.Instance.loadedTerrain + "/" + zoom + "/";
 		for (int x = TileX(start[1], n); x <= TileX(end[1], n); x++)
 			for (int y = TileY(start[0], n); y <= TileY(end[0], n); y++)
@@ -35,9 +35,9 @@ public class TerrainPatchGenerator : MonoBehaviour
 				Vector3[] verts = new Vector3[4];
 				for (int i = 0; i < 4; i++)
 				{
-					double lat = Math.Atan(Math.Sinh(Math.PI * (1 - 2.0 * (y + i / 2) / n))) * 180 / Math.PI, e, no;
-					UTMConverter.latlon2utm(lat, (x + i % 2) * 360.0 / n - 180, 361, ref zone, ref band, out e, out no);
-					verts[i] = new Vector3((float)(e - cx), 0, (float)(no - cz));
+					double lat = Math.Atan(Math.Sinh(Math.PI * (1 - 2.0 * (y + i / 2) / n))) * 180 / Math.PI, easting, northing;
+					UTMConverter.latlon2utm(lat, (x + i % 2) * 360.0 / n - 180, 361, ref zone, ref band, out easting, out northing);
+					verts[i] = new Vector3((float)(easting - centreEasting), 0, (float)(northing - centreNorthing));
 				}
 				Mesh m = new Mesh();
 				m.vertices = verts;
