@@ -265,21 +265,21 @@ public class Camera_Target : CameraBehaviour
         // Uses the computed position, not camTrans.position, which may still be mid-blend.
         if (useTerrainClippingSuggestions && terrain != null)
         {
-            float dY = position.y;
+            float camY = position.y;
 
             float suggestedNear = 1;
-            float fov = 0.5f * cam.fieldOfView * Mathf.Deg2Rad;
-            float cfov = Mathf.Cos(fov);
+            float halfFOVRad = 0.5f * cam.fieldOfView * Mathf.Deg2Rad;
+            float cfov = Mathf.Cos(halfFOVRad);
 
             // Horizon distance sqrt(2·h·R + h²) with R = 6371000 + 14000. At h = 100 it is about
             // 35,736. Below y = 0 the far plane falls back to 20000.
-            float farClip = dY < 0 ? 20000f : (float)System.Math.Sqrt(2 * dY * (6371000.0 + 14000.0) + dY * dY);
+            float farClip = camY < 0 ? 20000f : (float)System.Math.Sqrt(2 * camY * (6371000.0 + 14000.0) + camY * camY);
             float guessMinH = -20f;
             //this is to fix the fact our earth surface is considerably lower (beyond max terrain height) than so lets clamp the max far view up from the frustum farthest side
             Ray cameraFarRay = cam.ViewportPointToRay(new Vector3(0.5f, 1, 0));
             // Distance along the top-of-view ray to the plane y = -20. It is only positive when
             // that ray points downward.
-            float flatDist = (guessMinH - dY) / cameraFarRay.direction.y;
+            float flatDist = (guessMinH - camY) / cameraFarRay.direction.y;
             flatDist *= cfov;   //scale up to get a true facing camera distance
             // The far plane takes the shorter of the horizon distance and this ground hit.
             if (flatDist > 0 && flatDist < farClip)
@@ -301,20 +301,20 @@ public class Camera_Target : CameraBehaviour
             return;
 
         float flatDist;
-        float dY = cam.transform.position.y;
+        float camY = cam.transform.position.y;
         float nearPlane = cam.nearClipPlane;
         float farClip = cam.farClipPlane;
-        float fov = 0.5f * cam.fieldOfView * Mathf.Deg2Rad;
-        float cfov = Mathf.Cos(fov);
+        float halfFOVRad = 0.5f * cam.fieldOfView * Mathf.Deg2Rad;
+        float cfov = Mathf.Cos(halfFOVRad);
         float renderedGeometry = terrain.GetNearClipOfDrawnQuads();
         if (renderedGeometry > nearPlane && renderedGeometry < farClip)
             nearPlane = renderedGeometry;
 
         float guessMinH = 0f;
-        if (dY > guessMinH)
+        if (camY > guessMinH)
         {
             Ray cameraFarRay = cam.ViewportPointToRay(new Vector3(0.5f, 0, 0));
-            flatDist = (guessMinH - dY) / cameraFarRay.direction.y;
+            flatDist = (guessMinH - camY) / cameraFarRay.direction.y;
             flatDist *= cfov;   //scale up to get a true facing camera distance
             if (flatDist > 0 && flatDist < nearPlane)
                 nearPlane = flatDist;
