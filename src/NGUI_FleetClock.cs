@@ -59,7 +59,7 @@ public class NGUI_FleetClock : FleetClock
 			if ( clockLabel ) clockLabel.color = Color.Lerp( Color.clear, Color.white, fadeLabel );
 			clockBacking.transform.localScale = Vector3.Lerp( backingCollapsedScale, backingBaseScale, fadeBacking );
 			// Disabled once fully collapsed so a sliver is not drawn.
-			clockBacking.enabled = (Mathf.Approximately( fadeBacking, 0)) ? false : true;
+			clockBacking.enabled = !Mathf.Approximately( fadeBacking, 0);
 			// The corners were measured before this frame's rescale, so the logo follows the
 			// backing's left edge one frame late.
 			clockLogo.transform.position = backingCorners[ 0 ];
