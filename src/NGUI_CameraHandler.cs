@@ -27,9 +27,7 @@ public class NGUI_CameraHandler : NGUI_Base
 
 			for ( int index = 0; index < cameraCommands.Length; index ++)
 			{
-				string name = cameraCommands[ index ].name;
-				
-				ourPopupList.items.Add( name );
+				ourPopupList.items.Add( cameraCommands[ index ].name );
 
 			} // end populate
 
@@ -117,11 +115,11 @@ public class NGUI_CameraHandler : NGUI_Base
 	/// <summary>
 	/// overideChanged is not read here.
 	/// </summary>
-	public void setCamViewMode( int md, bool overideChanged )
+	public void setCamViewMode( int mode, bool overideChanged )
 	{
 		if ( CameraManager.Instance != null )
 		{
-			CameraManager.Instance.setCameraMode( md );
+			CameraManager.Instance.setCameraMode( mode );
 
 		} // end changes
 

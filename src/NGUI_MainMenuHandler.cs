@@ -101,9 +101,7 @@ public class NGUI_MainMenuHandler : MonoBehaviour
 			
 			for ( int index = 0; index < StartupConfig.Instance.menuItems.Length; index ++)
 			{
-				string eventName = StartupConfig.Instance.menuItems[ index ].eventVenue;
-				
-				postRaceList.items.Add( eventName );
+				postRaceList.items.Add( StartupConfig.Instance.menuItems[ index ].eventVenue );
 				
 			} // end populate
 			

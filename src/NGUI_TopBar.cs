@@ -66,8 +66,7 @@ public class NGUI_TopBar : NGUI_Base {
 		if(raceListPopup) {
 			raceListPopup.items.Clear();
 			for(int i=0; i<labels.Length; i++) {
-				string thisLabel = labels[i];
-				raceListPopup.items.Add(thisLabel);
+				raceListPopup.items.Add(labels[i]);
 				
 			}
 		} else {
