@@ -201,7 +201,6 @@ public class NGUILeaderBoard : MonoBehaviour {
 				// Sort as per distance to mark
 				YachtWrapper[] sortedList = race.SortSpeedTrialOrder();
 
-				NGUI_LegendValues temp;
 				race.SpeedTrialClockVisible=false;
 				bool zeroOrderFlag=false;
 
@@ -245,34 +244,34 @@ public class NGUILeaderBoard : MonoBehaviour {
 			}
 			else if(bDisplayTimes) // ETAs
 			{
-				float distanceToMark=race.Yachts[0].contr.currentLegDistToMark;
-				float distFromPrevMark = race.Yachts[0].contr.currentLegDistToPrevMark;
-				int LegToTime=race.Yachts[0].contr.getCurrentLeg();
+				float leaderDistToMark=race.Yachts[0].contr.currentLegDistToMark;
+				float leaderDistFromPrevMark = race.Yachts[0].contr.currentLegDistToPrevMark;
+				int leaderLeg=race.Yachts[0].contr.getCurrentLeg();
 
 				for(int j=0;j<race.Yachts.Count;j++)
 				{
 					// On the same leg, a boat 800 m from the mark behind a leader at 500 m shows
 					// +300m.
-					float distanceFromLeaderToMark = Mathf.Round((race.Yachts[j].contr.currentLegDistToMark - distanceToMark));
+					float gapToLeader = Mathf.Round((race.Yachts[j].contr.currentLegDistToMark - leaderDistToMark));
 					// If the BOAT is  behind, then the interpolation is wrong unless we change to going from the other direction
-					if(LegToTime>race.Yachts[j].contr.getCurrentLeg())
+					if(leaderLeg>race.Yachts[j].contr.getCurrentLeg())
 					{
 						// A boat on an earlier leg adds its own distance to the leader's distance
 						// past the previous mark. For example, 400 + 250 gives +650m.
-						distanceFromLeaderToMark = Mathf.Round((race.Yachts[j].contr.currentLegDistToMark + distFromPrevMark));
+						gapToLeader = Mathf.Round((race.Yachts[j].contr.currentLegDistToMark + leaderDistFromPrevMark));
 
 					}
 
-					string displayBox = "+"+distanceFromLeaderToMark+"m";
+					string displayBox = "+"+gapToLeader+"m";
 
 					// Hack to stop small numbers appearing at the start
 					if (StateController.Instance.getRaceElapsedTime() <0)
 					{
-						distanceFromLeaderToMark=0;
+						gapToLeader=0;
 					}
 
 					// The first row and any zero gap show no text.
-					if(distanceFromLeaderToMark==0 || j==0)
+					if(gapToLeader==0 || j==0)
 					{
 						displayBox=string.Empty;
 					}
