@@ -12,7 +12,7 @@ public class NGUI_BoatLabel : MonoBehaviour
 
 	public Transform target;
 
-	private Vector3 depth3;
+	private Vector3 screenPoint;
 
 	public float alpha;
 
@@ -59,7 +59,7 @@ public class NGUI_BoatLabel : MonoBehaviour
 	{
 		// A negative screen z means the point is behind the camera, so the label is hidden instead
 		// of mirrored onto the screen.
-		if (depth3.z < 0.0f)
+		if (screenPoint.z < 0.0f)
 		{
 			alpha = 0.0f;
 
@@ -85,11 +85,11 @@ public class NGUI_BoatLabel : MonoBehaviour
 
 	private void updateLabelPosition()
 	{
-		depth3 = Camera.main.WorldToScreenPoint(target.position);
+		screenPoint = Camera.main.WorldToScreenPoint(target.position);
 
 		// Screen pixels are used directly as local position, so the parent must map one unit to
 		// one pixel with its origin at the screen corner.
-		transform.localPosition = new Vector3(depth3[0], depth3[1], 0f);
+		transform.localPosition = new Vector3(screenPoint[0], screenPoint[1], 0f);
 
 	} // end updateLabelPosition
 

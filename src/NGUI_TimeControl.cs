@@ -109,8 +109,8 @@ public class NGUI_TimeControl : NGUI_Base {
 		stateLink.rewindStart();
 	}
 	
-	protected void jumpToEndOfLeg(int i) {
-		stateLink.jumpToEndOfLeg(i);
+	protected void jumpToEndOfLeg(int leg) {
+		stateLink.jumpToEndOfLeg(leg);
 	}
 
 	protected void toRaceFinish() {

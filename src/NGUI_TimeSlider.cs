@@ -46,8 +46,8 @@ public class NGUI_TimeSlider : NGUI_Base {
 				// which avoids dividing by zero in the Lerp below.
 				if(timeMarkerArray.Length != numLegs+1 && numLegs != 0) {
 					if(timeMarkerArray != null) {
-						foreach(GameObject ExitMark in timeMarkerArray) {
-							Destroy(ExitMark);
+						foreach(GameObject oldMarker in timeMarkerArray) {
+							Destroy(oldMarker);
 						}
 					}
 					timeMarkerArray = new GameObject[numLegs+1];
