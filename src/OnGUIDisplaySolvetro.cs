@@ -75,15 +75,15 @@ public class OnGUIDisplaySolvetro : OnGUIDisplayObject {
 	/// A score that fails to parse counts as 0.
 	/// </summary>
 	static int SortByScore(string item1, string item2) {
-		string[] item1b = item1.Split (new char[]{';'});
-		string[] item2b = item2.Split (new char[]{';'});
+		string[] fields1 = item1.Split (new char[]{';'});
+		string[] fields2 = item2.Split (new char[]{';'});
 
-		float item1s = 0f;
-		float item2s = 0f;
-		float.TryParse(item1b[1], out item1s);
-		float.TryParse(item2b[1], out item2s);
+		float score1 = 0f;
+		float score2 = 0f;
+		float.TryParse(fields1[1], out score1);
+		float.TryParse(fields2[1], out score2);
 
-		return item1s.CompareTo(item2s);
+		return score1.CompareTo(score2);
 	}
 
 	/// <summary>
