@@ -36,23 +36,23 @@ public class NGUI_ToggleMenu : MonoBehaviour {
 			if(slideType == enSlideType.DOWN || slideType == enSlideType.UP) {
 				float myBoundsY = GetComponent<Collider>().bounds.size.y;
 				float parBoundsY = parent.GetComponent<Collider>().bounds.size.y;
-			float tensZoffset = myBoundsY + (parBoundsY/2);
+			float yOffset = myBoundsY + (parBoundsY/2);
 			
 			if(slideType == enSlideType.DOWN) {
-				onPosition = parent.transform.position+new Vector3(0,-tensZoffset,10);
+				onPosition = parent.transform.position+new Vector3(0,-yOffset,10);
 			} else {
-				onPosition = parent.transform.position+new Vector3(0,+tensZoffset,10);
+				onPosition = parent.transform.position+new Vector3(0,+yOffset,10);
 			}
 			} else {
 				float myBoundsX = GetComponent<Collider>().bounds.size.x;
 				float parBoundsX = parent.GetComponent<Collider>().bounds.size.x;
 				// RIGHT moves toward negative x and LEFT toward positive x, offset by the menu's
 				// width plus half the parent's width.
-				float tensXOffset = myBoundsX + (parBoundsX/2);
+				float xOffset = myBoundsX + (parBoundsX/2);
 				if(slideType == enSlideType.RIGHT) {
-					onPosition = parent.transform.position+new Vector3(-tensXOffset,0,10);
+					onPosition = parent.transform.position+new Vector3(-xOffset,0,10);
 				} else {
-					onPosition = parent.transform.position+new Vector3(tensXOffset,0,10);
+					onPosition = parent.transform.position+new Vector3(xOffset,0,10);
 				}
 			}
 		}
