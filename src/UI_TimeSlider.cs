@@ -60,7 +60,7 @@ public class UI_TimeSlider : MonoBehaviour {
 			// setRaceProgress, so the first build waits a frame.
 			if(timeMarkerArray.Length!=(numLegs+1) && numLegs!=0) {
 				/// Dispose ///
-				if(timeMarkerArray != null) foreach( GameObject thisOl in timeMarkerArray) Destroy(thisOl);
+				if(timeMarkerArray != null) foreach( GameObject oldMarker in timeMarkerArray) Destroy(oldMarker);
 				timeMarkerArray = new GameObject [numLegs+1];
 
 				for(int  i=0; i<(numLegs+1); i++) {
@@ -143,24 +143,24 @@ public class UI_TimeSlider : MonoBehaviour {
 		if(StateController.Instance.isLive()) {
 			// Integer part picks the leg, fraction the position in it: 0.5 across 5 legs gives leg
 			// 2 at 0.5.
-			int floorInfo = Mathf.FloorToInt(  sliderIntendedPosition * numLegs  );
-			float floatInfo = sliderIntendedPosition * numLegs  - floorInfo;
+			int legIndex = Mathf.FloorToInt(  sliderIntendedPosition * numLegs  );
+			float legFraction = sliderIntendedPosition * numLegs  - legIndex;
 			float YachtTimeBeforeLerp = StateController.Instance.getRaceTime();
 
-			if(StateController.Instance.thisMarkSet(floorInfo+1) ) {
+			if(StateController.Instance.thisMarkSet(legIndex+1) ) {
 				//************** UP TO THE NEXT 
-				float timeAtThisMark = Mathf.Lerp( StateController.Instance.getTimeAtMark(floorInfo) , StateController.Instance.getTimeAtMark(floorInfo+1) ,  floatInfo );
+				float timeAtThisMark = Mathf.Lerp( StateController.Instance.getTimeAtMark(legIndex) , StateController.Instance.getTimeAtMark(legIndex+1) ,  legFraction );
 				YachtTimeBeforeLerp = timeAtThisMark - StateController.Instance.getRaceStartTime();
-			} else if(StateController.Instance.thisMarkSet(floorInfo+0) ) {
+			} else if(StateController.Instance.thisMarkSet(legIndex+0) ) {
 				// With the next mark not yet reached, the leg's full duration is estimated from
 				// elapsed time over leg progress.
-				float inverseProgress = (StateController.Instance.getRaceMaxTime() - StateController.Instance.getTimeAtMark(floorInfo) ) / StateController.Instance.getActiveLegProg();
+				float legDuration = (StateController.Instance.getRaceMaxTime() - StateController.Instance.getTimeAtMark(legIndex) ) / StateController.Instance.getActiveLegProg();
 
-				float timeAtInterimMark = StateController.Instance.getTimeAtMark(floorInfo) + inverseProgress;
-				float timeAtThisMark = Mathf.Lerp( StateController.Instance.getTimeAtMark(floorInfo) , timeAtInterimMark ,  floatInfo );
+				float timeAtInterimMark = StateController.Instance.getTimeAtMark(legIndex) + legDuration;
+				float timeAtThisMark = Mathf.Lerp( StateController.Instance.getTimeAtMark(legIndex) , timeAtInterimMark ,  legFraction );
 				// Below 5% progress that estimate grows too large, so the time snaps to the leg's
 				// start mark.
-				if(StateController.Instance.getActiveLegProg()<0.05f) timeAtThisMark = StateController.Instance.getTimeAtMark(floorInfo);
+				if(StateController.Instance.getActiveLegProg()<0.05f) timeAtThisMark = StateController.Instance.getTimeAtMark(legIndex);
 				YachtTimeBeforeLerp = timeAtThisMark - StateController.Instance.getRaceStartTime();
 			}
 
@@ -170,10 +170,10 @@ public class UI_TimeSlider : MonoBehaviour {
 			RaceProgress = sliderIntendedPosition;
 
 		} else {
-			int floorInfo = Mathf.FloorToInt(  sliderIntendedPosition * numLegs  );
-			float floatInfo = sliderIntendedPosition * numLegs  - floorInfo;
+			int legIndex = Mathf.FloorToInt(  sliderIntendedPosition * numLegs  );
+			float legFraction = sliderIntendedPosition * numLegs  - legIndex;
 
-			float timeAtThisMark = Mathf.Lerp( StateController.Instance.getTimeAtMark(floorInfo) , StateController.Instance.getTimeAtMark(floorInfo+1) ,  floatInfo );
+			float timeAtThisMark = Mathf.Lerp( StateController.Instance.getTimeAtMark(legIndex) , StateController.Instance.getTimeAtMark(legIndex+1) ,  legFraction );
 
 			StateController.Instance.toTime( timeAtThisMark - StateController.Instance.getRaceStartTime());
 
