@@ -158,12 +158,12 @@ public class UI_LeaderBoard : MonoBehaviour {
 
 				// In speed trials the info title shows the round number instead of the race info
 				// and elapsed time.
-				int remain = race.RaceTimeLink.SpeedTrialRound;
+				int round = race.RaceTimeLink.SpeedTrialRound;
 
 				if (raceInfoTitle)
 				{
 
-					raceInfoTitle.text = "Round - " + remain;
+					raceInfoTitle.text = "Round - " + round;
 					
 				}
 
@@ -364,7 +364,7 @@ public class UI_LeaderBoard : MonoBehaviour {
 				YachtWrapper[] 	orderedYachts = race.SortRankingDataOrder();
 
 				float firstGap = orderedYachts[0].contr.currentLegDistToMark;
-				float firstamount = orderedYachts[0].contr.currentLegDistToPrevMark;
+				float firstPrev = orderedYachts[0].contr.currentLegDistToPrevMark;
 				int firstLeg = orderedYachts[0].contr.getCurrentLeg();
 								
 				for (int i = 0; i < orderedYachts.Length; i++){
@@ -374,7 +374,7 @@ public class UI_LeaderBoard : MonoBehaviour {
 					// previous mark to its own distance to the mark. For example, 80 m plus 150 m
 					// shows "+230m".
 					if (firstLeg > orderedYachts[i].contr.getCurrentLeg() ){
-						amount = Mathf.Round(orderedYachts[i].contr.currentLegDistToMark + firstamount);
+						amount = Mathf.Round(orderedYachts[i].contr.currentLegDistToMark + firstPrev);
 					}
 					string dispValue = "+"+amount+"m";
 					
