@@ -35,8 +35,8 @@ public class UI_SliderIndexSnap : MonoBehaviour
 		for(int i = 0; i < StateController.Instance.getActiveYachtRace().numLegs(); i++){
 			// With 4 legs the marks sit at 0, 0.25, 0.5 and 0.75; the end, 1, is handled below as
 			// race finish.
-			float thisButton = i/(float)StateController.Instance.getActiveYachtRace().numLegs();
-			if(Mathf.Abs(normTouchPos - thisButton) < touchThreshold){
+			float markPos = i/(float)StateController.Instance.getActiveYachtRace().numLegs();
+			if(Mathf.Abs(normTouchPos - markPos) < touchThreshold){
 				snapToLeg(i);
 			}
 			// Sits inside the loop, so a click near the end jumps to the finish once per leg.
