@@ -80,19 +80,19 @@ public class UI_DropDownMenu : MonoBehaviour {
                 Button tempButton = Item.GetComponent<Button>();
                 // The index is copied into a local on each iteration, so each lambda keeps its own
                 // button number.
-                string legCall = i.ToString();
+                string itemIndex = i.ToString();
                 tempButton.onClick.RemoveAllListeners();
-                tempButton.onClick.AddListener(() => this.returnSelectButton(legCall));
+                tempButton.onClick.AddListener(() => this.returnSelectButton(itemIndex));
 
                 // A button is tinted as live only when its label exactly matches liveRaceString.
                 if (thisList[i] == liveRaceString)
                 {
                     foreach (Transform child in Item.transform)
                     {
-                        Image tx = child.gameObject.GetComponent<Image>();
-                        if (tx != null)
+                        Image image = child.gameObject.GetComponent<Image>();
+                        if (image != null)
                         {
-                            tx.color = liveCol;
+                            image.color = liveCol;
                         }
                         
                     }
