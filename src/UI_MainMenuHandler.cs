@@ -109,8 +109,7 @@ public class UI_MainMenuHandler : MonoBehaviour
 			for(int i = 0; i < StartupConfig.Instance.menuItems.Length; i++)
 			{
 				//Backwards Populate ...
-				string tString = StartupConfig.Instance.menuItems[StartupConfig.Instance.menuItems.Length - i - 1].eventVenue;
-				postRaceList.items.Add(tString);
+				postRaceList.items.Add(StartupConfig.Instance.menuItems[StartupConfig.Instance.menuItems.Length - i - 1].eventVenue);
 			}	
 		}
 	}
@@ -339,7 +338,7 @@ public class UI_MainMenuHandler : MonoBehaviour
 			yield return null;
 		}
 		mainMenuState = false;
-		CameraManager.Instance.setCameraMode(3);
+		CameraManager.Instance.setCameraMode(MouseOrbitZoom.OVERHEAD);
 		
 		
 		yield return null;
