@@ -43,7 +43,6 @@ public class UI_Math : MonoBehaviour
 	/// Converts a screen point to a local position in the rectangle using the GUI camera.
 	/// </summary>
 	public static Vector2 getRectLocal(RectTransform thisRect, Vector2 thisPos){
-		Vector2 tVect = new Vector2(0f, 24f);
 		Vector2 rPos;
 		
 		RectTransformUtility.ScreenPointToLocalPointInRectangle(thisRect, thisPos, 
