@@ -69,8 +69,8 @@ namespace UnityEngine
 
 	public sealed class CanvasGroup : Behaviour
 	{
-		float a = 1f;
-		public float alpha { get { return a; } set { a = Mathf.Clamp01(value); } }
+		float alphaValue = 1f;
+		public float alpha { get { return alphaValue; } set { alphaValue = Mathf.Clamp01(value); } }
 	}
 
 	public interface ICanvasRaycastFilter
