@@ -104,12 +104,12 @@ public class UI_LabelHandler : MonoBehaviour
 
         foreach (BuoyWrapper b in StateController.Instance.getActiveYachtRace().Buoys)
         {
-            GameObject l = Instantiate(buoyLabelPrefab);
-            l.name = "label_Mark";
-            l.transform.SetParent(gameObject.transform);
-            l.transform.localScale = Vector3.one;
+            GameObject labelObject = Instantiate(buoyLabelPrefab);
+            labelObject.name = "label_Mark";
+            labelObject.transform.SetParent(gameObject.transform);
+            labelObject.transform.localScale = Vector3.one;
 
-            UI_LabelBuoy ourLabel = l.GetComponent<UI_LabelBuoy>();
+            UI_LabelBuoy ourLabel = labelObject.GetComponent<UI_LabelBuoy>();
             ourLabel.setTarget(b.contr.gameObject.transform);
             ourLabel.setController(b.contr);
             // The buoy keeps a link back to its label, which gate setup reads through the sister
@@ -119,12 +119,12 @@ public class UI_LabelHandler : MonoBehaviour
 
         foreach (YachtWrapper y in StateController.Instance.getActiveYachtRace().Yachts)
         {
-            GameObject l = Instantiate(labelPrefab);
-            l.name = y.contr.teamName;
-            l.transform.SetParent(gameObject.transform);
-            l.transform.localScale = Vector3.one;
+            GameObject labelObject = Instantiate(labelPrefab);
+            labelObject.name = y.contr.teamName;
+            labelObject.transform.SetParent(gameObject.transform);
+            labelObject.transform.localScale = Vector3.one;
 
-            UI_Label ourLabel = l.GetComponent<UI_Label>();
+            UI_Label ourLabel = labelObject.GetComponent<UI_Label>();
 
             ourLabel.setTarget(y.contr.mastTip);
 
