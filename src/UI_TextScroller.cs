@@ -9,7 +9,7 @@ public class UI_TextScroller : MonoBehaviour
 {
 	public Text baseText;
 	public Text childText;
-	float lastTimeCheck;
+	float scrollProgress;
 
 	RectTransform textRect;
 	RectTransform childTextRect;
@@ -56,12 +56,12 @@ public class UI_TextScroller : MonoBehaviour
 				
 				// Progress per second is scrollSpeed divided by text width, so wider text scrolls
 				// at the same pixel speed.
-				lastTimeCheck += ((Time.deltaTime / textRect.sizeDelta.x) * scrollSpeed);
-				lastTimeCheck = Mathf.Repeat(lastTimeCheck, 1f);
+				scrollProgress += ((Time.deltaTime / textRect.sizeDelta.x) * scrollSpeed);
+				scrollProgress = Mathf.Repeat(scrollProgress, 1f);
 				// Shifts one text width plus a 30 px gap, so the child copy lands where the
 				// original began.
 				scrollRect.anchoredPosition = -Vector3.right
-				* scrollCurve.Evaluate(lastTimeCheck) * (textRect.sizeDelta.x + 30);			
+				* scrollCurve.Evaluate(scrollProgress) * (textRect.sizeDelta.x + 30);			
 		}
 	}
 }
