@@ -145,12 +145,12 @@ public class UI_TimeSlider : MonoBehaviour {
 			// 2 at 0.5.
 			int legIndex = Mathf.FloorToInt(  sliderIntendedPosition * numLegs  );
 			float legFraction = sliderIntendedPosition * numLegs  - legIndex;
-			float YachtTimeBeforeLerp = StateController.Instance.getRaceTime();
+			float targetTime = StateController.Instance.getRaceTime();
 
 			if(StateController.Instance.thisMarkSet(legIndex+1) ) {
 				//************** UP TO THE NEXT 
 				float timeAtThisMark = Mathf.Lerp( StateController.Instance.getTimeAtMark(legIndex) , StateController.Instance.getTimeAtMark(legIndex+1) ,  legFraction );
-				YachtTimeBeforeLerp = timeAtThisMark - StateController.Instance.getRaceStartTime();
+				targetTime = timeAtThisMark - StateController.Instance.getRaceStartTime();
 			} else if(StateController.Instance.thisMarkSet(legIndex+0) ) {
 				// With the next mark not yet reached, the leg's full duration is estimated from
 				// elapsed time over leg progress.
@@ -161,11 +161,11 @@ public class UI_TimeSlider : MonoBehaviour {
 				// Below 5% progress that estimate grows too large, so the time snaps to the leg's
 				// start mark.
 				if(StateController.Instance.getActiveLegProg()<0.05f) timeAtThisMark = StateController.Instance.getTimeAtMark(legIndex);
-				YachtTimeBeforeLerp = timeAtThisMark - StateController.Instance.getRaceStartTime();
+				targetTime = timeAtThisMark - StateController.Instance.getRaceStartTime();
 			}
 
 
-			StateController.Instance.toTime( YachtTimeBeforeLerp );
+			StateController.Instance.toTime( targetTime );
 
 			RaceProgress = sliderIntendedPosition;
 
