@@ -187,7 +187,7 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
         {
             return false;
         }
-        int VID = (packet[4] << 8) + packet[5];
+        int key = (packet[4] << 8) + packet[5];
 
         float chron = ((packet[6]  << 24) + (packet[7]  << 16) + (packet[8]  << 8) + packet[9])/100f;
         
@@ -220,7 +220,7 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
         if (numDataPnt > 2)
             flatz = ((packet[33] << 8) + packet[34] - two15) / 1000f;
 
-        race.AddBoatData(PID, VID, chron, flatx, flaty, flatz, theta, heelAng, pitch, sails, status, processForward, false, speed, distToLeader, 0f);
+        race.AddBoatData(PID, key, chron, flatx, flaty, flatz, theta, heelAng, pitch, sails, status, processForward, false, speed, distToLeader, 0f);
 
         return true;
     }
@@ -231,12 +231,12 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
         {
             return false;
         }
-        int VID = (packet[4] << 8) + packet[5];
+        int key = (packet[4] << 8) + packet[5];
         int markN = packet[6];
         // Hundredths of a second, e.g. raw 12345 gives 123.45.
-        float T = ((packet[7] << 24) + (packet[8] << 16) + (packet[9] << 8) + packet[10])/100f; // chron is used for rankings
+        float t = ((packet[7] << 24) + (packet[8] << 16) + (packet[9] << 8) + packet[10])/100f; // chron is used for rankings
 
-        race.AddMarkRoundTime(VID, markN, T);
+        race.AddMarkRoundTime(key, markN, t);
         return true;
     }
 
@@ -249,8 +249,8 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
         int numDataPnt = packet[1];
         int ID = (packet[4] << 8) + packet[5];
 
-        int BID = (packet[6] << 8) + packet[7];
-        byte state = packet[8];
+        int state = (packet[6] << 8) + packet[7];
+        byte model = packet[8];
 
         float chron = ((packet[9] << 24) + (packet[10] << 16) + (packet[11] << 8) + packet[12])/100f;
 
@@ -264,7 +264,7 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
 
         int firstLegN = packet[23];
         int lastLegN = packet[24];
-        race.AddBuoyData(ID, BID, state, flatx, flaty, chron, theta, firstLegN, lastLegN);
+        race.AddBuoyData(ID, state, model, flatx, flaty, chron, theta, firstLegN, lastLegN);
 
         return true;
     }
@@ -323,14 +323,14 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
         {
             return false;
         }
-        int VID = (packet[4] << 8) + packet[5];
+        int key = (packet[4] << 8) + packet[5];
         // Tenths of a second, unlike the hundredths used elsewhere.
-        float Time = ((packet[6] << 16) + (packet[7] << 8) + packet[8]) / 10f;
-        int Vid = packet[9];
-        int Type = packet[10];
+        float time = ((packet[6] << 16) + (packet[7] << 8) + packet[8]) / 10f;
+        int number = packet[9];
+        int type = packet[10];
         float dist = ((packet[11] << 16) + (packet[12] << 8) + packet[13]) / 1000f;
         float angle = ((packet[14] << 8) + packet[15]) / 100f;
-        race.AddPenaltyData(VID, Time, Type, Vid, dist, angle);
+        race.AddPenaltyData(key, time, type, number, dist, angle);
 
         return true;
     }
@@ -589,7 +589,7 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
                     UInt16 heelAng = (UInt16)((posRotTime.heelAng + 180) * 100);
                     UInt16 pitchAng = (UInt16)((posRotTime.pitch + 180) * 100);
                     byte sails = posRotTime.sails;
-                    byte status = (byte)posRotTime.status;
+                    byte status = posRotTime.status;
                     UInt16 speed = (UInt16)(posRotTime.speed * 100);
                     UInt32 dist = (UInt32)(posRotTime.distToLeader*1000);
                     byte[] distb = BitConverter.GetBytes(dist);
@@ -795,7 +795,7 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
             string debugString = string.Empty;
             for (int i = 0; i < packet.Length; i++)
             {
-                debugString += d2h((int)packet[i]) + " ";
+                debugString += d2h(packet[i]) + " ";
             }
             Debug.Log("WindPointPacket too short: " + debugString);
             return;
@@ -803,7 +803,7 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
 
         // Byte 1 is read as the version; version 2 sends direction in thousandths, hence the extra
         // division by 10.
-        int PID = packet[1];
+        int version = packet[1];
         int raceID = (packet[2] << 8) + packet[3];
         int stationID = packet[4];
 
@@ -820,19 +820,19 @@ public class MiroViaPacketProcessorV2 : PacketProcessor
         float windDirection = ((packet[18] << 8) + packet[19]) / 100f;
         float windSpeed_kts = ((packet[20] << 8) + packet[21]) / 100f;
 
-        if (PID == 2) windDirection /= 10;
+        if (version == 2) windDirection /= 10;
 
         float flatx = 0f;
         float flaty = 0f; 
-        double nextW = 0f;
-        double nextD = 0f;
+        double easting = 0f;
+        double northing = 0f;
         int UTMX = 0;
         int UTMY = 0;
-        UTMConverter.latlon2utm(latitude, longitude, 361, ref UTMX, ref UTMY, out nextW, out nextD);
+        UTMConverter.latlon2utm(latitude, longitude, 361, ref UTMX, ref UTMY, out easting, out northing);
         // UTM easting and northing are shifted by the texture offsets into the scene's flat
         // coordinates.
-        flatx = (float)(nextW - race.texContr.offsetX);
-        flaty = (float)(nextD - race.texContr.offsetY);
+        flatx = (float)(easting - race.texContr.offsetX);
+        flaty = (float)(northing - race.texContr.offsetY);
 
         race.AddWindPointData(stationID, lane, chron, flatx, flaty, windSpeed_kts, windDirection);
     }
