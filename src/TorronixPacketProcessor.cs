@@ -52,12 +52,12 @@ public class TorronixPacketProcessor : MiroViaPacketProcessorV2
         }
         // Multi-byte fields are big-endian. Time is in hundredths: raw 12345 gives 123.45.
         int yachtID = (packet[4] << 8 | packet[5]);
-        float werldTime = (((packet[6] << 24) | (packet[7] << 16) | (packet[8] << 8) | packet[9]) / 100.0f);
-        byte[] lorg = new byte[4];
-        System.Array.Copy(packet, 10, lorg, 0, 4);
-        float lgPos = BitPosition(lorg) / 1000f;
-        System.Array.Copy(packet, 14, lorg, 0, 4);
-        float ltPos = BitPosition(lorg) / 1000f;
+        float time = (((packet[6] << 24) | (packet[7] << 16) | (packet[8] << 8) | packet[9]) / 100.0f);
+        byte[] bytes = new byte[4];
+        System.Array.Copy(packet, 10, bytes, 0, 4);
+        float lgPos = BitPosition(bytes) / 1000f;
+        System.Array.Copy(packet, 14, bytes, 0, 4);
+        float ltPos = BitPosition(bytes) / 1000f;
         // Height is sent with two15 added, so raw values below two15 give negative heights; the
         // result is then divided by 1000.
         float height = ((packet[18] << 8) | packet[19]) - two15;
@@ -90,13 +90,13 @@ public class TorronixPacketProcessor : MiroViaPacketProcessorV2
         double modX = 0;
         double modY = 0;
         int zone = 0;
-        int zona = 0;
+        int zoneChar = 0;
         // Positions are converted to UTM, then shifted by the texture controller's offset into
         // scene coordinates.
-        UTMConverter.latlon2utm(lgPos, ltPos, 361, ref zone, ref zona, out modX, out modY);
+        UTMConverter.latlon2utm(lgPos, ltPos, 361, ref zone, ref zoneChar, out modX, out modY);
         xPos = (float)(modX - race.texContr.offsetX);
         yPos = (float)(modY - race.texContr.offsetY);
-        race.AddBoatData(PID, yachtID, werldTime, xPos, yPos, height, boatSpeed, boatHeading, boatHeel, hydraulicFlag, windwardFlag, processForward, false, nearestPointAngle, nearestPointDistance, 0f);
+        race.AddBoatData(PID, yachtID, time, xPos, yPos, height, boatSpeed, boatHeading, boatHeel, hydraulicFlag, windwardFlag, processForward, false, nearestPointAngle, nearestPointDistance, 0f);
         return true;
     }
 
@@ -110,12 +110,12 @@ public class TorronixPacketProcessor : MiroViaPacketProcessorV2
         // The key packs three fields: bits 15 and up are the boat number, bits 6-14 the team
         // (0-511) and bits 0-5 the team ID (0-63). Key 33090 = 1<<15 | 5<<6 | 2 gives boat 1, team
         // 5, team ID 2.
-        int VID = 0;
+        int boatNumber = 0;
         int teamid = 1;
-        VID = key >> 15;
+        boatNumber = key >> 15;
         yc.team = key >> 6 & 511;
         teamid = key & 63;
-        yc.setBoatNum(VID);
+        yc.setBoatNum(boatNumber);
         if (StateController.forceLVFleetRacing)
         {
             yc.boatNum = teamid - 1;
@@ -203,12 +203,12 @@ public class TorronixPacketProcessor : MiroViaPacketProcessorV2
         int SID = (packet[4] << 8 | packet[5]);
         int markNumber = (packet[6] << 8 | packet[7]);
         byte knockDown = packet[8];
-        float werldTime = (((packet[9] << 24) | (packet[10] << 16) | (packet[11] << 8) | packet[12]) / 100.0f);
-        byte[] lorg = new byte[4];
-        System.Array.Copy(packet, 13, lorg, 0, 4);
-        float lgPos = BitPosition(lorg) / 1000f;
-        System.Array.Copy(packet, 17, lorg, 0, 4);
-        float ltPos = BitPosition(lorg) / 1000f;
+        float time = (((packet[9] << 24) | (packet[10] << 16) | (packet[11] << 8) | packet[12]) / 100.0f);
+        byte[] bytes = new byte[4];
+        System.Array.Copy(packet, 13, bytes, 0, 4);
+        float lgPos = BitPosition(bytes) / 1000f;
+        System.Array.Copy(packet, 17, bytes, 0, 4);
+        float ltPos = BitPosition(bytes) / 1000f;
         // Unlike boat height, mark height has no offset and is in hundredths.
         float height = (packet[21] << 8 | packet[22]) / 100.0f;
         int rateOfTurn = packet[23];
@@ -219,11 +219,11 @@ public class TorronixPacketProcessor : MiroViaPacketProcessorV2
         double modX = 0;
         double modY = 0;
         int zone = 0;
-        int zona = 0;
-        UTMConverter.latlon2utm(lgPos, ltPos, 361, ref zone, ref zona, out modX, out modY);
+        int zoneChar = 0;
+        UTMConverter.latlon2utm(lgPos, ltPos, 361, ref zone, ref zoneChar, out modX, out modY);
         xPos = (float)modX - (float)race.texContr.offsetX;
         yPos = (float)modY - (float)race.texContr.offsetY;
-        race.AddBuoyData(SID, markNumber, knockDown, xPos, yPos, werldTime, height, rateOfTurn, destroyed);
+        race.AddBuoyData(SID, markNumber, knockDown, xPos, yPos, time, height, rateOfTurn, destroyed);
         return true;
     }
 
@@ -233,7 +233,7 @@ public class TorronixPacketProcessor : MiroViaPacketProcessorV2
         {
             return false;
         }
-        float werldTime = (((packet[4] << 24) | (packet[5] << 16) | (packet[6] << 8) | packet[7]) / 100.0f);
+        float time = (((packet[4] << 24) | (packet[5] << 16) | (packet[6] << 8) | packet[7]) / 100.0f);
         byte numberOfVertices = packet[8];
         // Each vertex takes 8 bytes after the 9-byte header, longitude then latitude. For example,
         // 4 vertices need 41 bytes, and zero vertices give an empty boundary.
@@ -245,26 +245,26 @@ public class TorronixPacketProcessor : MiroViaPacketProcessorV2
         int vertexCounter = 0;
         float xPos, yPos, x, z;
         Vector3[] vertices = new Vector3[numberOfVertices];
-        byte[] lorg = new byte[4];
+        byte[] bytes = new byte[4];
         for (int i = 0; i < numberOfVertices; i++)
         {
             vertexCounter = i * 8;
-            System.Array.Copy(packet, 9 + vertexCounter, lorg, 0, 4);
-            float lgPos_new = BitPosition(lorg) / 1000f;
-            System.Array.Copy(packet, 13 + vertexCounter, lorg, 0, 4);
-            float ltPos_new = BitPosition(lorg) / 1000f;
+            System.Array.Copy(packet, 9 + vertexCounter, bytes, 0, 4);
+            float lgPos_new = BitPosition(bytes) / 1000f;
+            System.Array.Copy(packet, 13 + vertexCounter, bytes, 0, 4);
+            float ltPos_new = BitPosition(bytes) / 1000f;
             //get each vector3
             double modX = 0;
             double modY = 0;
             int zone = 0;
-            int zona = 0;
-            UTMConverter.latlon2utm(lgPos_new, ltPos_new, 361, ref zone, ref zona, out modX, out modY);
+            int zoneChar = 0;
+            UTMConverter.latlon2utm(lgPos_new, ltPos_new, 361, ref zone, ref zoneChar, out modX, out modY);
             xPos = (float)modX - (float)race.texContr.offsetX;
             yPos = (float)modY - (float)race.texContr.offsetY;
             // The boundary lies on the ground plane, and UTM northing becomes scene z.
             vertices[i] = new Vector3(xPos, 0f, yPos);
         }
-        race.UpdateCourseBoundary(werldTime, vertices);
+        race.UpdateCourseBoundary(time, vertices);
         return true;
     }
 
