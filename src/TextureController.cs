@@ -442,22 +442,22 @@ public class TextureController : MonoBehaviour {
         }
 
 
-        float alpha;
-        float.TryParse(thisNode.GetValue("@r"), out alpha);
-
         float red;
-        float.TryParse(thisNode.GetValue("@g"), out red);
+        float.TryParse(thisNode.GetValue("@r"), out red);
 
         float green;
-        float.TryParse(thisNode.GetValue("@b"), out green);
+        float.TryParse(thisNode.GetValue("@g"), out green);
 
         float blue;
-        float.TryParse(thisNode.GetValue("@a"), out blue);
+        float.TryParse(thisNode.GetValue("@b"), out blue);
+
+        float alpha;
+        float.TryParse(thisNode.GetValue("@a"), out alpha);
 
         // The r, g, b and a attributes go into the colour's r, g, b and a channels in that order,
         // each on a 0–255 scale. For example, 128 gives about 0.502. A missing or unparsable
         // attribute becomes 0.
-        return new Color(alpha / 255, red / 255, green / 255, blue / 255);
+        return new Color(red / 255, green / 255, blue / 255, alpha / 255);
     }
 
     Vector4 getXMLVector4(XMLNode thisNode) {
