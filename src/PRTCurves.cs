@@ -234,8 +234,7 @@ public class PRTCurves {
             return false;
         }
         // The index is clamped, so times outside the recorded range use the first or last flag.
-        bool foil = isFoiling[Mathf.Clamp(getIndex(time), 0, isFoiling.Count - 1)];
-        return foil;
+        return isFoiling[Mathf.Clamp(getIndex(time), 0, isFoiling.Count - 1)];
     }
 
     public float getFlyPercentage(float time) {

@@ -171,7 +171,7 @@ public class PacketProcessorU4 : TorronixPacketProcessor {
         float easting = 0, northing = 0;
         double latitudeCord = 0;
         double longitudeCord = 0;
-        Vector3[] loopCoords = new Vector3[(int)NodeCount];
+        Vector3[] loopCoords = new Vector3[NodeCount];
         byte[] bytes = new byte[4];
         for(int i = 0; i < NodeCount; i++) {
             nextIndex = i * 8; // 1 node = 8 bytes.

@@ -126,9 +126,9 @@ public class PacketProcessorU5 : TorronixPacketProcessor {
         byte[] bytes = new byte[4];
         System.Array.Copy(packet, 10, bytes, 0, 4);
         // Uses the 1e-7 degree scale directly, with no extra division.
-        double latitudeCord = (double)PacketProcessor.U5BitPosition(bytes);
+        double latitudeCord = PacketProcessor.U5BitPosition(bytes);
         System.Array.Copy(packet, 14, bytes, 0, 4);
-        double longitudeCord = (double)PacketProcessor.U5BitPosition(bytes);
+        double longitudeCord = PacketProcessor.U5BitPosition(bytes);
         float heel = (((packet[18] << 8) | packet[19]) - two15) / 1000.0f;
         float speed = ((packet[20] << 8) | packet[21]) / 100.0f;
         float orientation = ((packet[22] << 8) | packet[23]) / 100.0f - 180.0f;
@@ -204,7 +204,7 @@ public class PacketProcessorU5 : TorronixPacketProcessor {
         float easting = 0, northing = 0;
         float latitudeCord = 0;
         float longitudeCord = 0;
-        Vector3[] loopCoords = new Vector3[(int)NodeCount];
+        Vector3[] loopCoords = new Vector3[NodeCount];
         byte[] bytes = new byte[4];
         for (int i = 0; i < NodeCount; i++) {
             nextIndex = i * 8; // 1 node = 8 bytes.

@@ -30,7 +30,7 @@ public class TextureManager:MonoBehaviour
             }   
         }
         Debug.LogError("Could not find texture: " + name + ".");
-        return (Texture2D)null;
+        return null;
     }
 
 	private void Awake()

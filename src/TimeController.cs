@@ -71,7 +71,7 @@ public class TimeController:MonoBehaviour
                 }
             }	
 			
-			return (int)(currentLeg);
+			return currentLeg;
 		}
 
 	}
@@ -430,9 +430,7 @@ public class TimeController:MonoBehaviour
         // Example: on leg 2, 300 s past its mark, with approxLegTime 600, this returns 2.5. The
         // fraction is capped at 1 until the next mark arrives.
         legFraction = Mathf.Clamp((maxTime - markTimes.getMark(currentLeg)) / (approxLegTime), 0.0f, 1.0f);
-        float legCount = (float)(currentLeg + legFraction);
-
-        return legCount;
+        return currentLeg + legFraction;
     }
 	
 	
@@ -503,7 +501,7 @@ public class TimeController:MonoBehaviour
         {
             // keep-up is for live races - we're behind current ongoing time (so want to keep up) so make sure we apply the keepUp magnitude of playback
             // to catch back to the present
-            if (keepUp == true && raceTime < (actMaxTime - 5.0) && stateLink.getRunMode() == (int)StateController.LIVE)
+            if (keepUp == true && raceTime < (actMaxTime - 5.0) && stateLink.getRunMode() == StateController.LIVE)
             {
                 // Catch-up eases toward the live edge rather than stepping linearly. At 60 fps,
                 // Lerp t is about 5 * 0.0167 * 1.1 ≈ 0.09, closing about 9% of the gap per frame
@@ -577,7 +575,7 @@ public class TimeController:MonoBehaviour
         {
             // keep-up is for live races - we're behind current ongoing time (so want to keep up) so make sure we apply the keepUp magnitude of playback
             // to catch back to the present
-            if (keepUp == true && raceTime < (actMaxTime - 5.0) && stateLink.getRunMode() == (int)StateController.LIVE)
+            if (keepUp == true && raceTime < (actMaxTime - 5.0) && stateLink.getRunMode() == StateController.LIVE)
             {
                 raceTimeScale = 1.1f;
 
