@@ -225,9 +225,7 @@ public abstract class PacketProcessor
     public static float BitPosition(byte[] packet) {
         // 4 byte big-endian position value, offset by 2^31
         UInt32 temp = (UInt32)((packet[0] << 24) | (packet[1] << 16) | (packet[2] << 8) | packet[3]);
-        long temp2 = temp - two31;
-        float temp3 = (float)temp2;
-        return temp3 / 1000.0f;
+        return (float)(temp - two31) / 1000.0f;
     }
     /// <summary>
     /// Same encoding scaled by 1e7. For example, a raw value of 2^31 + 515000000 gives 51.5.
@@ -235,13 +233,11 @@ public abstract class PacketProcessor
     public static double U5BitPosition(byte[] packet) {
         // 4 byte big-endian position value, offset by 2^31
         UInt32 temp = (UInt32)((packet[0] << 24) | (packet[1] << 16) | (packet[2] << 8) | packet[3]);
-        long temp2 = temp - two31;
-        return temp2 / 10000000.0;
+        return (temp - two31) / 10000000.0;
     }
 
     public static uint BitNumber(byte[] packet) {
-        UInt32 inBit = (UInt32)((packet[0] << 24) | (packet[1] << 16) | (packet[2] << 8) | packet[3]);
-        return inBit;
+        return (UInt32)((packet[0] << 24) | (packet[1] << 16) | (packet[2] << 8) | packet[3]);
     }
 
     public abstract void SetupYacht(YachtController yc,  int key);
