@@ -408,12 +408,12 @@ internal class MiroViaPacketProcessor : PacketProcessor {
         // There is no length check here. A short or truncated packet throws, and the catch logs
         // the error and still reports success.
         try {
-            int PID = packet[3]; // for now, this will always be 0
+            int sender = packet[3]; // for now, this will always be 0
             int len = packet[4];
             // determine actual length -- counts all numbers, even 0s.  i.e. "hi0" -> len = 3
             string message = Encoding.ASCII.GetString(packet, 5, len);
 
-            Debug.Log("Message: " + message + len + PID);
+            Debug.Log("Message: " + message + len + sender);
         } catch (Exception e) {
             Debug.Log("Error processing message" + e); // just in case
         }
