@@ -160,10 +160,10 @@ internal class MiroViaPacketProcessor : PacketProcessor {
         // Positions travel as unsigned 32-bit big-endian values offset by 2^31 and scaled by 1000.
         // A wire value of 2147484648 decodes to (2147484648 - 2147483648) / 1000 = 1.0, and
         // 2147482648 decodes to -1.0.
-        float positionX = (float) (BitConverter.ToUInt32(ba, 0) - 2147483648L) / 1000;
+        float positionX = (float) (BitConverter.ToUInt32(ba, 0) - two31) / 1000;
         Array.Copy(packet, 13, ba, 0, 4);
         Array.Reverse(ba);
-        float positionY = (float) (BitConverter.ToUInt32(ba, 0) - 2147483648L) / 1000;
+        float positionY = (float) (BitConverter.ToUInt32(ba, 0) - two31) / 1000;
         // unsigned 16-bit int  (0 - 65.535 meters per second, offset by 15) (subtract offset of 15)
         float speed = (float)(((packet[17] << 8) | packet[18]) - two15) / 1000;
         // unsigned 16-bit int  (0 - 360 degrees)
@@ -201,10 +201,10 @@ internal class MiroViaPacketProcessor : PacketProcessor {
         byte[] ba = new byte[4];
         Array.Copy(packet, 10, ba, 0, 4);
         Array.Reverse(ba);
-        float positionX = (float) (BitConverter.ToUInt32(ba, 0) - 2147483648L) / 1000;
+        float positionX = (float) (BitConverter.ToUInt32(ba, 0) - two31) / 1000;
         Array.Copy(packet, 14, ba, 0, 4);
         Array.Reverse(ba);
-        float positionY = (float) (BitConverter.ToUInt32(ba, 0) - 2147483648L) / 1000;
+        float positionY = (float) (BitConverter.ToUInt32(ba, 0) - two31) / 1000;
         // unsigned 16-bit int  (0 - 65.535 meters per second, offset by 15) (subtract offset of 15)
         float speed = (float)(((packet[18] << 8) | packet[19]) - two15) / 1000;
         // unsigned 16-bit int  (0 - 360 degrees)
@@ -277,10 +277,10 @@ internal class MiroViaPacketProcessor : PacketProcessor {
         byte[] ba = new byte[4];
         Array.Copy(packet, 12, ba, 0, 4);
         Array.Reverse(ba);
-        float positionX = (float) (BitConverter.ToUInt32(ba, 0) - 2147483648L) / 1000;
+        float positionX = (float) (BitConverter.ToUInt32(ba, 0) - two31) / 1000;
         Array.Copy(packet, 16, ba, 0, 4);
         Array.Reverse(ba);
-        float positionY = (float) (BitConverter.ToUInt32(ba, 0) - 2147483648L) / 1000;
+        float positionY = (float) (BitConverter.ToUInt32(ba, 0) - two31) / 1000;
         float theta = -1;
         // Heading is optional in V1 mark packets. Without bytes 20 and 21 it stays at -1 as a "no
         // heading" value, which the writer turns back into 0.
@@ -347,10 +347,10 @@ internal class MiroViaPacketProcessor : PacketProcessor {
         byte[] ba = new byte[4];
         Array.Copy(packet, 13, ba, 0, 4);
         Array.Reverse(ba);
-        float positionX = (float)(BitConverter.ToUInt32(ba, 0) - 2147483648L) / 1000;
+        float positionX = (float)(BitConverter.ToUInt32(ba, 0) - two31) / 1000;
         Array.Copy(packet, 17, ba, 0, 4);
         Array.Reverse(ba);
-        float positionY = (float)(BitConverter.ToUInt32(ba, 0) - 2147483648L) / 1000;
+        float positionY = (float)(BitConverter.ToUInt32(ba, 0) - two31) / 1000;
         // unsigned 16-bit int  (? - ? km)
         float theta = (float) ((packet[21] << 8) | packet[22]) / 100;
         int firstLegVisible = packet[23];
@@ -444,11 +444,11 @@ internal class MiroViaPacketProcessor : PacketProcessor {
             // unsigned 32-bit int  (0 - 2147483.647, in km) (divide by 1000, subtract offset of 2147483648)
             Array.Copy(packet, 8 + pos, ba, 0, 4);
             Array.Reverse(ba);
-            x = (float) (BitConverter.ToUInt32(ba, 0) - 2147483648L) / 1000;
+            x = (float) (BitConverter.ToUInt32(ba, 0) - two31) / 1000;
             // unsigned 32-bit int  (0 - 2147483.647, in km) (divide by 1000, subtract offset of 2147483648)
             Array.Copy(packet, 12 + pos, ba, 0, 4);
             Array.Reverse(ba);
-            y = (float) (BitConverter.ToUInt32(ba, 0) - 2147483648L) / 1000;
+            y = (float) (BitConverter.ToUInt32(ba, 0) - two31) / 1000;
             // Wire y maps to Unity z, putting the boundary on the horizontal plane.
             points[i] = new Vector3(x, 0, y);
         }
@@ -558,8 +558,8 @@ internal class MiroViaPacketProcessor : PacketProcessor {
                 // unsigned 32-bit int  ms since start up
                 uint chron = (uint) (reading.chron * 100);
                 // unsigned 32-bit int  in km * 1000 + offset (2147483648)
-                uint posx = (uint) (Math.Round(reading.positionX * 1000.0) + 2147483648);
-                uint posy = (uint) (Math.Round(reading.positionY * 1000.0) + 2147483648);
+                uint posx = (uint) (Math.Round(reading.positionX * 1000.0) + two31);
+                uint posy = (uint) (Math.Round(reading.positionY * 1000.0) + two31);
                 // unsigned 16-bit int   meters per second (0 - 65.536) offset by 15 (add 15)
                 ushort speed = (ushort)(two15);
                 // unsigned 16-bit int  degrees (0 - 360)  
@@ -638,8 +638,8 @@ internal class MiroViaPacketProcessor : PacketProcessor {
 
                 int state = reading.state;
                 uint chron = (uint) (reading.chron * 100);
-                uint posx = (uint) (Math.Round(reading.positionX * 1000.0) + 2147483648);
-                uint posy = (uint) (Math.Round(reading.positionY * 1000.0) + 2147483648);
+                uint posx = (uint) (Math.Round(reading.positionX * 1000.0) + two31);
+                uint posy = (uint) (Math.Round(reading.positionY * 1000.0) + two31);
                 // This writer uses the V1 mark layout with no version byte. The heading is written
                 // as 0 when it is negative.
                 ushort theta = reading.theta < 0 ? (ushort)0 : (ushort) (reading.theta * 100);
@@ -688,8 +688,8 @@ internal class MiroViaPacketProcessor : PacketProcessor {
 
                 ushort state = (ushort) reading.state;
                 uint chron = (uint) (reading.chron * 100);
-                uint posx = (uint) (Math.Round(reading.positionX * 1000.0) + 2147483648);
-                uint posy = (uint) (Math.Round(reading.positionY * 1000.0) + 2147483648);
+                uint posx = (uint) (Math.Round(reading.positionX * 1000.0) + two31);
+                uint posy = (uint) (Math.Round(reading.positionY * 1000.0) + two31);
                 // Negative headings, including the -1 "no heading" value, are written as 0.
                 ushort theta = reading.theta < 0 ? (ushort)0 : (ushort) (reading.theta * 100);
 
@@ -773,8 +773,8 @@ internal class MiroViaPacketProcessor : PacketProcessor {
 
             foreach(Vector3 pt in bound.Points) {
                 // Boundary z is written in the y slot, matching the reader's mapping back to z.
-                uint x = (uint) (Math.Round(pt.x * 1000.0) + 2147483648);
-                uint z = (uint) (Math.Round(pt.z * 1000.0) + 2147483648);
+                uint x = (uint) (Math.Round(pt.x * 1000.0) + two31);
+                uint z = (uint) (Math.Round(pt.z * 1000.0) + two31);
 
                 bg.AddBytes(boundary_packet, x);
                 bg.AddBytes(boundary_packet, z);
